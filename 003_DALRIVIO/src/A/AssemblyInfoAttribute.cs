@@ -1,0 +1,5 @@
+using System;
+
+namespace A;
+
+class AssemblyInfoAttribute(string str) : Attribute { }

@@ -1,0 +1,22 @@
+namespace Zalvedor.Core.Geo
+{
+    public interface IAreaVertexEnumerator<T> : System.Collections.Generic.IEnumerable<T>
+    {
+        /// <summary>
+        /// Could this rectangle form the bounds of a polygon, 
+        /// i.e. Left &lt; Right and Top &lt; Bottom? 
+        /// </summary>
+        bool CouldEncloseCylRect { get; }
+    }
+
+
+    /// <summary>
+    /// Capless is first, so it is the default value and an unset end type means Capless.
+    /// </summary>
+    public enum SausageEndType
+    {
+        Capless,
+        Square,
+        Rounded
+    }
+}

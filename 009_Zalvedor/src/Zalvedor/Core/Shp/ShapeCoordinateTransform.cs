@@ -1,0 +1,48 @@
+using System;
+
+using Zalvedor.Core.Geo;
+
+namespace Zalvedor.Core.Shp
+{
+    public class ShapeCoordinateTransform
+    {
+        private Func<ShapeCoordinate, GeoPoint> _fp;
+        private Func<ShapeBoundingBox, CylRect> _br;
+
+        /// <summary>
+        /// Bounding boxes go through the same point conversion, applied to their two corners.
+        /// </summary>
+        public ShapeCoordinateTransform(Func<ShapeCoordinate, GeoPoint> coordinateTransformation)
+            : this(coordinateTransformation, CreateBoundingBoxTransformer(coordinateTransformation))
+        {
+        }
+
+        public ShapeCoordinateTransform(Func<ShapeCoordinate, GeoPoint> coordinateTransformation,
+                                        Func<ShapeBoundingBox, CylRect> bboxTransformation)
+        {
+            _fp = coordinateTransformation;
+            _br = bboxTransformation;
+        }
+
+        /// <summary>
+        /// Only the Min and Max corners are converted, and the rectangle is built from those two
+        /// points.
+        /// </summary>
+        private static Func<ShapeBoundingBox, CylRect> CreateBoundingBoxTransformer(Func<ShapeCoordinate, GeoPoint> cfp)
+            => (bbox) => new CylRect(cfp(bbox.Min), cfp(bbox.Max));
+
+        /// <summary>
+        /// Y is the latitude, limited to plus or minus CS_MAX_EW_RAD. X is the longitude, limited
+        /// to plus or minus CS_PI. Values outside these ranges are limited rather than rejected.
+        /// </summary>
+        private static readonly ShapeCoordinateTransform _wgs84 = new ShapeCoordinateTransform(coordinate =>
+            GeoPoint.FromGeodetic(MathX.Limit(coordinate.Y, -GeoArc.CS_MAX_EW_RAD, GeoArc.CS_MAX_EW_RAD), //y: first as is the dimension
+                                    MathX.Limit(coordinate.X, -GeoArc.CS_PI, GeoArc.CS_PI),              //x: second
+                                    AngleUnits.Radians));
+
+        public static ShapeCoordinateTransform WGS84 { get => _wgs84; }
+
+        public GeoPoint Transform(ShapeCoordinate arg) => _fp(arg);
+        public CylRect Transform(ShapeBoundingBox arg) => _br(arg);
+    }
+}
