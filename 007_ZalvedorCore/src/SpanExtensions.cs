@@ -131,5 +131,42 @@ namespace Zalvedor.Core
 		/// Write ascii bytes of a string.
 		/// </summary>
 		public static int WriteAsciiBytes(this string s, Span<byte> asciiBytes, int destOffset = 0) => WriteAsciiBytes(s.AsSpan(), asciiBytes, destOffset);
+		/// <summary>
+		/// Converts bytes to hex chars.
+		/// </summary>
+		public static string GetBytesAsHex(this ReadOnlySpan<byte> ba)
+		{
+			var chars = new char[ba.Length * 2];
+			GetBytesAsHex(ba, chars);
+			return new string(chars);
+		}
+		/// <summary>
+		/// Converts bytes to hex chars. Needs 2x bytes available space.
+		/// </summary>
+		public static void GetBytesAsHex(this ReadOnlySpan<byte> ba, Span<char> asciiHexChars)
+		{
+			if (asciiHexChars.Length < ba.Length * 2) throw new ArgumentException();
+			for (var i = 0; i < ba.Length; i++)
+			{
+				asciiHexChars[i * 2] = (char)ToAsciiHex(ba[i] >> 4);
+				asciiHexChars[i * 2 + 1] = (char)ToAsciiHex(ba[i] & 0x0F);
+			}
+		}
+		/// <summary>
+		/// Converts bytes to hex chars as ascii bytes. Needs 2x bytes available space.
+		/// </summary>
+		public static void GetBytesAsHex(this ReadOnlySpan<byte> ba, Span<byte> asciiHexBytes)
+		{
+			if (asciiHexBytes.Length < ba.Length * 2) throw new ArgumentException();
+			for (var i = 0; i < ba.Length; i++)
+			{
+				asciiHexBytes[i * 2] = ToAsciiHex(ba[i] >> 4);
+				asciiHexBytes[i * 2 + 1] = ToAsciiHex(ba[i] & 0x0F);
+			}
+		}
+		/// <summary>
+		/// Write ascii bytes of chars at the offset. Returns the number of bytes written.
+		/// </summary>
+		public static int WriteAsciiBytes(this ReadOnlySpan<char> s, Span<byte> asciiBytes, int destOffset = 0) => System.Text.Encoding.ASCII.GetBytes(s, asciiBytes.Slice(destOffset));
 	}
 }
