@@ -47,6 +47,22 @@ namespace Zalvedor.Core.Geo
         private void accommodate(ref double minMin, double otherMin) => minMin = Math.Min(minMin, otherMin);
         private void expand(ref double maxMax, double val) => maxMax = Math.Max(maxMax, val);
 
+        public void CreateFromPoints(out GeoPix.ProjectedPointD pMin, out GeoPix.ProjectedPointD pMax,
+            ReadOnlySpan<GeoPix.ProjectedPointD> pts)
+        {
+            // An empty span leaves min at MaxValue and max at MinValue, an inverted box.
+            double minX = Double.MaxValue, minY = Double.MaxValue, maxX = Double.MinValue, maxY = Double.MinValue;
+            foreach (var pt in pts)
+            {
+                accommodate(ref minX, pt.x);
+                accommodate(ref minY, pt.y);
+                expand(ref maxX, pt.x);
+                expand(ref maxY, pt.y);
+            }
+            pMin = new GeoPix.ProjectedPointD(minX, minY);
+            pMax = new GeoPix.ProjectedPointD(maxX, maxY);
+        }
+
         public GeoPix.ProjectedPointD Centre(in GeoPix.ProjectedPointD pMin, in GeoPix.ProjectedPointD pMax)
         {
             // Half the span is added to the min corner. For min (2, 4) and max (10, 8) this gives
@@ -89,6 +105,21 @@ namespace Zalvedor.Core.Geo
 
         private void accommodate(ref float minMin, float otherMin) => minMin = Math.Min(minMin, otherMin);
         private void expand(ref float maxMax, float val) => maxMax = Math.Max(maxMax, val);
+
+        public void CreateFromPoints(out GeoPix.PixelPointF pMin, out GeoPix.PixelPointF pMax,
+            ReadOnlySpan<GeoPix.PixelPointF> pts)
+        {
+            float minX = Single.MaxValue, minY = Single.MaxValue, maxX = Single.MinValue, maxY = Single.MinValue;
+            foreach (var pt in pts)
+            {
+                accommodate(ref minX, pt._x);
+                accommodate(ref minY, pt._y);
+                expand(ref maxX, pt._x);
+                expand(ref maxY, pt._y);
+            }
+            pMin = new GeoPix.PixelPointF(minX, minY);
+            pMax = new GeoPix.PixelPointF(maxX, maxY);
+        }
 
         public GeoPix.PixelPointF Centre(in GeoPix.PixelPointF pMin, in GeoPix.PixelPointF pMax)
         {

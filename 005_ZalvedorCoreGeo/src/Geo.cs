@@ -14,7 +14,7 @@ namespace Zalvedor.Core.Geo {
             return new ProjectedPointD(x, y);
         }
 
-        protected override (double X, double Y) XY(in ProjectedPointD pt) {
+        protected override (double x, double y) XY(ref ProjectedPointD pt) {
             return (pt.x, pt.y);
         }
     }
@@ -31,7 +31,7 @@ namespace Zalvedor.Core.Geo {
             return SPoint.FromDegs(y, x);
         }
 
-        protected override (double X, double Y) XY(in SPoint pt) {
+        protected override (double x, double y) XY(ref SPoint pt) {
             return (pt.LonDegs, pt.GeodeticLatDegs);
         }
     }
@@ -46,7 +46,7 @@ namespace Zalvedor.Core.Geo {
             return new PixelPointF((float)x, (float)y);
         }
 
-        protected override (double X, double Y) XY(in PixelPointF pt) {
+        protected override (double x, double y) XY(ref PixelPointF pt) {
             return (pt._x, pt._y);
         }
     }

@@ -130,7 +130,7 @@ namespace Annotations
 
             public bool Equals(ArcSegment other)
             {
-                if (arc.MatchesArc(other.arc, Distance.Zero))
+                if (!arc.MatchesArc(other.arc, Distance.Zero))
                 {
                     return false;
                 }

@@ -78,9 +78,9 @@ namespace DALRIVIO.Utilities.ShapefileLoader
                     // GeoJSON stores each position as [longitude, latitude], so index 1 is
                     // latitude and index 0 is longitude.
                     coordinates[i] = GeoPoint.FromGeodetic(
-                        latitude: (double)coordinate[1],
-                        longitude: (double)coordinate[0],
-                        units: AngleUnits.Degrees);
+                        latGeodetic: (double)coordinate[1],
+                        lon: (double)coordinate[0],
+                        u: AngleUnits.Degrees);
 
                     i++;
                 }
@@ -127,9 +127,9 @@ namespace DALRIVIO.Utilities.ShapefileLoader
                         {
                             JArray coordinate = (JArray)polygonItem[i];
                             coordinates[i] = GeoPoint.FromGeodetic(
-                                latitude: (double)coordinate[1],
-                                longitude: (double)coordinate[0],
-                                units: AngleUnits.Degrees);
+                                latGeodetic: (double)coordinate[1],
+                                lon: (double)coordinate[0],
+                                u: AngleUnits.Degrees);
                         }
 
                         var description = GenerateShapeDescription(attributes, type);

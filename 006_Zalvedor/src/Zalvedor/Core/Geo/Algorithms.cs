@@ -14,7 +14,7 @@ namespace Zalvedor.Core.Geo
 
             //  New line adjusted for end type flush, or extending the whole corridor width
             GeoLine_Rhumb vInLine;
-            if (endType == SausageEndType.Extend)
+            if (endType == SausageEndType.Square)
             {
                 Bearing wbTan1 = line.HeadingStart;
                 Bearing wbTan2 = line.HeadingEnd;
@@ -54,13 +54,13 @@ namespace Zalvedor.Core.Geo
                 return new GeoArea_Rhumb(new List<GeoPoint>());
             }
 
-            List<GeoPoint> pointsPolygon = new List<GeoPoint>(points.Count * 6 + (int)endType == (int)SausageEndType.CurvedEnd ? interpolationCount * 4 * 2 : 4 * 2);
+            List<GeoPoint> pointsPolygon = new List<GeoPoint>(points.Count * 6 + (int)endType == (int)SausageEndType.Rounded ? interpolationCount * 4 * 2 : 4 * 2);
             // Ring order: left side forward, end cap, right side backward, start cap.
             pointsPolygon.AddRange(points.Select(p => p.Left));
-            if (endType == SausageEndType.CurvedEnd)
+            if (endType == SausageEndType.Rounded)
                 pointsPolygon.AddRange(EndCapPoints(points.Last().Left, vInLine.End));
             pointsPolygon.AddRange(points.Select(p => p.Right).Reverse());
-            if (endType == SausageEndType.CurvedEnd)
+            if (endType == SausageEndType.Rounded)
                 pointsPolygon.AddRange(EndCapPoints(points.First().Right, vInLine.Start));
 
             return new GeoArea_Rhumb(pointsPolygon);
@@ -260,9 +260,9 @@ namespace Zalvedor.Core.Geo
             }
 
             /// <summary>
-            /// Leaves all three points null.
+            /// Sets all three points invalid.
             /// </summary>
-            internal PointTriple()
+            internal PointTriple() : this(GeoPoint.Invalid, GeoPoint.Invalid, GeoPoint.Invalid)
             {
             }
 

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Constants = LookupTable.EmbeddedResource;
-using Texts = LookupTable.EmbeddedStringReader;
+using Constants = Annotations.EmbeddedResource;
+using Texts = Annotations.EmbeddedStringReader;
 
 namespace Zalvedor.Core.Geo
 {

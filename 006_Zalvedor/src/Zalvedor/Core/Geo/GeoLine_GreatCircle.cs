@@ -1,4 +1,5 @@
 using System;
+using LookupTable = Annotations;
 
 namespace Zalvedor.Core.Geo
 {
@@ -539,7 +540,7 @@ namespace Zalvedor.Core.Geo
 		}
 
 		public override LineKind Shape {
-			get { return LineKind.Shortest; }
+			get { return LineKind.GreatCircle; }
 		}
 
 

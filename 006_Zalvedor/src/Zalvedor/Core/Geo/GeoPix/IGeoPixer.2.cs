@@ -10,10 +10,10 @@ namespace Zalvedor.Core.Geo.GeoPix
         /// These overloads differ only in ref and out types, which must match exactly at each call
         /// site.
         /// </summary>
-        bool Point(out PixelPointF pft, [In] ref GeoPoint gp);
-        bool Point(out PixelPointF pft, [In] ref SPoint sp);
-        bool Point(out SPoint sp, [In] ref PixelPointF ptf);
-        PixelPointF Point([In] ref SPoint sp);
+        bool Point(out PixelPointF pft, in GeoPoint gp);
+        bool Point(out PixelPointF pft, in SPoint sp);
+        bool Point(out SPoint sp, in PixelPointF ptf);
+        PixelPointF Point(in SPoint sp);
         bool Line(out PolyLineF pl, GeoLine geoLine);
         bool Line(out PolyLineF pl, IEnumerable<GeoLine> geoLines);
         bool Area(out PolyAreaF paf, GeoArea_Rhumb gar);

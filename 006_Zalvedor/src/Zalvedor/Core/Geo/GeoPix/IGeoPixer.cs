@@ -8,9 +8,9 @@ namespace Zalvedor.Core.Geo.GeoPix
     /// </summary>
     public interface IGeoPixer<T> : IGeoPix, IGeoPixer
     {
-        bool Point(out PixelPointF pft, [In] ref T sp);
-        bool Point(out T sp, [In] ref PixelPointF ptF);
-        PixelPointF Point([In] ref T sp);
+        bool Point(out PixelPointF pft, in T sp);
+        bool Point(out T sp, in PixelPointF ptF);
+        PixelPointF Point(in T sp);
         bool Line(out PolyLineF pl, IVectorChartLine<T> line);
         bool Area(out PolyAreaF pa, IVectorChartArea<T> area);
     }

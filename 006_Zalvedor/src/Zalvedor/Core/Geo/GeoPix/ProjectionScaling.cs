@@ -7,6 +7,7 @@ namespace Zalvedor.Core.Geo.GeoPix
     {
         Centred,
         Equatorial,
-        Compound
+        Compound,
+        NoScaling
     }
 }

@@ -1,0 +1,7 @@
+namespace Zalvedor.Core.Geo
+{
+    public enum LatitudeType
+    {
+        Geodetic
+    }
+}

@@ -1,0 +1,10 @@
+namespace Zalvedor.Core.Diagnostics
+{
+    /// <summary>
+    /// Message texts. GeoOperation takes the projection type as {0}.
+    /// </summary>
+    internal static class LES
+    {
+        public const string GeoOperation = "No geographic projector exists for projection type {0}.";
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+
+namespace Zalvedor.Core.Geo
+{
+    /// <summary>
+    /// An SPoint that stores the meridional (isometric, Mercator) latitude instead of the geodetic
+    /// one, both in ICU. Rhumb lines are straight in this latitude.
+    /// </summary>
+    public struct SPoint_Meridional
+    {
+        readonly int meridionalLatICU;
+        readonly int lonICU;
+
+        public SPoint_Meridional(GeoPoint point)
+        {
+            var sp = new SPoint(point);
+            meridionalLatICU = (int)Math.Round(MathX.Limit(point.LatMeridional.Degrees * COMF.Value, int.MinValue, int.MaxValue));
+            lonICU = sp.LonICU;
+        }
+
+        public int LonICU => lonICU;
+        public double MeridionalLatDegs => (double)meridionalLatICU / COMF.Value;
+
+        public SPoint ToSPoint()
+        {
+            return new SPoint(GeoPoint.FromMeridional(MeridionalLatDegs, (double)lonICU / COMF.Value, AngleUnits.Degrees));
+        }
+    }
+}

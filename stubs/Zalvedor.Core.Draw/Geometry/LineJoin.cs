@@ -1,0 +1,9 @@
+// Stand-in for the map renderer Zalvedor.Core.Draw: the renderer is not in the source; a plain SkiaSharp one in its place.
+namespace Zalvedor.Core.Draw.Geometry
+{
+	public enum LineJoin
+	{
+		MiterJoin,
+		RoundJoin
+	}
+}

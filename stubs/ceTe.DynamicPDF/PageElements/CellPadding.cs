@@ -1,0 +1,8 @@
+// Stand-in for ceTe DynamicPDF: the library is not served, so the drawing is handed on to PDFsharp.
+namespace ceTe.DynamicPDF.PageElements
+{
+	public class CellPadding
+	{
+		public float? Value { get; set; }
+	}
+}

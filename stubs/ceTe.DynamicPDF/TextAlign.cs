@@ -1,0 +1,10 @@
+// Stand-in for ceTe DynamicPDF: the library is not served, so the drawing is handed on to PDFsharp.
+namespace ceTe.DynamicPDF
+{
+	public enum TextAlign
+	{
+		Left,
+		Center,
+		Right
+	}
+}
