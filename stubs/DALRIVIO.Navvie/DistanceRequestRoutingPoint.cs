@@ -1,0 +1,6 @@
+// Stand-in for DALRIVIO.Navvie (routing engine): the engine and its world data are not in the source and no package does sea routing.
+namespace DALRIVIO.Navvie;
+
+public class DistanceRequestRoutingPoint
+{
+}

@@ -1,0 +1,11 @@
+// Stand-in for DALRIVIO.Navvie (routing engine): the engine and its world data are not in the source and no package does sea routing.
+using System;
+
+namespace DALRIVIO.Navvie;
+
+public class EngineException : Exception
+{
+    public EngineException(string message) : base(message)
+    {
+    }
+}
