@@ -29,7 +29,10 @@ public class Voyage : List<VoyageLeg>
     public enum VoyageState {
         Uncalculated,
         CalculatedAndCurrent,
-        CalculatedButStale
+        CalculatedButStale,
+        // The screens' names for a voyage that holds no calculated route.
+        Empty = Uncalculated,
+        NoValidVoyage = Uncalculated
     }
     public VoyageState State { get; private set; }
     public double Distance { get; set; }

@@ -9,6 +9,8 @@ using PortToPort.Classes;
 using PortToPort.Model;
 using Port = DALRIVIO.Navvie.Port;
 using RoutingPoint = DALRIVIO.Navvie.RoutingPoint;
+using Voyage = DALRIVIO.Navvie.Voyage;
+using Waypoint = DALRIVIO.Navvie.Waypoint;
 
 namespace PortToPort.Services
 {

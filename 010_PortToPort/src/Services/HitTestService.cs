@@ -1,6 +1,5 @@
 using DALRIVIO.Navvie;
 using Zalvedor.Core.Geo;
-using Zalvedor.Core.Primitives;
 using PortToPort.Model;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using Zalvedor.Core.Geo;
-using Zalvedor.Core.Primitives;
 using Newtonsoft.Json.Linq;
 using PortToPort.Model;
 using System;

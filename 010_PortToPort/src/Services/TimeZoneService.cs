@@ -3,7 +3,7 @@ using Zalvedor.Core.Geo;
 
 namespace PortToPort.Services
 {
-	public class TimeZoneService
+	public static class TimeZoneService
 	{
 		static TimeZoneService()
 		{
@@ -22,7 +22,7 @@ namespace PortToPort.Services
 			return TimeZoneInfo.ConvertTime(dt, sourceTz, destinationTz);
 		}
 
-		public static DateTime AdvanceToNextValidDateTime(DateTime dt, TimeZoneInfo tz)
+		public static DateTime AdvanceToNextValidDateTime(this DateTime dt, TimeZoneInfo tz)
 		{
 			DateTime returnVal = dt;
 			int offset = 0;

@@ -4,7 +4,7 @@ namespace PortToPort.Model.Rtz
     using System.Collections.Generic;
     using System.Linq;
     using Zalvedor.Core.Geo;
-    using JetBrains.Annotations;
+    using PortToPort.Annotations;
 
     /// <summary>
     /// Derived legs always number one fewer than the waypoints, and TotalDistance is kept as the

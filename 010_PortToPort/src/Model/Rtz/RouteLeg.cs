@@ -1,7 +1,7 @@
 namespace PortToPort.Model.Rtz
 {
     using Zalvedor.Core.Geo;
-    using JetBrains.Annotations;
+    using PortToPort.Annotations;
 
     /// <summary>
     /// Length and start bearing are computed once, in the constructor, and never change.

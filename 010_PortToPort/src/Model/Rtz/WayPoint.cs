@@ -1,7 +1,7 @@
 namespace PortToPort.Model.Rtz
 {
     using Zalvedor.Core.Geo;
-    using JetBrains.Annotations;
+    using PortToPort.Annotations;
 
 
     /// <summary>
