@@ -18,6 +18,11 @@ namespace PortToPort.Classes
         public List<XmlRoutingPoint> XmlDefaultRoutingPoints { get; set; } = new List<XmlRoutingPoint>();
 
         /// <summary>
+        /// The Ids of the favourite routing points, kept from one session to the next.
+        /// </summary>
+        public List<string> FavouriteRoutingPointCodes { get; set; } = new List<string>();
+
+        /// <summary>
         /// The saved routing points when there are any, otherwise the engine's defaults.
         /// </summary>
         public RoutingPoints GetNonBralalorDefaultRouteOptions()

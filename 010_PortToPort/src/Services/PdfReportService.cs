@@ -63,7 +63,7 @@ namespace PortToPort.Services
 				return;
 			}
 			// The PDF opens through whatever application the shell associates with .pdf.
-			Process.Start(fullPath);
+			Process.Start(new ProcessStartInfo(fullPath) { UseShellExecute = true });
 		}
 
 		private static void WriteSummaryPage()
@@ -192,11 +192,11 @@ namespace PortToPort.Services
 			// Waypoint Information - first line in bold
 			TableInfo tableInfo = new TableInfo {
 				Title = "Waypoint Information",
-				NumberOfColumns = 4,
-				ColumnSizes = new List<float> { 117f, 117f, 117f, 117f },
-				ColumnAlignments = new List<TextAlign> { TextAlign.Left, TextAlign.Left, TextAlign.Left, TextAlign.Left },
+				NumberOfColumns = 5,
+				ColumnSizes = new List<float> { 105f, 105f, 86f, 86f, 86f },
+				ColumnAlignments = new List<TextAlign> { TextAlign.Left, TextAlign.Left, TextAlign.Left, TextAlign.Left, TextAlign.Left },
 				Content = new List<List<string>> {
-					new List<string> { "Name", "ETA(Z)", "ECA", "Loadline" }
+					new List<string> { "Name", "ETA(Z)", "ECA", "Loadline", "Marpol" }
 				}
 			};
 			foreach (VoyageLeg vl in VoyageService.Voyage)

@@ -66,7 +66,7 @@ namespace PortToPort.Services
             private SoftwareUpdateFile(string path, bool getPartialDownloads = false)
             {
                 FileName = System.IO.Path.GetFileName(path);
-                Match match = getPartialDownloads ? Regex.Match(FileName, @"PortToPort_([0-9]{1,3})_([0-9]{1,3})_([0-9]{1,3})_([0-9]{1,3}).part.exe")
+                Match match = getPartialDownloads ? Regex.Match(FileName, @"PortToPort_([0-9]{1,3})_([0-9]{1,3})_([0-9]{1,3})_([0-9]{1,3}).exe.part")
                                                   : Regex.Match(FileName, @"PortToPort_([0-9]{1,3})_([0-9]{1,3})_([0-9]{1,3})_([0-9]{1,3}).exe");
                
                 if (match.Success)
@@ -88,7 +88,7 @@ namespace PortToPort.Services
 
 			public static IEnumerable<SoftwareUpdateFile> Files(string directory, bool getPartialDownloads = false) =>
 				!getPartialDownloads ? Directory.GetFiles(directory, @"PortToPort_*_*_*_*.exe").Select(f => new SoftwareUpdateFile(f))
-									 : Directory.GetFiles(directory, @"PortToPort_*_*_*_*.part.exe").Select(f => new SoftwareUpdateFile(f, true));
+									 : Directory.GetFiles(directory, @"PortToPort_*_*_*_*.exe.part").Select(f => new SoftwareUpdateFile(f, true));
 
 			public Version Version { get; }
 			public string FileName { get; }

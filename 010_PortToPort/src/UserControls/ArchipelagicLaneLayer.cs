@@ -1,6 +1,5 @@
 using Zalvedor.Core.Draw;
 using Zalvedor.Core.Geo;
-using PortToPort.Core.Domain;
 using PortToPort.Model;
 using PortToPort.Services;
 using SkiaSharp;

@@ -87,7 +87,7 @@ internal class MarkerLayer : LayerBase
 
     private SKPoint GetNodePointToDraw(SPoint point, IRenderContext rc)
     {
-        GeoPix.PixelPointF projectedPoint = rc.Project(ref point);
+        Zalvedor.Core.Geo.GeoPix.PixelPointF projectedPoint = rc.Project(ref point);
         return new SKPoint(projectedPoint._x, projectedPoint._y);
     }
 }

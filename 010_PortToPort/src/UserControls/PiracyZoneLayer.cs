@@ -25,7 +25,7 @@ internal class PiracyZoneLayer : LayerBase
         _currentPiracyZonePolygons = PreparePiracyZonePolygons().ToList();
 
         foreach (var poly in _currentPiracyZonePolygons)
-            _ = HitTestService.AddZoneToNavvieShapes(poly.Item2);
+            HitTestService.AddZoneToNavvieShapes(poly.Item2);
     }
 
     public override Task RenderInContextAsync(IRenderContext rc)

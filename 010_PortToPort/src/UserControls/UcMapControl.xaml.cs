@@ -16,6 +16,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
+using Port = PortToPort.Model.Port;
+using RoutingPoint = PortToPort.Model.RoutingPoint;
+using Waypoint = PortToPort.Model.Waypoint;
 
 
 namespace PortToPort.UserControls

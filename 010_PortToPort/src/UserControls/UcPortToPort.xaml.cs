@@ -15,7 +15,6 @@ using System.Windows.Media.Imaging;
 using PortToPort.Services;
 using PortToPort.Forms;
 using PortToPort.Model;
-using Zalvedor.Library.TimeZones;
 
 namespace PortToPort.UserControls
 {
@@ -481,7 +480,7 @@ namespace PortToPort.UserControls
             set
             {
                 ucMapControl.ShowTSS = value;
-                NotifyPropertyChanged("ShowTSS");
+                NotifyPropertyChanged("ShowTss");
             }
         }
         #endregion

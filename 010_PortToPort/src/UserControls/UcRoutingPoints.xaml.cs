@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using PortToPort.Classes;
-using PortToPort.Messages;
 using PortToPort.Model;
 using PortToPort.Services;
 using Telerik.Windows;

@@ -16,6 +16,7 @@ using PortToPort.Model;
 using PortToPort.Services;
 using Telerik.Windows.Controls;
 using Clipboard = System.Windows.Clipboard;
+using Port = PortToPort.Model.Port;
 
 namespace PortToPort.UserControls
 {

@@ -6,7 +6,6 @@ using PortToPort.Services;
 using System.ComponentModel;
 using System.Globalization;
 using PortToPort.Classes;
-using PortToPort.BralaLor.Elements;
 using Telerik.Windows.Controls;
 
 namespace PortToPort.UserControls

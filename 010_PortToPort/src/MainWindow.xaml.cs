@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using PortToPort.Classes;
+using PortToPort.Forms;
+using PortToPort.Model;
+using PortToPort.Services;
+
+namespace PortToPort
+{
+    /// <summary>
+    /// The program's window: a menu over UcPortToPort. It starts the program (settings, licence,
+    /// ports, last layout, favourites, update check) and saves the settings and layout on close.
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        private static readonly string SettingsFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CalmeNix Plc", "PortToPort");
+        private static readonly string LayoutFolder = Path.Combine(SettingsFolder, "Layouts");
+        private static readonly string LastLayoutFile = Path.Combine(SettingsFolder, "LastLayout.xml");
+        private static readonly string UpdateFolder = Path.Combine(SettingsFolder, "Updates");
+
+        /// <summary>
+        /// False until the start-up has run through, so a refused licence saves nothing on close.
+        /// </summary>
+        private bool _started;
+
+        public MainWindow()
+        {
+            AppDefaultsService.LoadApplicationDefaultsFromFile();
+            InitializeComponent();
+            DataContext = ucPortToPort;
+
+            // On false the application is already shutting down.
+            if (!LicensingService.CheckLicensing("PortToPort"))
+            {
+                return;
+            }
+            LicensingService.ExpiryWarning();
+
+            ucPortToPort.EngineOpen();
+            if (File.Exists(LastLayoutFile))
+            {
+                LoadLayout(LastLayoutFile);
+            }
+            ucPortToPort.RoutingPoints.FavouriteRoutingPointCodes = AppDefaultsService.AppDefaults.RoutingPointDefaults.FavouriteRoutingPointCodes;
+            ucPortToPort.RoutingPoints.SetInitialRoutingOptionsToDefault();
+            _started = true;
+
+            if (UpdateService.ShouldCheckForUpdates())
+            {
+                CheckForUpdates();
+            }
+            Splash.EndDisplay();
+        }
+
+        /// <summary>
+        /// Called by the ports grid's "Add nearest port to voyage".
+        /// </summary>
+        public void AddPortToVoyageBuilder(Port port)
+        {
+            ucPortToPort.VoyageBuilder.AddPortToVoyage(port);
+        }
+
+        private async void CheckForUpdates()
+        {
+            Directory.CreateDirectory(UpdateFolder);
+            if (await UpdateService.CheckForUpdateAvailableAsync(UpdateFolder) != UpdateService.UpdateState.Available)
+            {
+                return;
+            }
+
+            ucPortToPort.UpdateMessage = "Downloading an update...";
+            try
+            {
+                UpdateService.UpdateInfo update = await UpdateService.DownloadUpdate(UpdateFolder, null, CancellationToken.None);
+                ucPortToPort.UpdateMessage = $"Update {update.LatestVersion} downloaded";
+                ucPortToPort.UpdateMessageTooltip = update.Type == UpdateService.UpdateType.Data
+                    ? "The new distance tables are used from the next start."
+                    : "The new version installs when PortToPort closes.";
+            }
+            catch (Exception e)
+            {
+                ucPortToPort.UpdateMessage = "Update download failed";
+                ucPortToPort.UpdateMessageTooltip = e.Message;
+            }
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            if (!_started)
+            {
+                return;
+            }
+            AppDefaultsService.AppDefaults.RoutingPointDefaults.FavouriteRoutingPointCodes = ucPortToPort.RoutingPoints.FavouriteRoutingPointCodes;
+            AppDefaultsService.SaveApplicationDefaultsToFile();
+            File.WriteAllText(LastLayoutFile, ucPortToPort.SaveLayoutToXml());
+
+            if (Directory.Exists(UpdateFolder) && UpdateService.UpdateReadyToInstall(UpdateFolder))
+            {
+                UpdateService.InstallUpdate(UpdateFolder);
+            }
+        }
+
+        private void Exit_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        #region Layouts
+        private static string LayoutFile(string name)
+        {
+            return Path.Combine(LayoutFolder, name + ".xml");
+        }
+
+        private static List<string> LayoutNames()
+        {
+            if (!Directory.Exists(LayoutFolder))
+            {
+                return new List<string>();
+            }
+            return Directory.GetFiles(LayoutFolder, "*.xml").Select(Path.GetFileNameWithoutExtension).OrderBy(n => n).ToList();
+        }
+
+        private void LoadLayout(string file)
+        {
+            using (FileStream stream = File.OpenRead(file))
+            {
+                ucPortToPort.LoadLayout(stream);
+            }
+            ucPortToPort.UpdateRibbonDockablePanelsCheckBoxState();
+        }
+
+        /// <summary>
+        /// Lists the saved layouts under "Load Layout" each time the Layouts menu opens.
+        /// </summary>
+        private void Layouts_SubmenuOpened(object sender, RoutedEventArgs e)
+        {
+            if (e.OriginalSource != miLayouts)
+            {
+                return;
+            }
+            miLoadLayout.Items.Clear();
+            foreach (string name in LayoutNames())
+            {
+                var item = new MenuItem { Header = name };
+                item.Click += (s, a) => LoadLayout(LayoutFile(name));
+                miLoadLayout.Items.Add(item);
+            }
+            miLoadLayout.IsEnabled = miLoadLayout.HasItems;
+        }
+
+        private void SaveLayout_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new GetLayoutName { Owner = this, Icon = Icon };
+            // GetLayoutName compares the typed name in lower case.
+            dialog.CurrentLayoutNames.AddRange(LayoutNames().Select(n => n.ToLower()));
+            if (dialog.ShowDialog() != true)
+            {
+                return;
+            }
+            Directory.CreateDirectory(LayoutFolder);
+            File.WriteAllText(LayoutFile(dialog.LayoutName), ucPortToPort.SaveLayoutToXml());
+        }
+
+        private void MaintainLayouts_Click(object sender, RoutedEventArgs e)
+        {
+            new MaintainLayouts { Owner = this, Icon = Icon, LayoutFolder = LayoutFolder }.ShowDialog();
+        }
+        #endregion
+    }
+}
