@@ -4,39 +4,16 @@ using System.Collections.Generic;
 
 namespace DALRIVIO.Navvie;
 
-public class NonDistanceTablePort
+/// <summary>
+/// A port without distance tables, reached through its nearest port that has them.
+/// </summary>
+public class NonDistanceTablePort : Port
 {
     internal NonDistanceTablePort(int id, string name, string code, string country, string countryCode, TimeZoneInfo timeZone, double latGeodetic, double lon, IReadOnlyList<PortAlias> aliases, Port nearestPort)
+        : base(id, name, code, country, countryCode, timeZone, latGeodetic, lon, aliases)
     {
-        Id = id;
-        Name = name;
-        Code = code;
-        Country = country;
-        CountryCode = countryCode;
-        TimeZone = timeZone;
-        LatGeodetic = latGeodetic;
-        Lon = lon;
-        Aliases = aliases;
         NearestPort = nearestPort;
     }
-
-    public int Id { get; }
-
-    public string Name { get; }
-
-    public string Code { get; }
-
-    public string Country { get; }
-
-    public string CountryCode { get; }
-
-    public TimeZoneInfo TimeZone { get; }
-
-    public double LatGeodetic { get; }
-
-    public double Lon { get; }
-
-    public IEnumerable<PortAlias> Aliases { get; }
 
     public Port NearestPort { get; }
 }
