@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using PortToPort.Classes;
 using PortToPort.Forms;
 using PortToPort.Model;
@@ -111,6 +112,18 @@ namespace PortToPort
             Close();
         }
 
+        /// <summary>
+        /// Reads the pane flags afresh: a pane closed by its own button is not always announced
+        /// (the Voyage Builder pane never is).
+        /// </summary>
+        private void Panes_SubmenuOpened(object sender, RoutedEventArgs e)
+        {
+            foreach (MenuItem item in miPanes.Items)
+            {
+                BindingOperations.GetBindingExpression(item, MenuItem.IsCheckedProperty).UpdateTarget();
+            }
+        }
+
         #region Layouts
         private static string LayoutFile(string name)
         {
@@ -161,6 +174,13 @@ namespace PortToPort
             dialog.CurrentLayoutNames.AddRange(LayoutNames().Select(n => n.ToLower()));
             if (dialog.ShowDialog() != true)
             {
+                return;
+            }
+            // The name becomes a file name.
+            if (dialog.LayoutName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+            {
+                MessageBox.Show("A layout name cannot contain any of these characters: \\ / : * ? \" < > |", "Save Layout",
+                    MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
             Directory.CreateDirectory(LayoutFolder);

@@ -15,8 +15,8 @@ using Telerik.Windows.Controls.Docking;
 namespace Telerik.Windows.Controls
 {
     /// <summary>
-    /// Lays the split containers, in the order given, along the edges named by their InitialPosition
-    /// (as a DockPanel does), each with a splitter, and the document host in the middle. A container
+    /// Lays the split containers, in the order given, along the left or bottom edge named by their
+    /// InitialPosition (as a DockPanel does), each with a splitter, and the document host in the rest. A container
     /// whose panes are all hidden gives its room back. The layout saved and loaded is which named
     /// panes are hidden.
     /// </summary>
@@ -113,8 +113,8 @@ namespace Telerik.Windows.Controls
             if (index == Items.Count)
                 return new ContentControl { Content = DocumentHost, Focusable = false };
             RadSplitContainer container = Items[index];
-            bool vertical = container.InitialPosition == DockState.DockedLeft || container.InitialPosition == DockState.DockedRight;
-            bool first = container.InitialPosition == DockState.DockedLeft || container.InitialPosition == DockState.DockedTop;
+            // A left container stacks its groups and comes before the rest; a bottom one after it.
+            bool vertical = container.InitialPosition == DockState.DockedLeft;
             container.Columns = vertical ? 1 : 0;
             container.Rows = vertical ? 0 : 1;
             var splitter = new GridSplitter
@@ -125,7 +125,7 @@ namespace Telerik.Windows.Controls
                 ResizeBehavior = GridResizeBehavior.PreviousAndNext
             };
             UIElement rest = Build(index + 1);
-            UIElement[] parts = first ? new[] { container, splitter, rest } : new[] { rest, splitter, container };
+            UIElement[] parts = vertical ? new[] { container, splitter, rest } : new[] { rest, splitter, container };
             var grid = new Grid();
             var slot = new DockSlot { Container = container, Splitter = splitter };
             for (int i = 0; i < parts.Length; i++)
@@ -174,8 +174,7 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>
-    /// Holds pane groups along one edge: stacked for the left and right edges, side by side for the
-    /// top and bottom.
+    /// Holds pane groups along one edge: stacked for the left edge, side by side for the bottom.
     /// </summary>
     public class RadSplitContainer : UniformGrid
     {
@@ -273,8 +272,6 @@ namespace Telerik.Windows.Controls.Docking
     public enum DockState
     {
         DockedLeft,
-        DockedRight,
-        DockedTop,
         DockedBottom
     }
 

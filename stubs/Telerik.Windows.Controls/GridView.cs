@@ -93,7 +93,6 @@ namespace Telerik.Windows.Controls
 
         public GridViewCellInfo CurrentCellInfo
         {
-            get { return new GridViewCellInfo(_grid.CurrentCell.Item, _grid.CurrentCell.Column as GridViewColumn); }
             set { _grid.CurrentCell = new DataGridCellInfo(value.Item, value.Column); }
         }
 

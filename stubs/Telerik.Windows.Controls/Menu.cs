@@ -64,11 +64,6 @@ namespace Telerik.Windows.Controls
             }
         }
 
-        public static RadContextMenu GetContextMenu(DependencyObject element)
-        {
-            return (RadContextMenu)element.GetValue(ContextMenuProperty);
-        }
-
         public static void SetContextMenu(DependencyObject element, RadContextMenu value)
         {
             element.SetValue(ContextMenuProperty, value);

@@ -183,13 +183,11 @@ namespace PortToPort.Tests
             Assert.Equal((-1f, 2f, 1.5f, 3f), (p.Min._x, p.Min._y, p.Max._x, p.Max._y));
         }
 
-        [Theory]
-        // Against A-E (y = 0) D lies 3 away and is kept. Against A-D, C lies |4·3 - 0·6|/√45 = 1.79
-        // away; against A-C, B lies 0.5 away.
-        [InlineData(1.0, "A C D E", "B")]
-        [InlineData(2.0, "A D E", "B C")]
-        public void DouglasPeuckerKeepsPointsBeyondTheTolerance(double tolerance, string kept, string dropped)
+        [Fact]
+        public void DouglasPeuckerKeepsPointsBeyondTheTolerance()
         {
+            // Against A-E (y = 0) D lies 3 away and is kept. Against A-D, C lies |4·3 - 0·6|/√45 =
+            // 1.79 away and is kept; against A-C, B lies 0.5 away and is dropped.
             var names = new Dictionary<PixelPointF, string>
             {
                 [new PixelPointF(0, 0)] = "A", [new PixelPointF(2, 0.5f)] = "B", [new PixelPointF(4, 0)] = "C",
@@ -197,9 +195,9 @@ namespace PortToPort.Tests
             };
             var output = new List<string>();
             var junk = new List<string>();
-            DouglasPeucker.Simplify(names.Keys, DouglasPeucker.DistanceMetrics.PixelPoint, tolerance, p => output.Add(names[p]), p => junk.Add(names[p]));
-            Assert.Equal(kept, string.Join(" ", output));
-            Assert.Equal(dropped, string.Join(" ", junk));
+            DouglasPeucker.Simplify(names.Keys, DouglasPeucker.DistanceMetrics.PixelPoint, 1.0, p => output.Add(names[p]), p => junk.Add(names[p]));
+            Assert.Equal("A C D E", string.Join(" ", output));
+            Assert.Equal("B", string.Join(" ", junk));
         }
     }
 

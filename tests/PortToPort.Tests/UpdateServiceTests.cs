@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using PortToPort.Services;
@@ -78,11 +79,13 @@ namespace PortToPort.Tests
         {
             var served = ServeNewerDataFile();
             var half = served.Length / 2;
-            File.WriteAllBytes(Path.Combine(_downloads, "primer_4_6_5.bin.part"), served[..half]);
+            // The part held differs from the start of the served file, so a fresh download would show.
+            var held = Enumerable.Repeat((byte)'#', half).ToArray();
+            File.WriteAllBytes(Path.Combine(_downloads, "primer_4_6_5.bin.part"), held);
 
             await UpdateService.DownloadUpdate(_downloads, null, CancellationToken.None);
 
-            Assert.Equal(served, File.ReadAllBytes(Path.Combine(_downloads, "primer_4_6_5.bin")));
+            Assert.Equal(held.Concat(served[half..]).ToArray(), File.ReadAllBytes(Path.Combine(_downloads, "primer_4_6_5.bin")));
             Assert.False(File.Exists(Path.Combine(_downloads, "primer_4_6_5.bin.part")));
         }
     }

@@ -14,11 +14,9 @@ namespace PortToPort.Tests
             => new GeoArea_Rhumb(new[] { P(south, west), P(north, west), P(north, east), P(south, east) });
 
         [Fact]
-        public void RhumbLineGivesItsEndsAndBoundingBoxAlsoAcrossTheAntimeridian()
+        public void RhumbLineBoundingBoxTakesTheShortWayAlsoAcrossTheAntimeridian()
         {
             var line = new GeoLine_Rhumb(P(10, 20), P(-5, 30));
-            Assert.Equal(P(10, 20), line.Start);
-            Assert.Equal(P(-5, 30), line.End);
             Assert.Equal((10.0, -5.0, 20.0, 30.0), (line.BoundingBox.NorthGeodeticDegrees, line.BoundingBox.SouthGeodeticDegrees, line.BoundingBox.WestDegrees, line.BoundingBox.EastDegrees));
 
             var box = new GeoLine_Rhumb(P(10, 170), P(20, -170)).BoundingBox;
@@ -41,9 +39,6 @@ namespace PortToPort.Tests
             Assert.True(area.Intersects(P(5, 5)));
             Assert.False(area.Intersects(P(5, 15)));
             Assert.False(area.Intersects(P(-5, 5)));
-
-            var fromSPoints = new GeoArea_Rhumb(new[] { new SPoint(0d, 0d), new SPoint(10d, 0d), new SPoint(10d, 10d), new SPoint(0d, 10d) });
-            Assert.True(fromSPoints.Intersects(P(1, 9)));
         }
 
         [Fact]

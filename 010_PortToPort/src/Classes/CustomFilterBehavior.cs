@@ -18,11 +18,6 @@ namespace PortToPort.Classes
         private static readonly List<RadGridView> _grids = new List<RadGridView>();
         private static bool _useContains = true;
 
-        public static TextBox GetTextBox(DependencyObject element)
-        {
-            return (TextBox)element.GetValue(TextBoxProperty);
-        }
-
         public static void SetTextBox(DependencyObject element, TextBox value)
         {
             element.SetValue(TextBoxProperty, value);

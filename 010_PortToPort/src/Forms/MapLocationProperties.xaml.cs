@@ -20,7 +20,6 @@ namespace PortToPort.Forms
         private readonly ObservableCollection<MapObject> _items = new ObservableCollection<MapObject>();
         // Image index 0 marks a load-line zone; only those items offer the load-line details.
         private readonly List<MapObject> _loadlineItems = new List<MapObject>();
-        private GeoPoint _selectedLocation;
 
         public MapLocationProperties()
         {
@@ -30,10 +29,8 @@ namespace PortToPort.Forms
 
         public GeoPoint SelectedLocation
         {
-            get { return _selectedLocation; }
             set
             {
-                _selectedLocation = value;
                 tbLocation.Text = "Position: " + AsciiPositionService.GetLatAndLonAsciiText(value.LatGeodetic.Degrees, value.Lon.Degrees);
             }
         }

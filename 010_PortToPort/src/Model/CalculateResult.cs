@@ -6,7 +6,7 @@ using DALRIVIO.Navvie;
 namespace PortToPort.Model;
 
 /// <summary>
-/// The distances (nautical miles) and waypoints of one calculated leg.
+/// The distances (nautical miles) of one calculated leg, counted from its waypoints.
 /// </summary>
 public class CalculateResult
 {
@@ -14,7 +14,6 @@ public class CalculateResult
     {
         Distance = distance;
         EcaZoneDistances = ecaZoneDistances;
-        Waypoints = waypoints;
 
         // Each canal-transit waypoint is one transit, and each transit takes its canal's length off
         // the distance.
@@ -29,6 +28,4 @@ public class CalculateResult
     public double DistanceExcludingCanals { get; }
 
     public IEnumerable<EcaZoneDistance> EcaZoneDistances { get; }
-
-    public IReadOnlyList<DALRIVIO.Navvie.Waypoint> Waypoints { get; }
 }

@@ -32,7 +32,7 @@ namespace PortToPort.Services
                                     
                     System.Configuration.Configuration provisioningConfig = 
                                     ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap
-                                                        { ExeConfigFilename = "AppSystemConfig.xml" }, 
+                                                        { ExeConfigFilename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppSystemConfig.xml") }, 
                                                           ConfigurationUserLevel.None);
                     settingElement = provisioningConfig.AppSettings.Settings["CheckForUpdatesAtStartup"];
                 }

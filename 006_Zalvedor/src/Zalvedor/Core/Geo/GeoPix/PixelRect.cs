@@ -40,15 +40,24 @@ namespace Zalvedor.Core.Geo.GeoPix
         }
 
         /// <summary>
-        /// The closed outline: top left, top right, bottom right, bottom left and top left again.
+        /// The closed outline clockwise from the top left, each side in three steps: PolyAreaF
+        /// keeps only rings of 10 points or more, so the four corners alone would be dropped.
         /// </summary>
-        public List<PixelPoint> Corners => new List<PixelPoint>
+        public List<PixelPoint> Corners
         {
-            new PixelPoint(_left, _top),
-            new PixelPoint(_right, _top),
-            new PixelPoint(_right, _bottom),
-            new PixelPoint(_left, _bottom),
-            new PixelPoint(_left, _top)
-        };
+            get
+            {
+                var corners = new[] { new PixelPoint(_left, _top), new PixelPoint(_right, _top), new PixelPoint(_right, _bottom), new PixelPoint(_left, _bottom) };
+                var ring = new List<PixelPoint>();
+                for (var i = 0; i < 4; i++)
+                {
+                    PixelPoint a = corners[i], b = corners[(i + 1) % 4];
+                    for (var step = 0; step < 3; step++)
+                        ring.Add(new PixelPoint(a._x + (b._x - a._x) * step / 3, a._y + (b._y - a._y) * step / 3));
+                }
+                ring.Add(corners[0]);
+                return ring;
+            }
+        }
     }
 }

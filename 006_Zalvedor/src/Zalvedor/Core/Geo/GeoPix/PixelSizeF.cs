@@ -1,13 +1,13 @@
 namespace Zalvedor.Core.Geo.GeoPix
 {
+    /// <summary>
+    /// A float pixel size. Its only reader, AreaBuilder, does not need the values, so none are
+    /// kept.
+    /// </summary>
     public struct PixelSizeF
     {
-        public float _width, _height;
-
         public PixelSizeF(float width, float height)
         {
-            _width = width;
-            _height = height;
         }
     }
 }
