@@ -146,6 +146,29 @@ namespace PortToPort.Tests
         }
 
         [Fact]
+        public void AntipiracyRoutingKeepsTheVoyageOffTheTaggedLanes()
+        {
+            var ports = PortsService.GetPortsForVoyageBuilder();
+            var voyage = VoyageService.Voyage;
+            voyage.ClearVoyage();
+            voyage.AddPort(ports.GetPortByName("Durban"));
+            voyage.AddPort(ports.GetPortByName("Ras Laffan"));
+            voyage.Calculate();
+            var avoiding = voyage.Distance;
+
+            voyage.UseAntipiracyRouting = false;
+            try
+            {
+                voyage.Calculate();
+            }
+            finally
+            {
+                voyage.UseAntipiracyRouting = true;
+            }
+            Assert.True(voyage.Distance < avoiding);
+        }
+
+        [Fact]
         public void InvalidateMarksOnlyACalculatedVoyageAndPortEditsRebuildTheLegs()
         {
             var voyage = NewVoyage();
