@@ -35,7 +35,7 @@ namespace Zalvedor.Core.Geo
         {
             switch (u)
             {
-                case AngleUnits.Rads: return v * 180.0 / Math.PI;
+                case AngleUnits.Rads: return MathX.Deg(v);
                 case AngleUnits.Mins: return v / 60.0;
                 case AngleUnits.Secs: return v / 3600.0;
                 default: return v;
@@ -46,7 +46,7 @@ namespace Zalvedor.Core.Geo
         {
             switch (u)
             {
-                case AngleUnits.Rads: return degs * Math.PI / 180.0;
+                case AngleUnits.Rads: return MathX.Rad(degs);
                 case AngleUnits.Mins: return degs * 60.0;
                 case AngleUnits.Secs: return degs * 3600.0;
                 default: return degs;

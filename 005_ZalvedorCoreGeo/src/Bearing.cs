@@ -17,11 +17,7 @@ namespace Zalvedor.Core.Geo
 
         public Bearing(double value, AngleUnits units)
         {
-            var d = Angle.ConvertAngleToDegsFromUnit(units, value) % 360.0;
-            if (d < 0)
-                d += 360.0;
-            // A tiny negative remainder rounds up to exactly 360 when shifted.
-            degrees = d >= 360.0 ? 0.0 : d;
+            degrees = MathX.NormaliseZeroTo360(Angle.ConvertAngleToDegsFromUnit(units, value));
         }
 
         public static Bearing Zero => default;

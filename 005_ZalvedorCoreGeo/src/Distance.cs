@@ -6,7 +6,7 @@ namespace Zalvedor.Core.Geo
     /// A length held in metres. Invalid is NaN; unlike a plain NaN comparison, Invalid equals
     /// Invalid.
     /// </summary>
-    public readonly struct Distance
+    public readonly struct Distance : IComparable<Distance>
     {
         /// <summary>
         /// Spellings of one unit are aliases with the same value. Miles is the sea mile, the same
@@ -77,6 +77,8 @@ namespace Zalvedor.Core.Geo
         public Distance Abs() => FromMetres(Math.Abs(metres));
 
         public bool Identical(Distance o) => this == o;
+
+        public int CompareTo(Distance other) => metres.CompareTo(other.metres);
 
         public static Distance operator +(Distance a, Distance b) => FromMetres(a.metres + b.metres);
 

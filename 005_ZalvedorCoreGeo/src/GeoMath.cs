@@ -9,27 +9,25 @@ namespace Zalvedor.Core.Geo
     /// </summary>
     public static class GeoMath
     {
-        private const double Rad = Math.PI / 180.0;
-
         private static double E2 => GeoPoint.EllipsoidFirstEccentricitySquaredWGS84;
 
         public static double LatitudeGeocentricDegFromLatitudeGeodeticDeg(double lat)
-            => Math.Atan((1.0 - E2) * Math.Tan(lat * Rad)) / Rad;
+            => MathX.Deg(Math.Atan((1.0 - E2) * Math.Tan(MathX.Rad(lat))));
 
         public static double LatitudeGeodeticDegFromLatitudeGeocentricDeg(double lat)
-            => Math.Atan(Math.Tan(lat * Rad) / (1.0 - E2)) / Rad;
+            => MathX.Deg(Math.Atan(Math.Tan(MathX.Rad(lat)) / (1.0 - E2)));
 
         public static double LatitudeParametricDegFromLatitudeGeodeticDeg(double lat)
-            => Math.Atan(GeoPoint.EllipsoidOblatenessWGS84 * Math.Tan(lat * Rad)) / Rad;
+            => MathX.Deg(Math.Atan(GeoPoint.EllipsoidOblatenessWGS84 * Math.Tan(MathX.Rad(lat))));
 
         public static double LatitudeGeodeticDegFromLatitudeParametricDeg(double lat)
-            => Math.Atan(Math.Tan(lat * Rad) / GeoPoint.EllipsoidOblatenessWGS84) / Rad;
+            => MathX.Deg(Math.Atan(Math.Tan(MathX.Rad(lat)) / GeoPoint.EllipsoidOblatenessWGS84));
 
         public static double LatitudeMeridionalDegFromLatitudeGeodeticDeg(double lat)
         {
             double e = Math.Sqrt(E2);
-            double phi = lat * Rad;
-            return (Math.Asinh(Math.Tan(phi)) - e * Math.Atanh(e * Math.Sin(phi))) / Rad;
+            double phi = MathX.Rad(lat);
+            return MathX.Deg(Math.Asinh(Math.Tan(phi)) - e * Math.Atanh(e * Math.Sin(phi)));
         }
 
         /// <summary>
@@ -39,7 +37,7 @@ namespace Zalvedor.Core.Geo
         public static double LatitudeGeodeticDegFromLatitudeMeridionalDeg(double lat)
         {
             double e = Math.Sqrt(E2);
-            double psi = lat * Rad;
+            double psi = MathX.Rad(lat);
             double phi = Math.Atan(Math.Sinh(psi));
             for (int i = 0; i < 20; i++)
             {
@@ -48,7 +46,7 @@ namespace Zalvedor.Core.Geo
                     break;
                 phi = next;
             }
-            return phi / Rad;
+            return MathX.Deg(phi);
         }
     }
 }

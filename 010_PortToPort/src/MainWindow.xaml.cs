@@ -65,6 +65,7 @@ namespace PortToPort
         public void AddPortToVoyageBuilder(Port port)
         {
             ucPortToPort.VoyageBuilder.AddPortToVoyage(port);
+            VoyageService.RaiseVoyageHasChanged(new VoyageChangeArgs(VoyageChangeReason.PortsChanged));
         }
 
         private async void CheckForUpdates()

@@ -36,4 +36,12 @@ namespace PortToPort.Annotations
     public sealed class NotNullAttribute : Attribute
     {
     }
+
+    /// <summary>
+    /// Indicates that the marked method raises PropertyChanged for the property whose name it is given
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+    }
 }

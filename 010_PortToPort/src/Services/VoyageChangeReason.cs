@@ -9,7 +9,7 @@ namespace PortToPort.Services
         PortsChanged,
         RoutingPointsChanged,
         Calculated,
-        VoyageContentChanged,
+        VoyageContentChanged = Calculated,
         WeatherChanged
     }
 }

@@ -8,8 +8,8 @@ using System.Windows.Controls;
 namespace PortToPort.UserControls
 {
     /// <summary>
-    /// Lists the saved layouts, one file "&lt;name&gt;.xml" each in LayoutFolder, and renames or
-    /// deletes them. The host hooks CloseButton.
+    /// Lists the saved layouts, one file "&lt;name&gt;.xml" each in LayoutFolder, and deletes
+    /// them. The host hooks CloseButton.
     /// </summary>
     public partial class UcMaintainLayouts : UserControl
     {
@@ -50,47 +50,6 @@ namespace PortToPort.UserControls
         private void LbLayoutsSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             btnDelete.IsEnabled = lbLayouts.SelectedItem != null;
-            if (lbLayouts.SelectedItem != null)
-                tbNewName.Text = (string)lbLayouts.SelectedItem;
-            UpdateRenameButton();
-        }
-
-        private void TbNewNameTextChanged(object sender, TextChangedEventArgs e)
-        {
-            UpdateRenameButton();
-        }
-
-        private void UpdateRenameButton()
-        {
-            btnRename.IsEnabled = lbLayouts.SelectedItem != null && tbNewName.Text.Trim().Length > 0 &&
-                                  tbNewName.Text.Trim() != (string)lbLayouts.SelectedItem;
-        }
-
-        private void BtnRenameClick(object sender, RoutedEventArgs e)
-        {
-            var oldName = (string)lbLayouts.SelectedItem;
-            var newName = tbNewName.Text.Trim();
-
-            if (newName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
-            {
-                MessageBox.Show("A layout name cannot contain any of these characters: \\ / : * ? \" < > |", "Maintain Layouts",
-                    MessageBoxButton.OK, MessageBoxImage.Warning);
-                return;
-            }
-
-            // Names differing only in case would be the same file on Windows, so they count as taken
-            // unless it is the layout being renamed.
-            if (LayoutNames.Any(n => n != oldName && string.Equals(n, newName, StringComparison.CurrentCultureIgnoreCase)))
-            {
-                MessageBox.Show("A layout with this name already exists.", "Maintain Layouts",
-                    MessageBoxButton.OK, MessageBoxImage.Warning);
-                return;
-            }
-
-            File.Move(LayoutFile(oldName), LayoutFile(newName));
-            LayoutsChanged = true;
-            DisplayLayouts();
-            lbLayouts.SelectedItem = newName;
         }
 
         private void BtnDeleteClick(object sender, RoutedEventArgs e)
