@@ -62,7 +62,7 @@ namespace Zalvedor.Core.Geo
             double n = centre.GeodeticLatDegs + dLat;
             double s = centre.GeodeticLatDegs - dLat;
             double dLon = n >= 90.0 || s <= -90.0 ? 180.0
-                : Math.Min(180.0, dLat / Math.Cos(Math.Max(Math.Abs(n), Math.Abs(s)) * Math.PI / 180.0));
+                : Math.Min(180.0, dLat / Math.Cos(MathX.Rad(Math.Max(Math.Abs(n), Math.Abs(s)))));
             this = FromStartAndSpan(ToICU(Math.Min(n, 90.0)), ToICU(Math.Max(s, -90.0)),
                 ToICU(centre.LonDegs - dLon), (long)ToICU(2 * dLon));
         }

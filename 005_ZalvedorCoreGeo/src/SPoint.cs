@@ -10,9 +10,9 @@ namespace Zalvedor.Core.Geo
     public readonly struct SPoint
     {
         /// <summary>
-        /// ICU per degree. COMF.Value in the Zalvedor assembly must hold the same number.
+        /// ICU per degree.
         /// </summary>
-        internal const int ICUPerDegree = 1_000_000;
+        public const int ICUPerDegree = 1_000_000;
 
         private readonly int latICU;
         private readonly int lonICU;

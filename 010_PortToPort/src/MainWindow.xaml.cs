@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -11,6 +10,7 @@ using PortToPort.Classes;
 using PortToPort.Forms;
 using PortToPort.Model;
 using PortToPort.Services;
+using PortToPort.UserControls;
 
 namespace PortToPort
 {
@@ -126,20 +126,6 @@ namespace PortToPort
         }
 
         #region Layouts
-        private static string LayoutFile(string name)
-        {
-            return Path.Combine(LayoutFolder, name + ".xml");
-        }
-
-        private static List<string> LayoutNames()
-        {
-            if (!Directory.Exists(LayoutFolder))
-            {
-                return new List<string>();
-            }
-            return Directory.GetFiles(LayoutFolder, "*.xml").Select(Path.GetFileNameWithoutExtension).OrderBy(n => n).ToList();
-        }
-
         private void LoadLayout(string file)
         {
             using (FileStream stream = File.OpenRead(file))
@@ -159,10 +145,10 @@ namespace PortToPort
                 return;
             }
             miLoadLayout.Items.Clear();
-            foreach (string name in LayoutNames())
+            foreach (string name in UcMaintainLayouts.LayoutNamesIn(LayoutFolder))
             {
                 var item = new MenuItem { Header = name };
-                item.Click += (s, a) => LoadLayout(LayoutFile(name));
+                item.Click += (s, a) => LoadLayout(UcMaintainLayouts.LayoutFile(LayoutFolder, name));
                 miLoadLayout.Items.Add(item);
             }
             miLoadLayout.IsEnabled = miLoadLayout.HasItems;
@@ -172,7 +158,7 @@ namespace PortToPort
         {
             var dialog = new GetLayoutName { Owner = this, Icon = Icon };
             // GetLayoutName compares the typed name in lower case.
-            dialog.CurrentLayoutNames.AddRange(LayoutNames().Select(n => n.ToLower()));
+            dialog.CurrentLayoutNames.AddRange(UcMaintainLayouts.LayoutNamesIn(LayoutFolder).Select(n => n.ToLower()));
             if (dialog.ShowDialog() != true)
             {
                 return;
@@ -185,7 +171,7 @@ namespace PortToPort
                 return;
             }
             Directory.CreateDirectory(LayoutFolder);
-            File.WriteAllText(LayoutFile(dialog.LayoutName), ucPortToPort.SaveLayoutToXml());
+            File.WriteAllText(UcMaintainLayouts.LayoutFile(LayoutFolder, dialog.LayoutName), ucPortToPort.SaveLayoutToXml());
         }
 
         private void MaintainLayouts_Click(object sender, RoutedEventArgs e)

@@ -1,6 +1,7 @@
 // Stand-in for DALRIVIO.Navvie (routing engine): the engine and its world data are not in the source and no package does sea routing.
 using System.Collections.Generic;
 using System.Linq;
+using Zalvedor.Core.Geo;
 
 namespace DALRIVIO.Navvie;
 
@@ -20,7 +21,11 @@ public static class VoyageSimplifier
             keep[i] = i == 0 || i == points.Count - 1 || points[i].Keep || !points[i].Zones.SequenceEqual(points[i + 1].Zones);
         var fixedPoints = Enumerable.Range(0, points.Count).Where(i => keep[i]).ToList();
         for (var i = 1; i < fixedPoints.Count; i++)
-            Reduce(points, fixedPoints[i - 1], fixedPoints[i], tolerance, keep);
+        {
+            int first = fixedPoints[i - 1], last = fixedPoints[i];
+            DouglasPeucker.Simplify(Enumerable.Range(first, last - first + 1),
+                (q, p0, p1) => SeaMath.OffTrackMetres(points[p0], points[p1], points[q]), tolerance, k => keep[k] = true);
+        }
 
         var result = new List<Waypoint>();
         double miles = 0;
@@ -35,25 +40,5 @@ public static class VoyageSimplifier
             miles = 0;
         }
         return result;
-    }
-
-    private static void Reduce(List<Waypoint> points, int first, int last, double tolerance, bool[] keep)
-    {
-        var farthest = -1;
-        var farthestMetres = tolerance;
-        for (var i = first + 1; i < last; i++)
-        {
-            var metres = SeaMath.OffTrackMetres(points[first], points[last], points[i]);
-            if (metres > farthestMetres)
-            {
-                farthest = i;
-                farthestMetres = metres;
-            }
-        }
-        if (farthest < 0)
-            return;
-        keep[farthest] = true;
-        Reduce(points, first, farthest, tolerance, keep);
-        Reduce(points, farthest, last, tolerance, keep);
     }
 }

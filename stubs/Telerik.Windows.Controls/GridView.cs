@@ -137,15 +137,19 @@ namespace Telerik.Windows.Controls
 
         private void ApplyDescriptors()
         {
-            _grid.Items.GroupDescriptions.Clear();
-            _grid.Items.SortDescriptions.Clear();
-            foreach (GroupDescriptor group in GroupDescriptors)
+            // One refresh for the whole change instead of one per description.
+            using (_grid.Items.DeferRefresh())
             {
-                _grid.Items.GroupDescriptions.Add(new PropertyGroupDescription(group.Member));
-                _grid.Items.SortDescriptions.Add(new SortDescription(group.Member, group.SortDirection));
+                _grid.Items.GroupDescriptions.Clear();
+                _grid.Items.SortDescriptions.Clear();
+                foreach (GroupDescriptor group in GroupDescriptors)
+                {
+                    _grid.Items.GroupDescriptions.Add(new PropertyGroupDescription(group.Member));
+                    _grid.Items.SortDescriptions.Add(new SortDescription(group.Member, group.SortDirection));
+                }
+                foreach (SortDescriptor sort in SortDescriptors)
+                    _grid.Items.SortDescriptions.Add(new SortDescription(sort.Member, sort.SortDirection));
             }
-            foreach (SortDescriptor sort in SortDescriptors)
-                _grid.Items.SortDescriptions.Add(new SortDescription(sort.Member, sort.SortDirection));
         }
 
         private void ColumnsChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -168,7 +168,7 @@ namespace Zalvedor.Core.Draw
 		/// </summary>
 		private static double Wrap(double lon)
 		{
-			return lon - 360 * Math.Floor((lon + 180) / 360);
+			return MathX.NormaliseZeroTo360(lon + 180) - 180;
 		}
 	}
 }

@@ -10,20 +10,22 @@ using Zalvedor.Core.Geo;
 namespace PortToPort.Tests
 {
     /// <summary>
-    /// Puts the engine's data file where EngineService reads it, before EngineService is first touched.
+    /// Puts the engine's data file where EngineService reads it, once before the collection's tests run.
     /// On Linux the path the program builds with '\' is one file in the common application data folder.
     /// </summary>
-    internal static class EngineDataFile
+    public class EngineDataFile
     {
-        static EngineDataFile()
+        internal static readonly string Target = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"CalmeNix\PortToPort\primer.bin");
+
+        public EngineDataFile()
         {
-            var target = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"CalmeNix\PortToPort\primer.bin");
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "primer.bin"), target, true);
+            Directory.CreateDirectory(Path.GetDirectoryName(Target));
+            Copy();
         }
 
-        public static void Install()
+        internal static void Copy()
         {
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "primer.bin"), Target, true);
         }
     }
 
@@ -32,7 +34,7 @@ namespace PortToPort.Tests
     /// tests run one at a time.
     /// </summary>
     [CollectionDefinition("PortToPort program state", DisableParallelization = true)]
-    public class ProgramStateCollection
+    public class ProgramStateCollection : ICollectionFixture<EngineDataFile>
     {
     }
 
@@ -40,11 +42,6 @@ namespace PortToPort.Tests
     public class VoyageTests
     {
         private static readonly double SuezCanalMiles = CanalAwareDistance.LengthOfSuezCanal.Value(Distance.Units.Nautical);
-
-        public VoyageTests()
-        {
-            EngineDataFile.Install();
-        }
 
         /// <summary>Rotterdam - Genoa - Singapore, the second leg through the Suez Canal, uncalculated.</summary>
         private static Voyage NewVoyage()
@@ -243,11 +240,6 @@ namespace PortToPort.Tests
     [Collection("PortToPort program state")]
     public class PortsAndRoutingPointsTests
     {
-        public PortsAndRoutingPointsTests()
-        {
-            EngineDataFile.Install();
-        }
-
         [Fact]
         public void PortsListHasAliasesAndNonTablePortsButNoRoutingPort()
         {
@@ -306,11 +298,6 @@ namespace PortToPort.Tests
     [Collection("PortToPort program state")]
     public class ZonesAndTimeZonesTests
     {
-        public ZonesAndTimeZonesTests()
-        {
-            EngineDataFile.Install();
-        }
-
         [Fact]
         public void ShapeFilesLoadNamedZonesFromTheEmbeddedFiles()
         {

@@ -16,21 +16,19 @@ namespace PortToPort.Tests
     [Collection("PortToPort program state")]
     public class UpdateServiceTests : IDisposable
     {
-        private static readonly string InstalledDataFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"CalmeNix\PortToPort\primer.bin");
         private readonly string _served = Directory.CreateTempSubdirectory("served").FullName;
         private readonly string _downloads = Directory.CreateTempSubdirectory("downloads").FullName;
         private readonly UpdateFileServer _server = new();
 
         public UpdateServiceTests()
         {
-            EngineDataFile.Install();
             _server.Start(_served, 5081);
         }
 
         public void Dispose()
         {
             _server.Stop();
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "primer.bin"), InstalledDataFile, true);
+            EngineDataFile.Copy();
         }
 
         private byte[] ServeNewerDataFile()
@@ -71,7 +69,7 @@ namespace PortToPort.Tests
 
             Assert.Equal(UpdateService.UpdateType.Data, info.Type);
             Assert.Equal(new Version(4, 6, 5), info.LatestVersion);
-            Assert.Equal(served, File.ReadAllBytes(InstalledDataFile));
+            Assert.Equal(served, File.ReadAllBytes(EngineDataFile.Target));
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using DALRIVIO.Bralalor.Calculation;
 using DALRIVIO.Navvie;
 
@@ -15,12 +14,7 @@ public class CalculateResult
         Distance = distance;
         EcaZoneDistances = ecaZoneDistances;
 
-        // Each canal-transit waypoint is one transit, and each transit takes its canal's length off
-        // the distance.
-        var panamaCanalCount = waypoints.Count(wp => Helper.IsPanamaCanalTransitWaypoint(wp.Code) || Helper.IsPanamaCanalTransitWaypoint(wp.Name));
-        var suezCanalCount = waypoints.Count(wp => Helper.IsSuezCanalTransitWaypoint(wp.Code) || Helper.IsSuezCanalTransitWaypoint(wp.Name));
-        var canalAwareDistance = CanalAwareDistance.FromDistanceIncludingCanalDistance(panamaCanalCount, suezCanalCount, new Zalvedor.Core.Geo.Distance(distance, Zalvedor.Core.Geo.Distance.Units.Nautical));
-        DistanceExcludingCanals = canalAwareDistance.DistanceExcludingCanalDistance.Value(Zalvedor.Core.Geo.Distance.Units.Nautical);
+        DistanceExcludingCanals = Helper.ReCalculateDistanceIncludingCanalDistance(waypoints, distance);
     }
 
     public double Distance { get; }

@@ -32,19 +32,27 @@ namespace PortToPort.UserControls
         public void DisplayLayouts()
         {
             LayoutNames.Clear();
-            // A folder not yet created holds no layouts.
-            if (Directory.Exists(LayoutFolder))
-                LayoutNames.AddRange(Directory.GetFiles(LayoutFolder, "*" + LayoutFileExtension)
-                    .Select(Path.GetFileNameWithoutExtension)
-                    .OrderBy(n => n, StringComparer.CurrentCultureIgnoreCase));
+            LayoutNames.AddRange(LayoutNamesIn(LayoutFolder));
 
             lbLayouts.ItemsSource = null;
             lbLayouts.ItemsSource = LayoutNames;
         }
 
-        private string LayoutFile(string name)
+        /// <summary>
+        /// The names of the layouts saved in a folder, sorted; a folder not yet created holds none.
+        /// </summary>
+        internal static List<string> LayoutNamesIn(string folder)
         {
-            return Path.Combine(LayoutFolder, name + LayoutFileExtension);
+            if (!Directory.Exists(folder))
+                return new List<string>();
+            return Directory.GetFiles(folder, "*" + LayoutFileExtension)
+                .Select(Path.GetFileNameWithoutExtension)
+                .OrderBy(n => n, StringComparer.CurrentCultureIgnoreCase).ToList();
+        }
+
+        internal static string LayoutFile(string folder, string name)
+        {
+            return Path.Combine(folder, name + LayoutFileExtension);
         }
 
         private void LbLayoutsSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -60,7 +68,7 @@ namespace PortToPort.UserControls
                     MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                 return;
 
-            File.Delete(LayoutFile(name));
+            File.Delete(LayoutFile(LayoutFolder, name));
             LayoutsChanged = true;
             DisplayLayouts();
         }

@@ -10,7 +10,6 @@ namespace ceTe.DynamicPDF.PageElements
 		private readonly float _x;
 		private readonly float _y;
 		private readonly float _width;
-		private readonly float _height;
 		private readonly Font _font;
 		private readonly float _fontSize;
 		private readonly TextAlign _align;
@@ -21,7 +20,6 @@ namespace ceTe.DynamicPDF.PageElements
 			_x = x;
 			_y = y;
 			_width = width;
-			_height = height;
 			_font = font;
 			_fontSize = fontSize;
 			_align = align;

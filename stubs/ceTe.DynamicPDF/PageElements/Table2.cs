@@ -39,7 +39,7 @@ namespace ceTe.DynamicPDF.PageElements
 
 		public float GetVisibleHeight()
 		{
-			return CellSpacing + VisibleRows().Sum(row => RowHeight(row) + CellSpacing);
+			return CellSpacing + VisibleRows().Sum(row => row.Height + CellSpacing);
 		}
 
 		// Null once every row has fitted. The new table has the same place, size, columns and
@@ -60,9 +60,8 @@ namespace ceTe.DynamicPDF.PageElements
 		{
 			double tableLeft = left + _x;
 			double y = top + _y + CellSpacing;
-			foreach (Row2 row in VisibleRows())
+			foreach ((Row2 row, float height) in VisibleRows())
 			{
-				float height = RowHeight(row);
 				double x = tableLeft + CellSpacing;
 				for (int i = 0; i < row.Cells.Count; i++)
 				{
@@ -89,24 +88,25 @@ namespace ceTe.DynamicPDF.PageElements
 			{
 				float lineWidth = Border.Width ?? 1f;
 				DrawRule(gfx, Border.Top.Color, lineWidth, tableLeft, tableLeft + _width, top + _y);
-				DrawRule(gfx, Border.Bottom.Color, lineWidth, tableLeft, tableLeft + _width, top + _y + GetVisibleHeight());
+				DrawRule(gfx, Border.Bottom.Color, lineWidth, tableLeft, tableLeft + _width, y);
 			}
 		}
 
-		// Rows fit while they end within the height. The first row always counts, so a row taller
+		// Rows fit, with their heights, while they end within the height. The first row always counts, so a row taller
 		// than the table still gets a page of its own.
-		private List<Row2> VisibleRows()
+		private List<(Row2 Row, float Height)> VisibleRows()
 		{
-			List<Row2> rows = new List<Row2>();
+			List<(Row2 Row, float Height)> rows = new List<(Row2 Row, float Height)>();
 			float bottom = CellSpacing;
 			foreach (Row2 row in Rows)
 			{
-				bottom += RowHeight(row) + CellSpacing;
+				float height = RowHeight(row);
+				bottom += height + CellSpacing;
 				if (rows.Count > 0 && bottom > _height)
 				{
 					break;
 				}
-				rows.Add(row);
+				rows.Add((row, height));
 			}
 			return rows;
 		}

@@ -243,7 +243,7 @@ namespace DALRIVIO.Bralalor.Calculation
         /// Code and Name counts once, because the checks are joined with ||. Two separate marker
         /// waypoints for the same canal give a count of 2. An empty list gives 0 and 0.
         /// </summary>
-        private static double ReCalculateDistanceIncludingCanalDistance(IReadOnlyList<Waypoint> waypointsIncludingCanals, double totalDistanceIncludingCanals)
+        public static double ReCalculateDistanceIncludingCanalDistance(IReadOnlyList<Waypoint> waypointsIncludingCanals, double totalDistanceIncludingCanals)
         {
             var panamaCanalCount = 0;
             var suezCanalCount = 0;

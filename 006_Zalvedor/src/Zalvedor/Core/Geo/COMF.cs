@@ -6,7 +6,7 @@ namespace Zalvedor.Core.Geo
     /// </summary>
     internal static class COMF
     {
-        public const int Value = 1_000_000;
+        public const int Value = SPoint.ICUPerDegree;
         public const int MaxLat = 90 * Value;
         public const int MaxLon = 180 * Value;
         public const int MaxLonRange = 360 * Value;
