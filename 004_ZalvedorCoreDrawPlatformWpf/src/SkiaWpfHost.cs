@@ -13,7 +13,7 @@ namespace Zalvedor.Core.Draw.Platform.Wpf
 	public class SkiaWpfHost : IHost
 	{
 		SkiaSharp.Views.WPF.SKElement wpfControl;
-		private readonly double dpi = 192;
+		private readonly double dpi = 96;
 
 		// when a repaint request comes in, mark it as true
 		// then in the OnPaint method, mark it as false

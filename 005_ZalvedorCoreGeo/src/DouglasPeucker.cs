@@ -162,6 +162,10 @@ namespace Zalvedor.Core.Geo
 
                 var l0 = p2.DistanceTo(ref p1);
 
+                // the line is degenerate, p1 == p2
+                if (IsZero(l0))
+                    return q.DistanceTo(ref p1);
+
                 // Plain perpendicular distance to the infinite line, not squared. For q=(0,1),
                 // p1=(0,0), p2=(2,0) it gives 2/2 = 1.
                 return Math.Abs(q._x * (p2._y - p1._y) - q._y * (p2._x - p1._x) + p2._x * p1._y - p2._y * p1._x) / l0;

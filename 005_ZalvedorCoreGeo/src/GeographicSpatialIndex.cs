@@ -203,17 +203,17 @@ namespace Zalvedor.Core.Geo
 
             // Deduplication is needed when the query is split or any stored item is split, since
             // one item can then come back from more than one envelope.
-            return DisambiguateWrappedResults(res);
+            return DisambiguateWrappedResults(res, wrappedCount == 2);
         }
 
-        private IEnumerable<T> DisambiguateWrappedResults(IEnumerable<IndexEntry> collection)
+        private IEnumerable<T> DisambiguateWrappedResults(IEnumerable<IndexEntry> collection, bool querySplit)
         {
             HashSet<T> seenUnwwrapped = null;
             foreach(IndexEntry node in collection)
             {
-                // Only split parts are tracked in the set. Unsplit entries are yielded directly
-                // and never allocate it.
-                if(node.IsSplitPart)
+                // Split parts are tracked in the set, and every entry is when the query is split,
+                // since a wide unsplit entry can meet both halves. Other entries are yielded directly.
+                if(node.IsSplitPart || querySplit)
                 {
                     if (seenUnwwrapped == null)
                         seenUnwwrapped = new HashSet<T>();

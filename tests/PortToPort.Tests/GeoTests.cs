@@ -198,6 +198,10 @@ namespace PortToPort.Tests
             DouglasPeucker.Simplify(names.Keys, DouglasPeucker.DistanceMetrics.PixelPoint, 1.0, p => output.Add(names[p]), p => junk.Add(names[p]));
             Assert.Equal("A C D E", string.Join(" ", output));
             Assert.Equal("B", string.Join(" ", junk));
+
+            // A closed ring measures from its shared end point, so both corners stay.
+            var ring = new[] { new PixelPointF(0, 0), new PixelPointF(4, 0), new PixelPointF(4, 4), new PixelPointF(0, 0) };
+            Assert.Equal(4, DouglasPeucker.Simplify(ring, DouglasPeucker.DistanceMetrics.PixelPoint, 1.0).Count);
         }
     }
 
@@ -226,6 +230,7 @@ namespace PortToPort.Tests
                 ["fiji"] = new CylRect(-15, -20, -178, 177),
                 ["tonga"] = new CylRect(-18, -22, -173, -176),
                 ["greenwich"] = new CylRect(52, 51, 1, -1),
+                ["wide"] = new CylRect(5, -5, 170, -170),
             };
             var index = new GeographicSpatialIndex<string>(k => boxes[k]);
             index.AddRange(boxes.Keys);
@@ -234,6 +239,8 @@ namespace PortToPort.Tests
             var query = new CylRect(0, -30, -175, 175);
             Assert.Equal(new[] { "fiji", "tonga" }, index.Search(query).OrderBy(k => k));
             Assert.Equal(new[] { "greenwich" }, index.Search(new CylRect(60, 40, 10, -10)));
+            // 160°E to 160°W: the unsplit wide box meets both halves of the query and still comes once.
+            Assert.Equal(new[] { "fiji", "tonga", "wide" }, index.Search(new CylRect(0, -30, -160, 160)).OrderBy(k => k));
 
             index.Remove("fiji");
             Assert.Equal(new[] { "tonga" }, index.Search(query));

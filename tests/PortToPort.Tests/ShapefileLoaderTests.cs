@@ -48,6 +48,17 @@ namespace PortToPort.Tests
         }
 
         [Fact]
+        public void MarpolShapesAreTheSpecialAreasWithoutDescription()
+        {
+            var shapes = _loader.GetMarpolShapes().ToList();
+
+            Assert.Equal(8, shapes.Count);
+            Assert.Equal("Mediterranean Sea area", shapes[0].Name);
+            Assert.Contains(shapes, s => s.Name == "Red Sea area");
+            Assert.All(shapes, s => Assert.Equal(string.Empty, s.Description));
+        }
+
+        [Fact]
         public void ShipReportingAreaShapesAreDescribedByTheirPort()
         {
             var shapes = _loader.GetShipReportingAreaShapes().ToList();

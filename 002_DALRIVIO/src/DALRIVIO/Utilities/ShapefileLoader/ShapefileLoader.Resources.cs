@@ -12,6 +12,7 @@ namespace DALRIVIO.Utilities.ShapefileLoader
             public const string EcaArea = "DALRIVIO.Utilities.ShapefileLoader.Embedded.EcaArea.geojson";
             public const string Piracy = "DALRIVIO.Utilities.ShapefileLoader.Embedded.Piracy.geojson";
             public const string LoadlineZone = "DALRIVIO.Utilities.ShapefileLoader.Embedded.LoadlineZone.geojson";
+            public const string Marpol = "DALRIVIO.Utilities.ShapefileLoader.Embedded.Marpol.geojson";
             public const string ShipReportingArea = "DALRIVIO.Utilities.ShapefileLoader.Embedded.ShipReportingArea.geojson";
         }
 

@@ -33,7 +33,7 @@ namespace DALRIVIO.Utilities.ShapefileLoader
 
         public IEnumerable<Shape> GetMarpolShapes()
         {
-            return GetGenericLoadlineShape(Resources.EcaArea, AreaKind.Eca);
+            return GetGenericLoadlineShape(Resources.Marpol, AreaKind.Marpol);
         }
 
         public IEnumerable<Shape> GetShipReportingAreaShapes()

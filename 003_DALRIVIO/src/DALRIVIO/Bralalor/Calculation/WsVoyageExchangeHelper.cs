@@ -79,7 +79,7 @@ namespace DALRIVIO.Bralalor.Calculation
 		new DefaultRoutingPoint(82, "Fos sur Mer", "FRFOS", true, "Fos sur Mer (Primerbin)"),
 		new DefaultRoutingPoint(83, "JAX", "USJAX", true, "JAX (Primerbin)"),
 		new DefaultRoutingPoint(84, "Algeciras", "ESALG", true, "Algeciras (Primerbin)"),
-		new DefaultRoutingPoint(85, "Italy", "ITVCE", true, "Puerto de Veracruz, Veracruz, Mexico (Primerbin)"),
+		new DefaultRoutingPoint(85, "Italy", "ITVCE", true, "Venice, Italy (Primerbin)"),
 		new DefaultRoutingPoint(88, "OSAKA", "JPUKB", true, "Osaka, Kansai, Japan (Primerbin)"),
 		new DefaultRoutingPoint(89, "", "", true, ""),
 		new DefaultRoutingPoint(90, "Malaysia ", "MYSBU", true, "Miri, Bintulu, Malaysia (Primerbin)"),
@@ -134,7 +134,7 @@ namespace DALRIVIO.Bralalor.Calculation
 		new DefaultRoutingPoint(192, "Map Ta Phut", "THMAT", true, "Map Ta Phut, Thailand (Primerbin)"),
 		new DefaultRoutingPoint(193, "Bataan Intl Bay/Limay, Philippines", "PHLLI", true, "Bataan Intl Bay/Limay, Philippines"),
 		new DefaultRoutingPoint(194, "Ulsan", "KRUSN", true, "Ulsan, South Korea 	"),
-		new DefaultRoutingPoint(1188, "BASRAH OIL TERMINAL", "IQBSR", true, "Ulsan, South Korea 	")
+		new DefaultRoutingPoint(1188, "BASRAH OIL TERMINAL", "IQBSR", true, "Khor Al-Zubair, Basrah, Iraq ")
 	};
 
 
@@ -321,7 +321,7 @@ namespace DALRIVIO.Bralalor.Calculation
 		new DefaultRoutingPoint(82, "Fos sur Mer", "FRFOS", true, "Fos-sur-mer, Bouches-du-Rhône, France (Primerbin)"),
 		new DefaultRoutingPoint(83, "JAX", "USJAX", true, "JAX (Primerbin)"),
 		new DefaultRoutingPoint(84, "Algeciras", "ESALG", true, "Algeciras (Primerbin)"),
-		new DefaultRoutingPoint(85, "Italy", "ITVCE", true, "Puerto de Veracruz, Veracruz, Mexico (Primerbin)"),
+		new DefaultRoutingPoint(85, "Italy", "ITVCE", true, "Venice, Italy (Primerbin)"),
 		new DefaultRoutingPoint(90, "Malaysia", "MYSBU", true, "Miri, Bintulu, Malaysia (Primerbin)"),
 		new DefaultRoutingPoint(96, "Pilbara", "AUDAM", true, "Port Hedland Dampier (Primerbin)"),
 		new DefaultRoutingPoint(100, "Saldanha Bay", "ZASDB", true, "Saldanha Bay, South Africa (Primerbin)"),
