@@ -72,7 +72,7 @@ namespace PortToPort.Services
                     var scheduleElementNode = new XElement(ns + "scheduleElement",
                         new XAttribute("waypointId", wpId));
                     if(wpInfo.Eta.HasValue)
-                        scheduleElementNode.Add(new XAttribute("eta", string.Concat(wpInfo.Eta.Value.ToString("s", CultureInfo.InvariantCulture), "z")));
+                        scheduleElementNode.Add(new XAttribute("eta", string.Concat(wpInfo.Eta.Value.ToString("s", CultureInfo.InvariantCulture), "Z")));
                     // Speed is written in knots and only when positive; zero or a negative speed
                     // leaves the attribute out.
                     if (wpInfo.Speed.MetresPerSec > 0)

@@ -43,14 +43,14 @@ namespace PortToPort.UserControls
 
                 var nodes = item.Item1.Vertices.Select(x => GetNodePointToDraw(new SPoint(x), rc)).ToArray();
 
-                var path = new SKPath();
+                using var path = new SKPath();
                 // First throws if an area has no vertices. The path is left open because a fill
                 // closes it implicitly.
                 path.MoveTo(nodes.First());
                 for (int i = 1; i < nodes.Count(); i++)
                     path.LineTo(nodes[i]);
 
-                var paint = new SKPaint
+                using var paint = new SKPaint
                 {
                     Color = item.Item2.WithAlpha(102),
                     Style = SKPaintStyle.Fill

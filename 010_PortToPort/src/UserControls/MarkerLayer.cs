@@ -64,14 +64,15 @@ internal class MarkerLayer : LayerBase
             }
 
             SKPoint pointToDraw = GetNodePointToDraw(new SPoint(utkast), rc);
-            canvas.DrawCircle(pointToDraw, 3f, new SKPaint
+            using SKPaint dot = new()
             {
                 Color = SKColors.Black,
                 Style = SKPaintStyle.Fill,
                 IsAntialias = true,
-            });
+            };
+            canvas.DrawCircle(pointToDraw, 3f, dot);
 
-            SKPaint paint = new()
+            using SKPaint paint = new()
             {
                 Color = SKColors.Black,
                 TextSize = 12

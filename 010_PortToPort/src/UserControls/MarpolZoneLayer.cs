@@ -60,7 +60,7 @@ namespace PortToPort.UserControls
 
                 SKPoint[] polyPoints = mapZone.Vertices.Select(x => GetNodePointToDraw(new SPoint(x), rc)).ToArray();
 
-                SKPath poly = new();
+                using SKPath poly = new();
                 poly.MoveTo(polyPoints.First());
 
                 for (int i = 1; i < polyPoints.Count(); i++)
@@ -72,19 +72,21 @@ namespace PortToPort.UserControls
                 // lets the outline draw the final edge.
                 poly.LineTo(polyPoints.First());
 
-                canvas.DrawPath(poly, new SKPaint
+                using SKPaint fill = new()
                 {
                     Color = new SKColor(173, 216, 230, 128),
                     Style = SKPaintStyle.Fill,
-                });
+                };
+                canvas.DrawPath(poly, fill);
                 // WithAlpha replaces the 128 alpha with 102, so the outline is about 40% opaque
                 // over a fill of about 50%.
-                canvas.DrawPath(poly, new SKPaint()
+                using SKPaint outline = new()
                 {
                     Color = new SKColor(0, 0, 255, 128).WithAlpha(1 * 102),
                     Style = SKPaintStyle.Stroke,
                     StrokeWidth = 2,
-                });
+                };
+                canvas.DrawPath(poly, outline);
             }
 
             return Task.CompletedTask;

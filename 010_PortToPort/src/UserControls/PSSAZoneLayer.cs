@@ -58,17 +58,18 @@ internal class PSSAZoneLayer : LayerBase
             {
                 var polygon = area.Vertices.Select(x => GetNodePointToDraw(new SPoint(x), rc)).ToArray();
 
-                var path = new SKPath();
+                using var path = new SKPath();
 
                 // The contour is left open; a fill closes it implicitly.
                 path.MoveTo(polygon.First());
                 for (var i = 1; i < polygon.Count(); i++) path.LineTo(polygon[i]);
 
-                canvas.DrawPath(path, new SKPaint
+                using var fill = new SKPaint
                 {
                     Color = new SKColor(255, 223, 191, 96),
                     Style = SKPaintStyle.Fill
-                });
+                };
+                canvas.DrawPath(path, fill);
             }
         }
 
@@ -80,18 +81,19 @@ internal class PSSAZoneLayer : LayerBase
             {
                 var polygon = new[] { GetNodePointToDraw(new SPoint(line.Start), rc), GetNodePointToDraw(new SPoint(line.End), rc) };
 
-                var path = new SKPath();
+                using var path = new SKPath();
 
                 path.MoveTo(polygon.First());
                 path.LineTo(polygon[1]);
                 // WithAlpha replaces the 96 alpha with 102, so the stroke draws at 102/255, about
                 // 40% opacity.
-                canvas.DrawPath(path, new SKPaint
+                using var stroke = new SKPaint
                 {
                     Color = new SKColor(255, 128, 0, 96).WithAlpha(102),
                     Style = SKPaintStyle.Stroke,
                     StrokeWidth = 2
-                });
+                };
+                canvas.DrawPath(path, stroke);
             }
         }
 

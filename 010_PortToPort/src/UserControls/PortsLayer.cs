@@ -38,7 +38,7 @@ internal class PortsLayer : LayerBase
             {
                 var p = GetNodePointToDraw(new(port.Position), rc);
 
-                var pointPaint = new SKPaint
+                using var pointPaint = new SKPaint
                 {
                     Color = PortToPortWvsColorSettings.PortFill(),
                     Style = SKPaintStyle.Fill,
@@ -47,7 +47,7 @@ internal class PortsLayer : LayerBase
 
                 canvas.DrawCircle(p, 3f, pointPaint);
 
-                var textPaint = new SKPaint
+                using var textPaint = new SKPaint
                 {
                     Color = PortToPortWvsColorSettings.PortFill(),
                     TextSize = 12,

@@ -68,7 +68,7 @@ namespace PortToPort.UserControls
 
                 // Fill style closes the path implicitly, so no closing segment is added. The
                 // fill's alpha of 128 is about 50% opacity.
-                SKPath diamond = new();
+                using SKPath diamond = new();
                 diamond.MoveTo(polyPoints.First());
 
                 for (int i = 1; i < polyPoints.Count(); i++)
@@ -76,11 +76,12 @@ namespace PortToPort.UserControls
                     diamond.LineTo(polyPoints[i]);
                 }
 
-                canvas.DrawPath(diamond, new SKPaint
+                using SKPaint fill = new()
                 {
                     Color = new SKColor(242, 184, 255, 128),
                     Style = SKPaintStyle.Fill,
-                });
+                };
+                canvas.DrawPath(diamond, fill);
             }
 
             foreach (Tuple<GeoLine_Rhumb, ZoneType> pair in _currentTSSLinePolygons)
@@ -99,16 +100,17 @@ namespace PortToPort.UserControls
                     GetNodePointToDraw(new SPoint(pair.Item1.End), rc)
                 };
 
-                SKPath line = new();
+                using SKPath line = new();
                 line.MoveTo(linePoints.First());
                 line.LineTo(linePoints[1]);
 
-                canvas.DrawPath(line, new SKPaint
+                using SKPaint stroke = new()
                 {
                     Color = new SKColor(195, 0, 255, 128),
                     Style = SKPaintStyle.Stroke,
                     StrokeWidth = 1f
-                });
+                };
+                canvas.DrawPath(line, stroke);
             }
 
             return Task.CompletedTask;

@@ -816,7 +816,7 @@ namespace PortToPort.UserControls
         {
             get
             {
-                return imgUpdStatus.ToolTip.ToString();
+                return (imgUpdStatus.ToolTip as ToolTip)?.Content as string;
             }
             set
             {

@@ -621,8 +621,8 @@ namespace PortToPort.UserControls
                         if (rp == null)
                             return;
 
-                        // If the right-clicked row is part of the selection, every selected row is
-                        // added; otherwise only the clicked row is added.
+                        // If the right-clicked row is part of the selection, every selected row that is
+                        // not yet a favourite is added; otherwise only the clicked row is added.
                         if (radGvRouting.SelectedItems.Count == 0)
                         {
                             rp.IsFavourite = true;
@@ -636,6 +636,9 @@ namespace PortToPort.UserControls
                             {
                                 foreach (RoutingPoint r in radGvRouting.SelectedItems)
                                 {
+                                    if (_favRoutingPoints.Any(x => x.Id == r.Id))
+                                        continue;
+
                                     r.IsFavourite = true;
                                     _favRoutingPoints.Add(r);
                                 }
@@ -1111,6 +1114,7 @@ namespace PortToPort.UserControls
                     return;
                 case 0:
                     _selectedLeg = null;
+                    RouteOptions = VoyageService.Voyage.RoutingPoints;
                     if (AllLegsAreLookupLegs())
                     {
                         Enabled = false;

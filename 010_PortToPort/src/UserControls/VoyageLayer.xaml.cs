@@ -93,7 +93,8 @@ namespace PortToPort.UserControls
                     pipeline.Sink.LinePoint(wp1);
                     pipeline.Sink.LinePoint(wp2);
                     pipeline.Sink.EndLine();
-                    canvas.DrawPath(pipeline.Path, new SKPaint() { Color = color, Style = SKPaintStyle.Stroke, StrokeWidth = 1 });
+                    using var paint = new SKPaint() { Color = color, Style = SKPaintStyle.Stroke, StrokeWidth = 1 };
+                    canvas.DrawPath(pipeline.Path, paint);
                     _pathPool.Return(pipeline.RemovePath());
                 }
             }
@@ -108,13 +109,13 @@ namespace PortToPort.UserControls
                     SKPoint wpd = GetNodePointToDraw(new SPoint(leg[i].Position), rc);
                     
                     //Black outline around circle.
-                    var fill = new SKPaint
+                    using var fill = new SKPaint
                     {
                         Color = PortToPortWvsColorSettings.WaypointFill(),
                         Style = SKPaintStyle.Fill,
                         IsAntialias = true
                     };
-                    var outline = new SKPaint
+                    using var outline = new SKPaint
                     {
                         Color = SKColors.Black,
                         Style = SKPaintStyle.Stroke,
@@ -134,13 +135,13 @@ namespace PortToPort.UserControls
                 SKPoint pd = GetNodePointToDraw(new SPoint(port.Position), rc);
 
                 //Black outline around circle.
-                var fill = new SKPaint
+                using var fill = new SKPaint
                 {
                     Color = PortToPortWvsColorSettings.VoyagePortFill(),
                     Style = SKPaintStyle.Fill,
                     IsAntialias = true
                 };
-                var outline = new SKPaint
+                using var outline = new SKPaint
                 {
                     Color = SKColors.Black,
                     Style = SKPaintStyle.Stroke,
@@ -150,7 +151,7 @@ namespace PortToPort.UserControls
                 canvas.DrawCircle(pd, 4, fill);
                 canvas.DrawCircle(pd, 4, outline);
 
-                var textBrush = new SKPaint
+                using var textBrush = new SKPaint
                 {
                     Color = SKColors.Black,
                     TextSize = 13
@@ -165,13 +166,13 @@ namespace PortToPort.UserControls
                 SKPoint wpd = GetNodePointToDraw(new SPoint(_selectedwaypoints[i].Position), rc);
 
                 //Black outline around circle.
-                var fill = new SKPaint
+                using var fill = new SKPaint
                 {
                     Color = PortToPortWvsColorSettings.WaypointSelectFill(),
                     Style = SKPaintStyle.Fill,
                     IsAntialias = true
                 };
-                var outline = new SKPaint
+                using var outline = new SKPaint
                 {
                     Color = SKColors.Black,
                     Style = SKPaintStyle.Stroke,
