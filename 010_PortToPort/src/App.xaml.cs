@@ -52,13 +52,13 @@ namespace PortToPort
 
         private void TryConnectToWebsite(string websiteAddress)
         {
-            var httpClient = new HttpClient
+            using var httpClient = new HttpClient
             {
                 Timeout = TimeSpan.FromSeconds(10)
             };
             // Blocks startup up to 10 seconds per site, so an offline start waits about 20
             // seconds. Any HTTP response, even an error status, counts as reachable.
-            var result = httpClient.GetAsync(websiteAddress).Result;
+            using var result = httpClient.GetAsync(websiteAddress).Result;
         }
 
         private void TerminateApplication()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DALRIVIO.Bralalor.Calculation;
@@ -196,6 +197,14 @@ namespace PortToPort.Tests
             Assert.Equal(("Genoa", "Rotterdam"), (reversed.FromPort.Name, reversed.ToPort.Name));
             Assert.False(reversed.IsCalculated);
 
+            // A pair met twice, as on a repeated round trip, gets a leg of its own, which keeps its own times.
+            var ports = PortsService.GetPortsForVoyageBuilder();
+            voyage.AddPort(ports.GetPortByName("Genoa"));
+            voyage.AddPort(ports.GetPortByName("Rotterdam"));
+            voyage.Calculate();
+            Assert.NotSame(voyage[0], voyage[2]);
+            Assert.Equal(voyage.VoyageDurationItem.FromPortArrival, voyage[0].VoyageDurationItem.FromPortArrival);
+
             voyage.ClearVoyage();
             Assert.True(voyage.Legless);
             voyage.Invalidate();
@@ -234,6 +243,26 @@ namespace PortToPort.Tests
 
             whole.RecalculateWholeVoyageAverageSpeed();
             Assert.Equal(voyage.Distance / ((minutes0 + minutes1) / 60), whole.Speed, 9);
+
+            // A leg at no speed has no arrival, and so neither has any leg after it.
+            leg0.Speed = 0;
+            Assert.Equal(DateTime.MaxValue, leg1.Eta.DateTime);
+            Assert.Equal(DateTime.MaxValue, whole.Eta.DateTime);
+        }
+
+        [Fact]
+        public void NotificationsWithNoListenerDoNothing()
+        {
+            var voyage = NewVoyage();
+            VoyageService.SelectedLeg = voyage[1];
+            Assert.Equal(1, VoyageService.SelectedLegIndex);
+            VoyageService.SelectedLeg = null;
+            VoyageService.RaiseVoyageSelected();
+            VoyageService.RaiseVoyagePanelLegSelected(voyage[0]);
+            VoyageService.RaiseVoyageHasChanged(new VoyageChangeArgs(VoyageChangeReason.PortsChanged));
+            VoyageService.RaiseWaypointsSelected(voyage.Waypoints, false);
+            VoyageService.RaiseRoutingPointMarkerAdded(new List<RoutingPoint>(), null);
+            HighlightedPortsService.ChangePortAndPositionMarkers(new List<object>(), PortAndPositionMarkersChangedEventArgs.MarkerChangeReason.Clear);
         }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using PortToPort.Services;
@@ -85,6 +86,31 @@ namespace PortToPort.Tests
 
             Assert.Equal(held.Concat(served[half..]).ToArray(), File.ReadAllBytes(Path.Combine(_downloads, "primer_4_6_5.bin")));
             Assert.False(File.Exists(Path.Combine(_downloads, "primer_4_6_5.bin.part")));
+        }
+
+        [Fact]
+        public async Task ResumeStartsAfreshWhenTheServerSendsTheWholeFile()
+        {
+            var served = ServeNewerDataFile();
+            File.WriteAllBytes(Path.Combine(_downloads, "primer_4_6_5.bin.part"), new byte[] { 35, 35 });
+            // In place of the stand-in, a server without range support: the whole file every time.
+            _server.Stop();
+            using var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:5081/");
+            listener.Start();
+            _ = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var response = (await listener.GetContextAsync()).Response;
+                    response.AddHeader("Content-Disposition", "attachment; filename=primer_4_6_5.bin");
+                    try { response.OutputStream.Write(served); response.Close(); } catch (Exception) { }
+                }
+            });
+
+            await UpdateService.DownloadUpdate(_downloads, null, CancellationToken.None);
+
+            Assert.Equal(served, File.ReadAllBytes(Path.Combine(_downloads, "primer_4_6_5.bin")));
         }
     }
 }

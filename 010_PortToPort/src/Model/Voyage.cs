@@ -256,15 +256,16 @@ private void CalculateLeg(VoyageLeg modelVoyageLeg) {
     /// Rebuilds the legs based on the ports. Uses any existing VoyageLeg from the current voyage where the ports match.
     /// </summary>
     private void BuildLegs() {
-        // Invalidate runs before the rebuild, so Legless is judged on the old legs.
+        // Invalidate runs before and after the rebuild, so Legless is judged on the old legs and
+        // then on the new ones: a voyage with legs on either side becomes stale.
         Invalidate();
         List<VoyageLeg> newLegs = new();
         for (int i = 0; i < Ports.Count - 1; i++) {
             Port fromPort = Ports[i];
             Port toPort = Ports[i + 1];
             // Reusing a leg with the same PortId pair keeps its calculated result and duration
-            // item. A pair that occurs twice gets the first matching leg instance both times.
-            VoyageLeg matchingExistingLeg = FindMatchingExistingLeg(fromPort, toPort);
+            // item. A leg is reused once, so a pair that occurs twice gets two leg instances.
+            VoyageLeg matchingExistingLeg = FindMatchingExistingLeg(fromPort, toPort, newLegs);
             if (matchingExistingLeg != null)
                 newLegs.Add(matchingExistingLeg);
             else {
@@ -277,6 +278,7 @@ private void CalculateLeg(VoyageLeg modelVoyageLeg) {
             Clear();
             AddRange(newLegs);
         }
+        Invalidate();
     }
 
     private void ResetVoyageDurationItems() {
@@ -316,9 +318,9 @@ private void CalculateLeg(VoyageLeg modelVoyageLeg) {
 
     #region Private Methods
 
-    private VoyageLeg FindMatchingExistingLeg(Port fromPort, Port toPort)
+    private VoyageLeg FindMatchingExistingLeg(Port fromPort, Port toPort, List<VoyageLeg> legsTaken)
     {
-        var existingLeg = this.FirstOrDefault(x => x.FromPort.PortId == fromPort.PortId && x.ToPort.PortId == toPort.PortId);
+        var existingLeg = this.FirstOrDefault(x => x.FromPort.PortId == fromPort.PortId && x.ToPort.PortId == toPort.PortId && !legsTaken.Contains(x));
         if (existingLeg == null) return null;
         return existingLeg;
     }

@@ -121,8 +121,9 @@ namespace PortToPort.Model
                 }
 
                 // A speed of 0.9 or less in magnitude yields DateTime.MaxValue rather than
-                // dividing by a near-zero speed.
-                if (Math.Abs(Speed) > 0.9)
+                // dividing by a near-zero speed, and so does a start at DateTime.MaxValue, the
+                // unknown arrival of an earlier leg.
+                if (Math.Abs(Speed) > 0.9 && FromPortArrival.DateTime != DateTime.MaxValue)
                 {
                     // Hours are distance over speed, stretched by the weather percentage, then
                     // turned into minutes. For example, 120 over 12 gives 10 h; with a factor of

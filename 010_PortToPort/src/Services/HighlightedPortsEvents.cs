@@ -74,7 +74,7 @@ namespace PortToPort.Services
         /// </summary>
         public static void ChangePortAndPositionMarkers(List<Object> markers, PortAndPositionMarkersChangedEventArgs.MarkerChangeReason reason)
         {
-            PortAndPositionMarkersHaveChanged(null, new PortAndPositionMarkersChangedEventArgs(markers, reason));
+            PortAndPositionMarkersHaveChanged?.Invoke(null, new PortAndPositionMarkersChangedEventArgs(markers, reason));
         }
     }
 }

@@ -134,7 +134,7 @@ namespace PortToPort.Services
                     Version currentApplicationVersion = new Version(FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion);
                     Version currentDataVersion = GetCurrentDataVersion();
                                       
-                    HttpClient httpClient = GetHttpClient();
+                    using HttpClient httpClient = GetHttpClient();
 					string requestString = string.Format($"{PortToPortLatestVersionPage}?currentApplicationVersion={currentApplicationVersion}&currentDataVersion={currentDataVersion}");
 					string latestVersionNumString = (await httpClient.GetStringAsync(requestString)).Replace("\"", "");
 
@@ -177,7 +177,7 @@ namespace PortToPort.Services
                 Version currentDataVersion = GetCurrentDataVersion();
                 string requestString = string.Format($"{DownloadPortToPortLatestVersionPage}?currentApplicationVersion={currentApplicationVersion}&currentDataVersion={currentDataVersion}");
 
-                HttpClient httpClient = GetHttpClient();
+                using HttpClient httpClient = GetHttpClient();
                 HttpResponseMessage response = await httpClient.GetAsync(requestString, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
                 string latestVersionFileName = Path.GetFileName(response.Content.Headers.ContentDisposition?.FileName ?? string.Empty);
                 if (string.IsNullOrWhiteSpace(latestVersionFileName) || latestVersionFileName == "." || latestVersionFileName == "..")
@@ -186,6 +186,7 @@ namespace PortToPort.Services
 
                 if (File.Exists(path))
                 {
+                    response.Dispose();
                     if (GetDownloadUpdateType(path) == UpdateType.Data)
                         UpdateData(path);
 
@@ -205,16 +206,17 @@ namespace PortToPort.Services
                 { 
                     // Send a request to resume downloading from where the partial download ended
                     httpClient.DefaultRequestHeaders.Range = new RangeHeaderValue(new FileInfo(partPath).Length, null);
+                    response.Dispose();
                     response = await httpClient.GetAsync(requestString, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
-                    saveFileStream = new FileStream(partPath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite, 8192, true);
+                    // A server that ignores the range sends the whole file (200), which then starts the part afresh.
+                    saveFileStream = new FileStream(partPath, response.StatusCode == System.Net.HttpStatusCode.OK ? FileMode.Create : FileMode.Append, FileAccess.Write, FileShare.ReadWrite, 8192, true);
                 }
                 else
                     saveFileStream = new FileStream(partPath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
 
                 IsDownloading = true;
-                await DownloadFileAsync(response.Content, saveFileStream, progress, cancellationToken);
-                saveFileStream.Close();
-				saveFileStream.Dispose();
+                using (saveFileStream)
+                    await DownloadFileAsync(response.Content, saveFileStream, progress, cancellationToken);
 
                 if(!File.Exists(path))
 					File.Move(partPath, path);

@@ -54,22 +54,22 @@ namespace PortToPort.Services
 
         internal static void RaiseVoyageSelected()
         {
-            VoyageSelected.Invoke(null);
+            VoyageSelected?.Invoke(null);
         }
 
         internal static void RaiseVoyagePanelLegSelected(VoyageLeg selectedLeg)
         {
-            VoyagePanelLegSelected.Invoke(null, selectedLeg);
+            VoyagePanelLegSelected?.Invoke(null, selectedLeg);
         }
 
         internal static void RaiseVoyageHasChanged(VoyageChangeArgs voyageChangeArgs)
         {
-            VoyageHasChanged.Invoke(null, voyageChangeArgs);
+            VoyageHasChanged?.Invoke(null, voyageChangeArgs);
         }
 
         internal static void RaiseWaypointsSelected(WaypointsSelectedArgs waypointsSelectedArgs)
         {
-            WaypointsSelected.Invoke(null, waypointsSelectedArgs);
+            WaypointsSelected?.Invoke(null, waypointsSelectedArgs);
         }
 
         internal static void RaiseWaypointsSelected(IReadOnlyList<Waypoint> selectedWaypoints, bool centerChart)
@@ -79,7 +79,7 @@ namespace PortToPort.Services
 
         internal static void RaiseRoutingPointMarkerAdded(List<RoutingPoint> routingPointMarkers, RoutingPoint selectedRoutingPoint)
         {
-            RoutingPointMarkerAdded.Invoke(null, routingPointMarkers, selectedRoutingPoint);
+            RoutingPointMarkerAdded?.Invoke(null, routingPointMarkers, selectedRoutingPoint);
         }
 
         internal static Voyage Voyage => _currentVoyage;
@@ -135,7 +135,7 @@ namespace PortToPort.Services
             set
             {
                 _selectedLeg = value;
-                SelectedLegHasChanged.Invoke(null);
+                SelectedLegHasChanged?.Invoke(null);
             }
         }
 

@@ -157,8 +157,8 @@ namespace PortToPort.UserControls
 
         private void SetLoadlineZoneType()
         {
-            // With no date selected, the earlier result stays on screen.
-            if (!dpDate.SelectedDate.HasValue)
+            // With no date selected, or no zone yet, the earlier result stays on screen.
+            if (!dpDate.SelectedDate.HasValue || _llZone == null)
             {
                 return;
             }

@@ -206,12 +206,16 @@ namespace PortToPort.UserControls
         {
             DrawControlForReport.Width = w;
             DrawControlForReport.Height = h;
+            // Lays the report map out at the new size now, so ActualWidth and ActualHeight below
+            // hold it even before a layout pass or while the map is not shown.
+            DrawControlForReport.Measure(new System.Windows.Size(w, h));
+            DrawControlForReport.Arrange(new Rect(0, 0, w, h));
 
             var v = VoyageService.Voyage;
             // Route extent covers every leg's waypoints, the first leg's departure port and each
-            // leg's arrival port.
-            var points = v.SelectMany(leg => leg.FullWaypoints).Select(wp => wp.Position).Concat(new[] { v[0].FromPort.Position }).Concat(v.Select(leg => leg.ToPort.Position));
-            ZoomToRoutePoints(DrawControlForReport, points.ToList());
+            // leg's arrival port. A voyage with no legs gives no points and leaves the view as it is.
+            var points = v.SelectMany(leg => leg.FullWaypoints).Select(wp => wp.Position).Concat(v.Take(1).Select(leg => leg.FromPort.Position)).Concat(v.Select(leg => leg.ToPort.Position));
+            ZoomToRoutePoints(DrawControlForReport, points.ToList(), true);
 
             // Notifies the shared voyage layer so the report map draws the current route.
             _voyageLayer.NotifyLayerChaged();
@@ -597,7 +601,8 @@ namespace PortToPort.UserControls
         /// </summary>
         /// <param name="chartControl">The UI control that has a map object.</param>
         /// <param name="points">The points to zoom to.</param>
-        public static void ZoomToRoutePoints(MapControl chartControl, List<GeoPoint> points)
+        /// <param name="alwaysZoom">True for a map other than the on-screen one, whose extent ExtentService does not hold.</param>
+        public static void ZoomToRoutePoints(MapControl chartControl, List<GeoPoint> points, bool alwaysZoom = false)
         {
             if (points != null && points.Any())
             {
@@ -605,7 +610,7 @@ namespace PortToPort.UserControls
                                                             (cr, pos) => cr.Union(new SPoint(pos)));
 
                 // Check if new rect will be from 2/3 to 1/3 magnitude away, in which case zoom.
-                if (ShouldZoom(rect, ExtentService.ViewExtent))
+                if (alwaysZoom || ShouldZoom(rect, ExtentService.ViewExtent))
                 {
                     chartControl.Map.Zoom(PadAndEnsureMinimumSize(rect));
                 }
@@ -623,7 +628,7 @@ namespace PortToPort.UserControls
         private void DrawControl_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
             // Stored for use by the menu handlers, which all convert it back to a geographic
-            // point. Opening the menu relies on this having been set by the right-button release.
+            // point. A menu opened without a right-button release finds it null.
             _mouseRightClickPos = e.GetPosition(DrawControl);
         }
 
@@ -648,11 +653,12 @@ namespace PortToPort.UserControls
             // last dialog that uses it closes.
             _drawingItemsClicked = new List<object>();
 
-            // Check for clicks on visible Navvie zones.
-            var mp = DrawControl.GetGeographicPoint(_mouseRightClickPos.Value.X, _mouseRightClickPos.Value.Y);
+            // Check for clicks on visible Navvie zones. A menu opened from the keyboard has no
+            // click position, and a click beyond a pole no geographic point, so nothing is hit.
+            var mp = _mouseRightClickPos.HasValue ? DrawControl.GetGeographicPoint(_mouseRightClickPos.Value.X, _mouseRightClickPos.Value.Y) : null;
 
-            var navvieShapes = HitTestService.FindAnyNavvieShapesContiningPoint(mp.Value);
-            var otherShapes = HitTestService.FindAnyNonNavvieShapesContiningPoint(mp.Value);
+            var navvieShapes = mp.HasValue ? HitTestService.FindAnyNavvieShapesContiningPoint(mp.Value) : new List<Zone>();
+            var otherShapes = mp.HasValue ? HitTestService.FindAnyNonNavvieShapesContiningPoint(mp.Value) : new List<ZonePortToPort>();
 
             // Shapes hit by the click count only if their layer is visible now. Zone types outside
             // the ones handled in IsShapeVisibleRightNow never count.
@@ -730,8 +736,10 @@ namespace PortToPort.UserControls
                     return ShowPSSA;
                 case ZonePortToPortType.TrafficSeparation:
                     return ShowTSS;
-                // Only sea lanes, areas to be avoided, sensitive sea areas and traffic separation
-                // schemes can count as visible.
+                case ZonePortToPortType.ShipReportingArea:
+                    return ShowShipRep;
+                // Only sea lanes, areas to be avoided, sensitive sea areas, traffic separation
+                // schemes and ship reporting areas can count as visible.
                 default:
                     return false;
             }

@@ -194,6 +194,9 @@ namespace PortToPort.UserControls {
 			if (_textBox == null) {
 				_textBox = FindTextBoxDescendant(rcbPortName);
 			}
+			if (InnerEditBox != null) {
+				InnerEditBox.IsReadOnlyCaretVisible = true;
+			}
 		}
 
 		#endregion

@@ -220,7 +220,7 @@ namespace PortToPort.UserControls
             get { return _selectedRoutingOptions; }
             set
             {
-                if (_selectedRoutingOptions != null && _selectedRoutingOptions != value)
+                if (_selectedRoutingOptions != value)
                 {
                     _selectedRoutingOptions = value;
                 }

@@ -77,6 +77,7 @@ namespace PortToPort.UserControls
             // A new instance is filled, so the rounding below never alters the voyage's own
             // distances.
             _secaMileages = new SecaDistances();
+            _secaMileages.DistanceToFirstZone = Math.Round(data.DistanceToFirstZone, 2);
             // Rounds to two decimals to match the "#,##0.00" display. Math.Round defaults to
             // rounding half to even, so 0.125 becomes 0.12, not 0.13.
             _secaMileages.DistanceInBalticZone = Math.Round(data.DistanceInBalticZone, 2);
@@ -285,7 +286,7 @@ namespace PortToPort.UserControls
 
         public bool DataRelatesToVoyage
         {
-            get { return false; }
+            get { return _dataRelatesToVoyage; }
 
             set
             {

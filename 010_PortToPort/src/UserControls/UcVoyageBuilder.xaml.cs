@@ -121,9 +121,9 @@ namespace PortToPort.UserControls
 
         public async void CalculateVoyageAction(object parameter)
         {
-            // The calculation runs off the UI thread. The Calculated event is raised only after it
-            // has finished, back on the UI thread.
-            await System.Threading.Tasks.Task.Run(() => CalculateVoyage());
+            // The calculation is queued on the UI thread, so no port edit or selection can change
+            // the voyage while it runs. The Calculated event is raised only after it has finished.
+            await Dispatcher.InvokeAsync(() => CalculateVoyage());
             VoyageService.RaiseVoyageHasChanged(new VoyageChangeArgs(VoyageChangeReason.Calculated));
         }
 
@@ -537,8 +537,8 @@ namespace PortToPort.UserControls
                 // further along the voyage.
                 if (VoyageService.Voyage.Ports[i - 1].PortId == VoyageService.Voyage.Ports[i].PortId)
                 {
-                    // CalculateVoyage runs on a thread-pool thread through Task.Run, so the
-                    // message box has to be marshalled to the UI thread.
+                    // Dispatcher.Invoke shows the message box on the UI thread, where
+                    // CalculateVoyage is queued.
                     Dispatcher.Invoke(() => MessageBox.Show(Application.Current.MainWindow, "Unable to calculate voyage\n\nDuplicate Port Name (" + VoyageService.Voyage.Ports[i].Name + ")", "Voyage Builder", MessageBoxButton.OK,
                         MessageBoxImage.Exclamation));
                     return;
@@ -587,8 +587,9 @@ namespace PortToPort.UserControls
             // display, so auto-calculation does not loop.
             if ((e.Reason == VoyageChangeReason.PortsChanged || e.Reason == VoyageChangeReason.RoutingPointsChanged) && AutoCalculate && lbPorts.Items.Count > 1)
             {
-                // The await resumes on the UI thread, so the Calculated event is raised there.
-                await System.Threading.Tasks.Task.Run(() => CalculateVoyage());
+                // The calculation is queued on the UI thread, after the edit that raised this event,
+                // so the voyage is not changed while it runs; the Calculated event is raised there.
+                await Dispatcher.InvokeAsync(() => CalculateVoyage());
                 VoyageService.RaiseVoyageHasChanged(new VoyageChangeArgs(VoyageChangeReason.Calculated));
             }
             else
@@ -652,7 +653,8 @@ namespace PortToPort.UserControls
 
                 RefreshVoyagePortList();
                 lbPorts.ScrollIntoView(lbPorts.Items[lbPorts.Items.Count - 1]);
-                lbPorts.SelectedIndex = (index + 1);
+                // With no selection the new port is the last one, so that one is selected.
+                lbPorts.SelectedIndex = index == -1 ? lbPorts.Items.Count - 1 : (index + 1);
             }
             catch (Exception e)
             {
@@ -716,7 +718,7 @@ namespace PortToPort.UserControls
 
                     if (AutoCalculate && lbPorts.Items.Count > 1)
                     {
-                        await System.Threading.Tasks.Task.Run(() => CalculateVoyage());
+                        await Dispatcher.InvokeAsync(() => CalculateVoyage());
                         VoyageService.RaiseVoyageHasChanged(new VoyageChangeArgs(VoyageChangeReason.Calculated));
                     }
                 }
