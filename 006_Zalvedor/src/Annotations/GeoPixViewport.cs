@@ -336,7 +336,7 @@ namespace Annotations
         public bool Line(out PolyLineF pl, IVectorChartLine<SPoint> vcl)
         {
             pl = default(PolyLineF);
-            IEnumerator<SPoint>
+            using IEnumerator<SPoint>
                 points = vcl.GetLine(lineBounds.GeoBounds);
             if (points == null)
             {
@@ -420,7 +420,7 @@ namespace Annotations
             {
                 return (EmbeddedResource.ReadInt(8112) != 0);
             }
-            IEnumerator<SPoint>
+            using IEnumerator<SPoint>
                 points = vertices.GetEnumerator();
             if (!(points.MoveNext()))
             {

@@ -49,7 +49,7 @@ namespace Zalvedor.Core.Geo
                 }
             }
 
-            if (points.Count < 4 * 5)
+            if (points.Count < 2)
             {
                 return new GeoArea_Rhumb(new List<GeoPoint>());
             }
@@ -121,7 +121,7 @@ namespace Zalvedor.Core.Geo
                     halfCorridorWidth = maxDist;
             }
 
-            var b0 = vInLine.HeadingEnd - Bearing.FromDegrees(45);
+            var b0 = vInLine.HeadingEnd - Bearing.FromDegrees(90);
             GeoLine_Rhumb vStartFromSausageNonReciprocal = new GeoLine_Rhumb(vInLine.End, b0, halfCorridorWidth);
             // Retry from half width / 45, halving until valid or under 1 m. The line may still be
             // invalid after this.
@@ -139,7 +139,7 @@ namespace Zalvedor.Core.Geo
                 }
             }
 
-            var b1 = vInLine.HeadingEnd + new Bearing(Math.PI / 180, AngleUnits.Degrees);
+            var b1 = vInLine.HeadingEnd + new Bearing(90, AngleUnits.Degrees);
             GeoLine_Rhumb vEndFromSausageNonReciprocal = new GeoLine_Rhumb(vInLine.End, b1, halfCorridorWidth);
             if (!vEndFromSausageNonReciprocal.IsValid)
             {
@@ -203,15 +203,15 @@ namespace Zalvedor.Core.Geo
                 diff = vSidewaysDifference.Abs();
             }
             double vLat = Math.Abs(yt.Centre.LatGeodetic.Degrees);
-            // Depth threshold by latitude: 70 below 20°, 4 above 80°, otherwise (vLat - 20) * -1 /
-            // 3 + 90, e.g. 50° gives 80.
+            // The threshold is the half width divided by a factor by latitude: 70 below 20°, 4 above
+            // 80°, otherwise (vLat - 20) * -1 / 3 + 90, e.g. 50° gives 80.
             var latScaleFactor = vLat < 20 ? 70 : vLat > 80 ? 4 : (vLat - 20) * -1 / 3 + 90;
             // Small change means the end triple is added directly, plus the midpoint when the
-            // change exceeds six times the threshold and 200 m. Otherwise the span is split at its
+            // change exceeds a sixth of the threshold and 200 m. Otherwise the span is split at its
             // midpoint and both halves recurse in order, so triples stay ordered along the line.
-            if (diff < halfCorridorWidth * latScaleFactor || diff < Distance.FromMetres(10))
+            if (diff < halfCorridorWidth / latScaleFactor || diff < Distance.FromMetres(10))
             {
-                if (diff > halfCorridorWidth * latScaleFactor * 6)
+                if (diff > halfCorridorWidth / latScaleFactor / 6)
                 {
                     if (diff > Distance.FromMetres(200))
                     {

@@ -93,7 +93,7 @@ namespace Zalvedor.Core.Geo
 
             gpThirdPointOnArc = CalcThirdPointOnArc(centrePoint, start, end, curveToRight);
             bSmallCircle = true;
-            distApproxRadius = Distance.Zero;
+            distApproxRadius = new GeoLine_Rhumb(centrePoint, start).Length();
         }
         /// <summary>
         /// A straight segment. Centre and ThirdPointOnArc are invalid here and are only meaningful
@@ -162,16 +162,16 @@ namespace Zalvedor.Core.Geo
 
                 iPart1Quad = GetQuadrant(gpCentrePoint, gpStart);
                 iPart2Quad = GetQuadrant(gpCentrePoint, gpEnd);
-                // When both ends fall in the same quadrant and their orientation disagrees with
-                // the curve direction, the arc goes almost all the way round. In that case all
-                // eight compass points are added.
+                // When both ends fall in the same quadrant and the short way from start to end
+                // (anticlockwise when dSign is positive) is against the curve direction, the arc
+                // goes almost all the way round. In that case all four extremes are added.
                 if (iPart1Quad == iPart2Quad)
                 {
                     dSign = Orientation(gpCentrePoint, gpStart, gpEnd);
-                    if (dSign > 0 != IsCurveToRight)
+                    if (dSign > 0 == IsCurveToRight)
                     {
                         Distance distApproxRadius = this.distApproxRadius;
-                        for (int ii = 0; ii < 360; ii += 45)
+                        for (int ii = 0; ii < 4; ii++)
                         {
                             var gpTest = GetQuadrantPoint(gpCentrePoint, distApproxRadius, ii);
                             rtBounding = rtBounding.Union(new SPoint(gpTest));
@@ -197,7 +197,7 @@ namespace Zalvedor.Core.Geo
                     {
                         for (int ii = iPart1Quad; ii != iPart2Quad; ii = (ii - 1) & 0x03)
                         {
-                            var gpTest = GetQuadrantPoint(gpCentrePoint, distApproxRadius, (ii + 1) & 0x03);
+                            var gpTest = GetQuadrantPoint(gpCentrePoint, distApproxRadius, (ii - 1) & 0x03);
                             rtBounding = rtBounding.Union(new SPoint(gpTest));
                         }
                     }
@@ -227,7 +227,7 @@ namespace Zalvedor.Core.Geo
                 Bearing bg2 = gpLine2.HeadingStart;
                 Bearing dArc = bCurveToRight == true ? bg2 - bg1 : bg1 - bg2;
 
-                double dArcRads = dArc.ToDegrees();
+                double dArcRads = dArc.Value(AngleUnits.Rads);
                 // If start and end are within 360 inches of each other but the third point is more
                 // than 8640 inches from both, the arc is treated as a full 360-degree circle
                 // rather than a near-zero sweep.
@@ -237,16 +237,16 @@ namespace Zalvedor.Core.Geo
                 {
                     if (gpThirdPointOnArc.Distinct(gpEnd, new Distance(8640.0d, Distance.Units.Inches)))
                     {
-                        dArcRads = 360.0d;
+                        dArcRads = Math.PI * 2.0d;
                     }
                 }
             }
-                // This gives the number of steps along the arc. The step is used as degrees in the
-                // Bearing below. Example: a 90-degree arc with a 10-degree step gives 9, which
-                // adds 8 intermediate points and then the end. A near-zero step gives 2, which
-                // adds one intermediate point.
+                // This gives the number of steps along the arc. The sweep and the step are both in
+                // radians. Example: a quarter-turn arc with a step of pi/18 gives 9, which adds 8
+                // intermediate points and then the end. A near-zero step gives 2, which adds one
+                // intermediate point.
                 iOutputVertices = dNumRadians < 0.000001d ? 2 : (int)(dArcRads / dNumRadians);
-                Bearing gpAddSize = new Bearing(dNumRadians, AngleUnits.Degrees);
+                Bearing gpAddSize = new Bearing(dNumRadians);
                 if (IsCurveToRight == false)
                     gpAddSize = -gpAddSize;
 
@@ -286,7 +286,7 @@ namespace Zalvedor.Core.Geo
 
             GeoLine_Rhumb oggLine = new GeoLine_Rhumb(gpStart, gpEnd);
 
-            double d = Math.Abs(Math.Atan(yplus / xplus));
+            double d = MathX.Deg(Math.Abs(Math.Atan(yplus / xplus)));
             if (d > 45.00f)
                 d = 90.00f - d;
 
@@ -324,15 +324,13 @@ namespace Zalvedor.Core.Geo
         }
 #region Calc Smoothness factor
         /// <summary>
-        /// Side effect: the first call on a small-circle value sets the static SmoothnessFactor to
-        /// 0.85, and that value stays for every instance afterwards. Until then it is 0, so cos is
-        /// 0.
+        /// Side effect: the first call sets the static SmoothnessFactor to 0.85, and that value
+        /// stays for every instance afterwards. The step returned is in radians.
         /// </summary>
         double calc_smoothness_factor(Distance radiusLen, Distance distMaxErrorAllowed)
         {
-            if (bSmallCircle == true)
+            if (SmoothnessFactor == 0)
             {
-                bSmallCircle = false;
                 SmoothnessFactor = 0.85;
             }
 
@@ -360,8 +358,8 @@ namespace Zalvedor.Core.Geo
         }
 #endregion
         /// <summary>
-        /// 0 = north-east, 1 = north-west, 2 = south-east, 3 = south-west. Points level with the
-        /// centre count as south, and points due north or south count as west.
+        /// 0 = north-east, 1 = south-east, 2 = south-west, 3 = north-west, clockwise. Points level
+        /// with the centre count as south, and points due north or south count as west.
         /// </summary>
         int GetQuadrant(GeoPoint gpCentrePoint, GeoPoint gpPoint)
         {
@@ -376,18 +374,18 @@ namespace Zalvedor.Core.Geo
                 if (dX > 0)
                     return 0;
 
-                return 1;
+                return 3;
             }
 
             if (dX > 0)
-                return 2;
+                return 1;
 
-            return 3;
+            return 2;
         }
 
         GeoPoint GetQuadrantPoint(GeoPoint gpCentrePoint, Distance distRadius, int ii)
         {
-            Bearing dAngleToUse = Bearing.FromDegrees(45 * (ii + 1));
+            Bearing dAngleToUse = Bearing.FromDegrees(90 * (ii + 1));
 
             // Even-numbered points get a longer radius: radius/6 km scaled by |lat|/90 and capped
             // at 10%. Example: a 3 km radius at latitude 45 gives 0.5 * 0.5 = 0.25, capped to 0.1,
@@ -527,7 +525,7 @@ namespace Zalvedor.Core.Geo
             public bool IsWithin(LatLonPoint gptTest, Distance distMaxDif)
             {
                 return Math.Pow(Lat - gptTest.Lat, 2.0d) + Math.Pow(Lon - gptTest.Lon, 2.0d)
-                    > Math.Pow((distMaxDif.Value(Distance.Units.Miles) / 364928.0d), 2.0d);
+                    > Math.Pow(distMaxDif.Value(Distance.Units.DEGREES), 2.0d);
             }
             public static bool QuadsIntersect(LatLonPoint gpSec1Start_lonlat, LatLonPoint gpSec1End_lonlat, LatLonPoint gpSec2Start_lonlat, LatLonPoint gpSec2End_lonlat)
             {
@@ -633,17 +631,17 @@ namespace Zalvedor.Core.Geo
                     }
                     if (gptNeedsAdjust.Lon > gptOnSegOfAbove.Lon)
                     {
-                        return gptOnSegOfAbove.Lon >= gptNotChanged.Lon != true;
+                        return gptOnSegOfAbove.Lon >= gptNotChanged.Lon;
                     }
-                    return true;
+                    return false;
                 }
 
                 if (gptNeedsAdjust.Lat <= gptOnSegOfAbove.Lat && gptOnSegOfAbove.Lat < gptNotChanged.Lat)
                     return true;
                 if (gptNeedsAdjust.Lat > gptOnSegOfAbove.Lat)
-                    return (gptOnSegOfAbove.Lat >= gptNotChanged.Lat) != true;
+                    return gptOnSegOfAbove.Lat >= gptNotChanged.Lat;
 
-                return true;
+                return false;
             }
         }
         #endregion

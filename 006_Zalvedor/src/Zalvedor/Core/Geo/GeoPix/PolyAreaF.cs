@@ -73,6 +73,7 @@ namespace Zalvedor.Core.Geo.GeoPix
         }
         else
         {
+          ringLengths ??= new List<int>() { pointList.Count };
           pointList.AddRange( pts );
           ringLengths.Add( pts.Count );
         }
@@ -106,7 +107,8 @@ namespace Zalvedor.Core.Geo.GeoPix
 
         // Each ring is a view over pointList starting where the previous one ended; lengths {10,
         // 12} give segments at 0 and 10. This relies on the lengths summing to pointList.Count.
-        foreach ( var runLength in ringLengths )
+        // With no run-length list the points are one ring.
+        foreach ( var runLength in ringLengths ?? new List<int>() { pointList.Count } )
         {
           yield return new ListSegment<PixelPoint>( pointList, firstIndexInRun, runLength );
 

@@ -53,16 +53,16 @@ namespace Zalvedor.Core.Geo.GeoPix
 			{
 				_points.Add(tl);
 				_points.Add(br);
-				_runLengths.Add(1);
+				_runLengths.Add(2);
 				return;
 			}
-			// Starts at the last point: overwrite a length-1 run with distinct ends, else open a
-			// new run of length 0.
-			if (sameCentre(_points.Last(), tl))
+			// Does not start at the last point: overwrite a two-point run whose ends coincide, else
+			// open a new run of two points.
+			if (!sameCentre(_points.Last(), tl))
 			{
-				if (_runLengths.Last() == 1) //check if can rewrite the last, if it's got a length zero
+				if (_runLengths.Last() == 2) //check if can rewrite the last, if it's got a length zero
 				{
-					if (!sameCentre(_points[_points.Count - 2], _points.Last()))
+					if (sameCentre(_points[_points.Count - 2], _points.Last()))
 					{
 						_points[_points.Count - 2] = tl;
 						_points[_points.Count - 1] = br;
@@ -71,13 +71,12 @@ namespace Zalvedor.Core.Geo.GeoPix
 				}
 				_points.Add(tl);
 				_points.Add(br);
-				_runLengths.Add(0);
+				_runLengths.Add(2);
 				return;
 			}
 
-			// Ends at the last point: extend the current run; a segment touching it at neither end
-			// is dropped.
-			if (sameCentre(_points.Last(), br))
+			// Starts at the last point: extend the current run; a segment of no length is dropped.
+			if (!sameCentre(_points.Last(), br))
 			{
 				_points.Add(br);
 				_runLengths[_runLengths.Count - 1]++;
@@ -98,14 +97,13 @@ namespace Zalvedor.Core.Geo.GeoPix
 			return true;
 		}
 		/// <summary>
-		/// A trailing run of length 0 loses only its entry, since RemoveRange of 0 points removes
-		/// nothing.
+		/// Removes a trailing run of two points whose ends coincide, points and entry.
 		/// </summary>
 		internal void RemoveTrailingRun()
 		{
 			if (_runLengths != null)
 				if (_runLengths.Any())
-					if (_runLengths.Last() < 1 || (_runLengths.Last() == 1 && !sameCentre(_points[_points.Count - 2], _points.Last())))
+					if (_runLengths.Last() < 2 || (_runLengths.Last() == 2 && sameCentre(_points[_points.Count - 2], _points.Last())))
 					{
 						_points.RemoveRange(_points.Count - _runLengths.Last(), _runLengths.Last());
 						_runLengths.RemoveAt(_runLengths.Count - 1);
