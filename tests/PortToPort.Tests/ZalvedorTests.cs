@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 using Zalvedor.Core.Geo;
 using Zalvedor.Core.Shp;
@@ -30,6 +32,41 @@ namespace PortToPort.Tests
             var e = Assert.Throws<TypeInitializationException>(() => new GeoLine_Rhumb(P(10, 20), P(-5, 30)).Length());
             Assert.IsType<NotSupportedException>(e.InnerException);
             Assert.Throws<TypeInitializationException>(() => new GeoLine_GreatCircle(P(10, 20), P(-5, 30)));
+        }
+
+        // The pair walker is internal to the Zalvedor assembly, so it is reached by reflection.
+        static List<(ArcPoint_Rhumb First, GeoPoint FirstEnd, ArcPoint_Rhumb Second, GeoPoint SecondEnd)> WalkPairs(
+            List<ArcPoint_Rhumb> first, GeoPoint firstEnd, List<ArcPoint_Rhumb> second, GeoPoint secondEnd)
+        {
+            var type = typeof(ArcPoint_Rhumb).Assembly.GetType("Annotations.RhumbArcPairWalker", true);
+            var walker = Activator.CreateInstance(type, BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { first, firstEnd, second, secondEnd }, null);
+            var advance = type.GetMethod("Advance", BindingFlags.NonPublic | BindingFlags.Instance);
+            var steps = new List<(ArcPoint_Rhumb, GeoPoint, ArcPoint_Rhumb, GeoPoint)>();
+            for (var step = advance.Invoke(walker, null); step != null; step = advance.Invoke(walker, null))
+            {
+                object Get(string name) => step.GetType().GetProperty(name).GetValue(step);
+                steps.Add(((ArcPoint_Rhumb)Get("FirstArc"), (GeoPoint)Get("FirstPoint"), (ArcPoint_Rhumb)Get("SecondArc"), (GeoPoint)Get("SecondPoint")));
+            }
+            return steps;
+        }
+
+        // Arcs between the given points; the last point is the path's end point.
+        static List<ArcPoint_Rhumb> Arcs(IList<GeoPoint> points)
+            => Enumerable.Range(0, points.Count - 1).Select(i => new ArcPoint_Rhumb(points[i], points[i + 1])).ToList();
+
+        [Fact]
+        public void ArcPairWalkerEndsTheLastArcAtThePathEndAndPairsEveryMeetingBlock()
+        {
+            var step = WalkPairs(Arcs(new[] { P(0, 0), P(0, 10) }), P(0, 10), Arcs(new[] { P(-5, 5), P(5, 5) }), P(5, 5)).Single();
+            Assert.Equal((P(0, 10), P(5, 5)), (step.FirstEnd, step.SecondEnd));
+
+            // 101 x 100 arcs are walked in blocks of 11. The first path runs east along the equator,
+            // the second north along 15E from 0.4S, so only its first block meets the equator, at
+            // the first path's second block.
+            var east = Enumerable.Range(0, 102).Select(i => P(0, i)).ToList();
+            var north = Enumerable.Range(0, 101).Select(i => P(-0.4 + 0.8 * i, 15)).ToList();
+            var steps = WalkPairs(Arcs(east), east.Last(), Arcs(north), north.Last());
+            Assert.Contains(steps, s => s.First.StartPoint == P(0, 15) && s.Second.StartPoint == P(-0.4, 15));
         }
 
         [Fact]

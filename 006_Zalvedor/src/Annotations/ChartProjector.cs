@@ -81,9 +81,9 @@ namespace Annotations {
 			var neededScaleHoriz = lonPlanar * EmbeddedResource.ReadDouble(9664) / (Rect.Width * DistOnePixel.ToMetres());
 			var neededScale = (int)Math.Max(neededScaleVert, neededScaleHoriz);
 			var scale = DisplayScales.NextAllowedScale(neededScale, DisplayScales.ZoomDirection.Down);
-			// The step down is kept only if it is at least twice the needed scale; otherwise the
+			// The step down is kept only if it is not below the needed scale; otherwise the
 			// scale steps back up.
-			if (scale < 2.0 * neededScale) {
+			if (scale < neededScale) {
 				scale = DisplayScales.NextAllowedScale(scale, DisplayScales.ZoomDirection.Up);
 			}
 
@@ -416,7 +416,7 @@ namespace Annotations {
 				var endSp = end.sp;
 				r = CrossesAntimeridian(startSp, endSp, centre.LonICU);
 			}
-			if (depth <= 20) {
+			if (depth <= 0) {
 				if (r == false) {
 					clipper.AddSegment(ref polyLine, start.pixel, end.pixel);
 				}
@@ -823,7 +823,7 @@ namespace Annotations {
 				a = first * second + third * lonDeltaAbs;
 			}
 			if (lonDeltaAbs <= 0) {
-				return a > 0;
+				return a < 0;
 			}
 			return (a < 0) == false;
 		}

@@ -292,7 +292,7 @@ namespace Annotations
                             {
                                 break;
                             }
-                            secondSpanIndex = 0;
+                            secondSpanIndex = -1;
                         }
                     }
                     return null;
@@ -359,14 +359,14 @@ namespace Annotations
         {
             return new WalkStep(firstIndex,
                 firstArcs[firstIndex],
-                firstArcs[
-                        (firstIndex + 1) %
-                            firstArcs.Count].StartPoint,
+                firstIndex == firstArcs.Count - 1
+                    ? firstEndPoint
+                    : firstArcs[firstIndex + 1].StartPoint,
                 secondIndex,
                 secondArcs[secondIndex],
-                secondArcs[(secondIndex + 1) %
-                                                                          secondArcs.Count].
-                    StartPoint);
+                secondIndex == secondArcs.Count - 1
+                    ? secondEndPoint
+                    : secondArcs[secondIndex + 1].StartPoint);
         }
 
         private WalkState ChooseState(List<ArcPoint_Rhumb> first,

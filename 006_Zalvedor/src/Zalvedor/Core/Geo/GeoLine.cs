@@ -737,8 +737,8 @@ namespace Zalvedor.Core.Geo
             List<GeoPoint> list_1, list_2;
             // The split point starts at the midpoint. While the count test on the points found is
             // zero, it moves to the midpoint between Start and the current split point, halving
-            // its distance from Start on each pass. After the first pass the depth increment comes
-            // from a second table entry.
+            // its distance from Start on each pass, until it lies within tolerance of Start. After
+            // the first pass the depth increment comes from a second table entry.
             do {
               var sub_line_1 = other.GeoLineOfThisType(other.Start, between);
               var sub_line_2 = other.GeoLineOfThisType(between, other.End);
@@ -752,7 +752,8 @@ namespace Zalvedor.Core.Geo
                 : new List<GeoPoint>();
               between = other.MidpointOf(other.Start, between);
               step = Constants.ReadInt(3930);
-            } while ((list_1.Count + list_2.Count) % Constants.ReadInt(3934) == 0);
+            } while ((list_1.Count + list_2.Count) % Constants.ReadInt(3934) == 0 &&
+                     other.Start.Distinct(between, tolerance));
             // Points found on pieces of the other line are moved onto this line by closest
             // approach before sorting. The branch below sorts without this projection.
             var list_3 = list_1.Concat(list_2).Select(PointOfClosestApproach).ToList();
@@ -776,7 +777,8 @@ namespace Zalvedor.Core.Geo
                 : new List<GeoPoint>();
               between1 = MidpointOf(Start, between1);
               num = Constants.ReadInt(3958);
-            } while ((list1.Count + list2.Count) % Constants.ReadInt(3962) == 0);
+            } while ((list1.Count + list2.Count) % Constants.ReadInt(3962) == 0 &&
+                     Start.Distinct(between1, tolerance));
             var list = list1.Concat(list2).ToList();
             return (reversed ? other : this).SortAlongLine(list).ToList();
           }
@@ -845,7 +847,8 @@ namespace Zalvedor.Core.Geo
       while (index < candidates.Count) {
         if (GeoLineOfThisType(candidates[index - Constants.ReadInt(4030)], candidates[index]).Length() < tolerance)
           candidates.RemoveAt(index);
-        index += Constants.ReadInt(4034);
+        else
+          index += Constants.ReadInt(4034);
       }
       return (reversed ? other : this).SortAlongLine(candidates).ToList();
     }

@@ -162,9 +162,9 @@ namespace Zalvedor.Core.Geo
 
 		static GeoLine_GreatCircle()
 		{
-			// __epsilonLatitude is one degree. IntersectionWithMeridianAt uses it as its longitude
-			// tolerance, both for snapping to an endpoint and for ending the search.
-			__epsilonLatitude = Angle.FromDegrees(1.0);
+			// __epsilonLatitude is a millionth of a degree. IntersectionWithMeridianAt uses it as its
+			// longitude tolerance, both for snapping to an endpoint and for ending the search.
+			__epsilonLatitude = Angle.FromDegrees(1e-6);
 
 			// __epsilonDistance is an angle, compared only with the bounding box ranges in
 			// RhumbApproximationIsValidForIntersections.
@@ -569,29 +569,29 @@ namespace Zalvedor.Core.Geo
 		protected override GeoPoint IntersectionWithMeridianAt(Angle meridianLongitude)
 		{
 			int count = 0;
-			// Within one degree of longitude of an endpoint, that endpoint is returned without
+			// Within __epsilonLatitude of longitude of an endpoint, that endpoint is returned without
 			// searching.
 			if (AbsoluteLongitudeDifference(Start.Lon, meridianLongitude) < __epsilonLatitude) return Start;
 			if (AbsoluteLongitudeDifference(End.Lon, meridianLongitude) < __epsilonLatitude) return End;
 
-			var tinyBearing = HeadingStart < Bearing.FromDegrees(90.0);
+			var tinyBearing = HeadingStart < Bearing.FromDegrees(180.0);
 			// For a 1000 km line, the first probe lies 10 km from Start and the adjustment starts
-			// at 100 km, halving on each pass.
+			// at 500 km, halving on each pass, so the probes can reach the whole line.
 			var orthogonalDistance = 0.01 * Length();
-			var scaling = 0.1 * Length();
+			var scaling = 0.5 * Length();
 			GeoPoint result;
 			Angle deltaLong;
 			do {
 				result = EndFrom(Start, HeadingStart, orthogonalDistance);
 				var newResult = LongitudeDifference(result.Lon, meridianLongitude) < Angle.Zero;
-				// Steps forward by scaling, or back by twice scaling. The choice depends on which
-				// side of the meridian the probe landed, compared with whether HeadingStart is
-				// under 90 degrees.
-				orthogonalDistance += ((newResult == tinyBearing) ? 1.0 : -2.0) * scaling;
+				// Steps forward or back by scaling. The choice depends on which side of the
+				// meridian the probe landed, compared with whether HeadingStart is under 180
+				// degrees.
+				orthogonalDistance += ((newResult == tinyBearing) ? 1.0 : -1.0) * scaling;
 				scaling = scaling / 2.0;
 				++count;
-				// After 101 probes, the last one is returned even if it is more than a degree from
-				// the meridian.
+				// After 101 probes, the last one is returned even if it is more than
+				// __epsilonLatitude from the meridian.
 				if (count > 100) break;
 				deltaLong =
 				AbsoluteLongitudeDifference(result.Lon, meridianLongitude);
@@ -607,11 +607,11 @@ namespace Zalvedor.Core.Geo
 		protected override bool RhumbApproximationIsValidForIntersections()
 		{
 			// A latitude range below __epsilonDistance allows the approximation only when the
-			// longitude range is also below it. Any wider latitude range allows it.
+			// longitude range is also below it. Any wider latitude range rules it out.
 			if (BoundingBox.GeodeticLatRange < __epsilonDistance) {
 				return BoundingBox.LonRange < __epsilonDistance;
 			} else {
-				return true;
+				return false;
 			}
 		}
 
