@@ -9,7 +9,7 @@ using Distance = Zalvedor.Core.Geo.Distance;
 namespace PortToPort.Tests
 {
     /// <summary>
-    /// 003's Helper over an engine built from the stand-in data file, which the test project copies
+    /// DALRIVIO.Bralalor's Helper over an engine built from the stand-in data file, which the test project copies
     /// beside the test assembly; Helper opens it by the path it is given.
     /// </summary>
     public class BralalorTests
