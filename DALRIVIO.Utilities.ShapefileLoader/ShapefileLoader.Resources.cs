@@ -5,7 +5,7 @@ namespace DALRIVIO.Utilities.ShapefileLoader
     public partial class ShapefileLoader
     {
         /// <summary>
-        /// Manifest names of the GeoJSON files embedded from src/Embedded.
+        /// Manifest names of the GeoJSON files embedded from Embedded/.
         /// </summary>
         private static class Resources
         {

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 [assembly: AssemblyVersion("1.0.0.0")]
 [assembly: AssemblyFileVersion("1.0.0.0")]
 
-namespace Embedded
+namespace DALRIVIO.Utilities.ShapefileLoader
 {
     internal class AssemblyInfoAttribute : Attribute { public AssemblyInfoAttribute(string str) {} }
 }
