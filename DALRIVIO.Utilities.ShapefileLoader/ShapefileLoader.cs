@@ -18,34 +18,34 @@ namespace DALRIVIO.Utilities.ShapefileLoader
 
         public IEnumerable<Shape> GetEcaShapes()
         {
-            return GetGenericLoadlineShape(Resources.EcaArea, AreaKind.Eca);
+            return GetShapes(Resources.EcaArea, AreaKind.Eca);
         }
 
         public IEnumerable<Shape> GetPiracyShapes()
         {
-            return GetGenericLoadlineShape(Resources.Piracy, AreaKind.Piracy);
+            return GetShapes(Resources.Piracy, AreaKind.Piracy);
         }
 
         public IEnumerable<Shape> GetLoadlineZoneShapes()
         {
-            return GetGenericLoadlineShape(Resources.LoadlineZone, AreaKind.LoadlineZone);
+            return GetShapes(Resources.LoadlineZone, AreaKind.LoadlineZone);
         }
 
         public IEnumerable<Shape> GetMarpolShapes()
         {
-            return GetGenericLoadlineShape(Resources.Marpol, AreaKind.Marpol);
+            return GetShapes(Resources.Marpol, AreaKind.Marpol);
         }
 
         public IEnumerable<Shape> GetShipReportingAreaShapes()
         {
-            return GetGenericLoadlineShape(Resources.ShipReportingArea, AreaKind.ShipReporting);
+            return GetShapes(Resources.ShipReportingArea, AreaKind.ShipReporting);
         }
 
         /// <summary>
         /// Piracy data holds routes, where each feature is one flat list of points; every other
         /// kind holds polygons and goes through attribute filtering.
         /// </summary>
-        private IEnumerable<Shape> GetGenericLoadlineShape(string resourcePath, AreaKind type)
+        private IEnumerable<Shape> GetShapes(string resourcePath, AreaKind type)
         {
             if (type == AreaKind.Piracy)
                 return GetShapeForRoute(resourcePath);
