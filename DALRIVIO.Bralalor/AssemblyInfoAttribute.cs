@@ -1,5 +1,5 @@
 using System;
 
-namespace A;
+namespace DALRIVIO.Bralalor;
 
 class AssemblyInfoAttribute(string str) : Attribute { }
