@@ -182,12 +182,10 @@ namespace DALRIVIO.Bralalor.Calculation
 
             // The result is a new Voyage object. Only its TotalDistance is set to the
             // canal-adjusted figure.
-            var result = new Voyage(voyage)
+            return new Voyage(voyage)
             {
                 TotalDistance = ReCalculateDistanceIncludingCanalDistance(voyage.Legs[0].Waypoints, voyage.TotalDistance)
             };
-
-            return result;
         }
 
         public static RoutingControls GetBralalorDefaultRoutingControls(Engine engine)
