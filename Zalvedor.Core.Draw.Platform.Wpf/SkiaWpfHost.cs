@@ -42,7 +42,7 @@ namespace Zalvedor.Core.Draw.Platform.Wpf
 			};
 		}
 
-		private static ClickOrTapKind SwiftButtonKind(MouseButton wpfMouseButton)
+		private static ClickOrTapKind ToClickOrTapKind(MouseButton wpfMouseButton)
 		{
 			switch (wpfMouseButton)
 			{
@@ -57,7 +57,7 @@ namespace Zalvedor.Core.Draw.Platform.Wpf
 		{
 			return (s, ev) =>
 			{
-				var clickKind = SwiftButtonKind(ev.ChangedButton);
+				var clickKind = ToClickOrTapKind(ev.ChangedButton);
 
 				// Only a left press takes focus and capture: focus lets KeyDown reach the control,
 				// and capture keeps delivering moves and the release after the pointer leaves it.
