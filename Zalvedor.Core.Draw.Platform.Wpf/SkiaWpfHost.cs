@@ -65,8 +65,8 @@ namespace Zalvedor.Core.Draw.Platform.Wpf
 				if ((ev.ButtonState == MouseButtonState.Pressed) && (ev.ChangedButton == MouseButton.Left))
 				{
 					// if primary button, switch focus to the canvas, and capture the mouse
-					bool gotFocus = this.wpfControl.Focus();
-					bool gotCapture = this.wpfControl.CaptureMouse();
+					this.wpfControl.Focus();
+					this.wpfControl.CaptureMouse();
 				}
 				else if (ev.ButtonState == MouseButtonState.Released)
 				{
@@ -104,7 +104,7 @@ namespace Zalvedor.Core.Draw.Platform.Wpf
 			{
 				// Invoke blocks the caller until the UI thread has run the invalidation, which
 				// must happen on that thread.
-				var result = System.Windows.Application.Current.Dispatcher.Invoke(
+				System.Windows.Application.Current.Dispatcher.Invoke(
 					System.Windows.Threading.DispatcherPriority.Normal,
 					new Action(() => this.RunRepaint())
 				);
