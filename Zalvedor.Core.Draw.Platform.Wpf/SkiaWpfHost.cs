@@ -86,7 +86,7 @@ namespace Zalvedor.Core.Draw.Platform.Wpf
 			{
 				var pos = ev.GetPosition(this.wpfControl);
 				// Wheel delta is passed through unscaled, commonly 120 per notch.
-				this.OnInteraction(s, new InteractionEvent((float)pos.X, (float)pos.Y, (float)ev.Delta, eventKind));
+				this.OnInteraction(s, new InteractionEvent((float)pos.X, (float)pos.Y, ev.Delta, eventKind));
 			};
 		}
 
