@@ -7,11 +7,9 @@ namespace Zalvedor.Core
 	{
 		public static int ParseInteger(this ReadOnlySpan<byte> span)
 		{
-			int val;
-			int bytes;
 			// Only a leading number is parsed and the consumed count is dropped, so trailing bytes
 			// are ignored. An empty span throws.
-			if (!Utf8Parser.TryParse(span, out val, out bytes)) throw new FormatException();
+			if (!Utf8Parser.TryParse(span, out int val, out _)) throw new FormatException();
 			return val;
 		}
 		public static ReadOnlySpan<T> Split<T>(this ReadOnlySpan<T> span, T delimiter, out ReadOnlySpan<T> rest) where T : IEquatable<T>
@@ -25,8 +23,7 @@ namespace Zalvedor.Core
 					// A delimiter as the last element gives an empty rest, the same as when no
 					// delimiter is found.
 					rest = i + 1 < span.Length ? span.Slice(i + 1) : ReadOnlySpan<T>.Empty;
-					var part = span.Slice(0, i);
-					return part;
+					return span.Slice(0, i);
 				}
 				i += 1;
 			}
@@ -59,7 +56,7 @@ namespace Zalvedor.Core
 			// Sized by integer halving, so an odd-length input such as "abc" gives a one-byte
 			// buffer.
 			var dest = new byte[hex.Length / 2];
-			var count = GetHexAsBytes(hex, dest);
+			GetHexAsBytes(hex, dest);
 			return dest;
 		}
 		/// <summary>
