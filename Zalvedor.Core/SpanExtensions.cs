@@ -36,7 +36,7 @@ namespace Zalvedor.Core
 		/// </summary>
 		public static double ParseDouble(this ReadOnlySpan<char> span, double @default = double.NaN) => (!span.IsEmpty) ? double.Parse(span.ToString()) : @default;
 		public static int ParseInt(this ReadOnlySpan<char> span, int @default = -1) => (!span.IsEmpty) ? int.Parse(span.ToString()) : @default;
-		public static DateTime? ParseDate(this ReadOnlySpan<char> span, string format) => (!span.IsEmpty) ? (DateTime?)DateTime.ParseExact(span.ToString(), format, CultureInfo.InvariantCulture) : null;
+		public static DateTime? ParseDate(this ReadOnlySpan<char> span, string format) => (!span.IsEmpty) ? DateTime.ParseExact(span.ToString(), format, CultureInfo.InvariantCulture) : null;
 		public static ReadOnlySpan<T> Take<T>(this ref ReadOnlySpan<T> span, int n) where T : IEquatable<T>
 		{
 			// If n exceeds the length, this Slice throws before the caller's span is advanced.
@@ -119,7 +119,7 @@ namespace Zalvedor.Core
 		/// <summary>
 		/// Converts bytes to hex chars. Needs 2x bytes available space.
 		/// </summary>
-		public static void GetBytesAsHex(this Span<byte> ba, Span<char> asciiHexBytes) => GetBytesAsHex((ReadOnlySpan<byte>)ba, (Span<char>)asciiHexBytes);
+		public static void GetBytesAsHex(this Span<byte> ba, Span<char> asciiHexBytes) => GetBytesAsHex((ReadOnlySpan<byte>)ba, asciiHexBytes);
 		/// <summary>
 		/// Converts bytes to hex chars. Needs 2x bytes available space.
 		/// </summary>
