@@ -84,10 +84,10 @@ namespace Zalvedor.Core
 			else if (val >= 'a' && val <= 'f') return (byte)(10 + (val - 'a'));
 			throw new ArgumentException();
 		}
-		private static byte ToAsciiHex(int qbyte)
+		private static byte ToAsciiHex(int nibble)
 		{
 			// Output is lowercase, and only values 0 to 15 map.
-			switch (qbyte)
+			switch (nibble)
 			{
 				case 0: return (byte)'0';
 				case 1: return (byte)'1';
@@ -119,7 +119,7 @@ namespace Zalvedor.Core
 		/// <summary>
 		/// Converts bytes to hex chars. Needs 2x bytes available space.
 		/// </summary>
-		public static void GetBytesAsHex(this Span<byte> ba, Span<char> asciiHexBytes) => GetBytesAsHex((ReadOnlySpan<byte>)ba, asciiHexBytes);
+		public static void GetBytesAsHex(this Span<byte> ba, Span<char> asciiHexChars) => GetBytesAsHex((ReadOnlySpan<byte>)ba, asciiHexChars);
 		/// <summary>
 		/// Converts bytes to hex chars. Needs 2x bytes available space.
 		/// </summary>

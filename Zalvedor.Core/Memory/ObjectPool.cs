@@ -112,8 +112,8 @@ namespace Zalvedor.Core.Memory
             var items = _items;
             for (int i = 0; i < items.Length; i++)
             {
-                var z = items[i].Value;
-                if (z == null)
+                var value = items[i].Value;
+                if (value == null)
                 {
                     return;
                 }
