@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.ComponentModel;
-using App.Resources;
 using Zalvedor.Core.Geo.Formatting;
 using static Zalvedor.Core.Geo.CharacterSubstitutionTable;
 

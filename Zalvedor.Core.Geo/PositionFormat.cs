@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using App.Resources;
 using Zalvedor.Core.Geo.Formatting;
 
 namespace Zalvedor.Core.Geo
