@@ -381,9 +381,9 @@ namespace Zalvedor.Core.Geo
 
 		private static Angle ParseGeoAngle(bool isLatitude, string inputString, ref int ix, CharacterSubstitutionTable table)
 		{
-			bool opt = ParseToken(TokenType.TokSpace, inputString, ref ix, table);
+			ParseToken(TokenType.TokSpace, inputString, ref ix, table);
 			ParseToken(isLatitude ? TokenType.TokLat : TokenType.TokLon, inputString, ref ix, table);
-			bool sep = ParseToken(TokenType.TokSpace, inputString, ref ix, table);
+			ParseToken(TokenType.TokSpace, inputString, ref ix, table);
 
 			Angle angle = ParseDMSAngle(inputString, ref ix, table);
 			if (!angle.IsValid)
@@ -456,7 +456,7 @@ namespace Zalvedor.Core.Geo
 		{
 			// Only a run of ASCII or Unicode digits is read. An empty run or a value beyond int
 			// range fails, and ix stays put.
-			string integerPart = new string(inputString.Substring(ix).ToCharArray().TakeWhile(new Func<char, bool>(char.IsDigit)).ToArray());
+			string integerPart = new string(inputString.Substring(ix).ToCharArray().TakeWhile(char.IsDigit).ToArray());
 			opt = false;
 			int intVal;
 			if (int.TryParse(integerPart, out intVal))
@@ -466,27 +466,27 @@ namespace Zalvedor.Core.Geo
 				ParseToken(TokenType.TokAngleComponentSep, inputString, ref ix, table);
 				ParseToken(TokenType.TokSpace, inputString, ref ix, table);
 				// The unit symbol is optional and may come before or after the fraction.
-				bool unitPresent = ParseToken(ttUnit, inputString, ref ix, table);
+				ParseToken(ttUnit, inputString, ref ix, table);
 				ParseToken(TokenType.TokSpace, inputString, ref ix, table);
 
 				if (ParseToken(TokenType.TokDecimal, inputString, ref ix, table))
 				{
-					string decimalPart = new string(inputString.Substring(ix).ToCharArray().TakeWhile(new Func<char, bool>(char.IsDigit)).ToArray());
+					string decimalPart = new string(inputString.Substring(ix).ToCharArray().TakeWhile(char.IsDigit).ToArray());
 					double decimalVal;
-					if (double.TryParse(decimalPart, NumberStyles.Any, (IFormatProvider)CultureInfo.InvariantCulture, out decimalVal))
+					if (double.TryParse(decimalPart, NumberStyles.Any, CultureInfo.InvariantCulture, out decimalVal))
 					{
 						// The fraction is rejoined with an invariant dot, so the input's own
 						// decimal token may be any character the table maps.
 						string doubleString = integerPart + "." + decimalPart;
 
-						val = double.Parse(doubleString, NumberStyles.Any, (IFormatProvider)CultureInfo.InvariantCulture);
+						val = double.Parse(doubleString, NumberStyles.Any, CultureInfo.InvariantCulture);
 						opt = true;
 
 						ix += decimalPart.Length;
 						ParseToken(TokenType.TokSpace, inputString, ref ix, table);
 						ParseToken(TokenType.TokAngleComponentSep, inputString, ref ix, table);
 						ParseToken(TokenType.TokSpace, inputString, ref ix, table);
-						bool flag = ParseToken(ttUnit, inputString, ref ix, table);
+						ParseToken(ttUnit, inputString, ref ix, table);
 						ParseToken(TokenType.TokSpace, inputString, ref ix, table);
 						return true;
 					}
@@ -494,7 +494,7 @@ namespace Zalvedor.Core.Geo
 
 				// A decimal token with no digits after it is consumed, and the integer alone is
 				// returned.
-				val = (double)intVal;
+				val = intVal;
 				return true;
 			}
 
