@@ -417,28 +417,28 @@ namespace Zalvedor.Core.Geo
 		{
 			bool preNeg = ParseToken(TokenType.TokMinus, inputString, ref ix, table);
 
-			double degInt;
-			bool negated;
-			if (!TryParseNumber(TokenType.TokDegree, inputString, ref ix, table, out degInt, out negated))
+			double degrees;
+			bool hasFraction;
+			if (!TryParseNumber(TokenType.TokDegree, inputString, ref ix, table, out degrees, out hasFraction))
 			{
 				return default(Angle);
 			}
-			Angle res = new Angle(degInt, AngleUnits.Degs);
+			Angle res = new Angle(degrees, AngleUnits.Degs);
 
-			double minInt;
+			double minutes;
 			// Minutes and seconds are not range-checked. For example 90 and 30 minutes give 90.5°,
 			// which TryParse then rejects.
-			if (TryParseNumber(TokenType.TokMinute, inputString, ref ix, table, out minInt, out negated))
+			if (TryParseNumber(TokenType.TokMinute, inputString, ref ix, table, out minutes, out hasFraction))
 			{
-				res += new Angle(minInt, AngleUnits.Mins);
+				res += new Angle(minutes, AngleUnits.Mins);
 
 				// Seconds are read only when the minutes had no decimal fraction.
-				if (!negated)
+				if (!hasFraction)
 				{
-					double secInt;
-					if (TryParseNumber(TokenType.TokSecond, inputString, ref ix, table, out secInt, out negated))
+					double seconds;
+					if (TryParseNumber(TokenType.TokSecond, inputString, ref ix, table, out seconds, out hasFraction))
 					{
-						res += new Angle(secInt, AngleUnits.Secs);
+						res += new Angle(seconds, AngleUnits.Secs);
 					}
 				}
 			}
@@ -452,12 +452,12 @@ namespace Zalvedor.Core.Geo
 			return res;
 		}
 
-		private static bool TryParseNumber(TokenType ttUnit, string inputString, ref int ix, CharacterSubstitutionTable table, out double val, out bool opt)
+		private static bool TryParseNumber(TokenType ttUnit, string inputString, ref int ix, CharacterSubstitutionTable table, out double val, out bool hasFraction)
 		{
 			// Only a run of ASCII or Unicode digits is read. An empty run or a value beyond int
 			// range fails, and ix stays put.
 			string integerPart = new string(inputString.Substring(ix).ToCharArray().TakeWhile(char.IsDigit).ToArray());
-			opt = false;
+			hasFraction = false;
 			int intVal;
 			if (int.TryParse(integerPart, out intVal))
 			{
@@ -480,7 +480,7 @@ namespace Zalvedor.Core.Geo
 						string doubleString = integerPart + "." + decimalPart;
 
 						val = double.Parse(doubleString, NumberStyles.Any, CultureInfo.InvariantCulture);
-						opt = true;
+						hasFraction = true;
 
 						ix += decimalPart.Length;
 						ParseToken(TokenType.TokSpace, inputString, ref ix, table);
