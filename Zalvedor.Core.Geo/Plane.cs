@@ -77,7 +77,6 @@ namespace Zalvedor.Core.Geo {
 				var point = pt;
 				yield return this.XY(ref point);
 			}
-			yield break;
 		}
 		
 		protected IEnumerable<((double x, double y) s1, (double x, double y) s2)> SegmentIterator(IEnumerable<TPoint> pts) {
@@ -96,15 +95,9 @@ namespace Zalvedor.Core.Geo {
 		}
 
 		double isLeft([In] ref TPoint lineStart, [In] ref TPoint lineEnd, [In] ref TPoint pt) {
-			var s1 = this.XY(ref lineStart);
-			var x1 = s1.x;
-			var y1 = s1.y;
-			var s2 = this.XY(ref lineEnd);
-			var x2 = s2.x;
-			var y2 = s2.y;
-			var s3 = this.XY(ref pt);
-			var x = s3.x;
-			var y = s3.y;
+			var (x1, y1) = this.XY(ref lineStart);
+			var (x2, y2) = this.XY(ref lineEnd);
+			var (x, y) = this.XY(ref pt);
 			// This is the cross product of (end - start) and (pt - start). It is positive when pt
 			// lies left of the directed line in a y-up frame, and it equals twice the triangle's
 			// signed area.
@@ -149,9 +142,8 @@ namespace Zalvedor.Core.Geo {
 						pt1 = pt2;
 					}
 
-					var temp = pt1Pair;
+					var p1y = pt1Pair.y;
 					pt1Pair = this.XY(ref pt1);
-					var p1y = temp.y;
 					var p2y = pt1Pair.y;
 					// Half-open test (start <= y < end). A vertex lying exactly at pt's height is
 					// then counted for only one of its two edges.
@@ -182,14 +174,11 @@ namespace Zalvedor.Core.Geo {
 		}
 
 		double trapezoidalSummand(ref TPoint pt1, ref TPoint pt2) {
-			var xy = XY(ref pt1);
-			var aX = xy.x;
-			var aY = xy.y;
+			var (aX, aY) = XY(ref pt1);
 			var aHat = XY(ref pt2);
 			// One shoelace term, (x2 - x1)(y2 + y1). The sum over all edges is twice the area with
 			// a sign.
-			var returnValue = (aHat.x - aX) * (aHat.y + aY);
-			return returnValue;
+			return (aHat.x - aX) * (aHat.y + aY);
 		}
 
 		/// <summary>
@@ -228,9 +217,7 @@ namespace Zalvedor.Core.Geo {
 			using (var enumerator = points.GetEnumerator()) {
 				while (enumerator.MoveNext()) {
 					var current = enumerator.Current;
-					var pt1Pair = this.XY(ref current);
-					x = pt1Pair.x;
-					y = pt1Pair.y;
+					(x, y) = this.XY(ref current);
 					if (firstPoint) {
 						firstX = x;
 						firstY = y;
@@ -276,9 +263,8 @@ namespace Zalvedor.Core.Geo {
 			while (enumerator.MoveNext()) {
 				next = enumerator.Current;
 				var tempWP = this.XY(ref next);
-				var tempResultBuffer = resultBuffer;
 				var difference = Plane<TPoint>.Subtract(ref tempWP, ref lastWP);
-				(resultBuffer) = (tempResultBuffer + Plane<TPoint>.Length(ref difference));
+				resultBuffer += Plane<TPoint>.Length(ref difference);
 				lastWP = tempWP;
 			}
 			return resultBuffer;
@@ -383,8 +369,7 @@ namespace Zalvedor.Core.Geo {
 			// Distance to the infinite line through both points: |cross product| / segment length.
 			var num = Math.Abs((line2XY.y - line1XY.y) * pointXY.x - (line2XY.x - line1XY.x) * pointXY.y + line2XY.x * line1XY.y - line2XY.y * line1XY.x);
 			var den = Math.Sqrt(Math.Pow(line2XY.y - line1XY.y, 2) + Math.Pow(line2XY.x - line1XY.x, 2));
-			var num1Den = num / den;
-			return num1Den;
+			return num / den;
 		}
 		
 		public ValueTuple<TPoint, TPoint> CreateParallelLine(double distanceToLine, [In] ref ValueTuple<TPoint, TPoint> line) {
