@@ -226,16 +226,16 @@ namespace Zalvedor.Core.Geo {
 					// Coordinates are taken relative to the first vertex. The first term is then
 					// always zero, and the closing edge back to the first vertex contributes
 					// nothing, so it is never added.
-					var dCurrent = x - firstX;
-					var dLast = y - firstY;
+					var dx = x - firstX;
+					var dy = y - firstY;
 					// Cross product of the previous and current offsets, which is twice a fan
 					// triangle's signed area.
-					var quadrilateralArea = lastX * dLast - dCurrent * lastY;
+					var quadrilateralArea = lastX * dy - dx * lastY;
 					area += quadrilateralArea;
-					accumulatedX += (lastX + dCurrent) * quadrilateralArea;
-					accumulatedY += (lastY + dLast) * quadrilateralArea;
-					lastX = dCurrent;
-					lastY = dLast;
+					accumulatedX += (lastX + dx) * quadrilateralArea;
+					accumulatedY += (lastY + dy) * quadrilateralArea;
+					lastX = dx;
+					lastY = dy;
 				}
 			}
 			// Collinear input, two points or no points fall back to the midpoint of the first and
