@@ -170,10 +170,7 @@ namespace Zalvedor.Core.Geo
         public void OppositeCorners(in GeoPix.ProjectedPointD p0, in GeoPix.ProjectedPointD p1, 
             out GeoPix.ProjectedPointD p2, out GeoPix.ProjectedPointD p3)
         {
-            var (t0, t1) = (p0.x, p0.y);
-            var (o0, o1) = (p1.x, p1.y);
-
-            swap((t0, t1), (o0, o1), out var d, out var e);
+            swap((p0.x, p0.y), (p1.x, p1.y), out var d, out var e);
 
             p2 = new GeoPix.ProjectedPointD(d.Item1, d.Item2);
             p3 = new GeoPix.ProjectedPointD(e.Item1, e.Item2);
@@ -182,10 +179,7 @@ namespace Zalvedor.Core.Geo
         public void OppositeCorners(in GeoPix.PixelPointF p0, in GeoPix.PixelPointF p1, 
             out GeoPix.PixelPointF p2, out GeoPix.PixelPointF p3)
         {
-            var (t0, t1) = (p0._x, p0._y);
-            var (o0, o1) = (p1._x, p1._y);
-
-            swap((t0, t1), (o0, o1), out var d, out var e);
+            swap((p0._x, p0._y), (p1._x, p1._y), out var d, out var e);
 
             p2 = new GeoPix.PixelPointF(d.Item1, d.Item2);
             p3 = new GeoPix.PixelPointF(e.Item1, e.Item2);
@@ -208,15 +202,13 @@ namespace Zalvedor.Core.Geo
 
         public void DeconstructPoint(in GeoPix.ProjectedPointD pt, out double x, out double y)
         {
-            var (xa, xb) = (pt.x, pt.y);
-            (x, y) = (xa, xb);
+            (x, y) = (pt.x, pt.y);
         }
 
         public void DeconstructPoint(in GeoPix.PixelPointF pt, out double x, out double y)
         {
             // Both floats widen to double exactly.
-            var (xa, xb) = (pt._x, pt._y);
-            (x, y) = (xa, xb);
+            (x, y) = (pt._x, pt._y);
         }
 
         // This is because generic values are never used polymorphically (forced to use derived class).
