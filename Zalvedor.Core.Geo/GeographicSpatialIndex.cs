@@ -124,15 +124,15 @@ namespace Zalvedor.Core.Geo
         {
             CylRect bounds = bounder(item);
 
-            int wrappedCount = Wrap(bounds, out Envelope first, out Envelope second);
+            int envelopeCount = Wrap(bounds, out Envelope first, out Envelope second);
 
-            var res = new IndexEntry(item, first, wrappedCount == 2);
+            var res = new IndexEntry(item, first, envelopeCount == 2);
 
-            if (wrappedCount == 1)
+            if (envelopeCount == 1)
             {
                 yield return res;
             }
-            else if (wrappedCount == 2)
+            else if (envelopeCount == 2)
             {
                 yield return res;
 
@@ -148,14 +148,14 @@ namespace Zalvedor.Core.Geo
         {
             CylRect bounds = bounder(item);
 
-            int wrappedCount = Wrap(bounds, out Envelope first, out Envelope second);
+            int envelopeCount = Wrap(bounds, out Envelope first, out Envelope second);
 
             // The first half also carries the split flag, so both halves of a split item are
             // deduplicated in Search.
-            var res = new IndexEntry(item, first, wrappedCount == 2);
+            var res = new IndexEntry(item, first, envelopeCount == 2);
             innerTree.Insert(res);
 
-            if (wrappedCount == 2)
+            if (envelopeCount == 2)
             {
                 var secondary = new IndexEntry(item, second, true);
 
@@ -169,14 +169,14 @@ namespace Zalvedor.Core.Geo
         {
             CylRect bounds = bounder(item);
 
-            int wrappedCount = Wrap(bounds, out Envelope first, out Envelope second);
+            int envelopeCount = Wrap(bounds, out Envelope first, out Envelope second);
 
             // The entries are rebuilt from the bounder, so it must return the same bounds as when
             // the item was added.
-            var res = new IndexEntry(item, first, wrappedCount == 2);
+            var res = new IndexEntry(item, first, envelopeCount == 2);
             innerTree.Delete(res);
 
-            if (wrappedCount == 2)
+            if (envelopeCount == 2)
             {
                 res = new IndexEntry(item, second, true);
 
@@ -192,33 +192,33 @@ namespace Zalvedor.Core.Geo
 
         public IEnumerable<T> Search(in CylRect bounds)
         {
-            int wrappedCount = Wrap(bounds, out Envelope first, out Envelope second);
+            int envelopeCount = Wrap(bounds, out Envelope first, out Envelope second);
 
             var res = innerTree.Search(first);
 
-            if (wrappedCount == 2)
+            if (envelopeCount == 2)
                 res = res.Concat(innerTree.Search(second));
             else if (this.wrappedCount == 0)
                 return res.Select(_ => _.Value);
 
             // Deduplication is needed when the query is split or any stored item is split, since
             // one item can then come back from more than one envelope.
-            return DisambiguateWrappedResults(res, wrappedCount == 2);
+            return DisambiguateWrappedResults(res, envelopeCount == 2);
         }
 
         private IEnumerable<T> DisambiguateWrappedResults(IEnumerable<IndexEntry> collection, bool querySplit)
         {
-            HashSet<T> seenUnwwrapped = null;
+            HashSet<T> seen = null;
             foreach(IndexEntry node in collection)
             {
                 // Split parts are tracked in the set, and every entry is when the query is split,
                 // since a wide unsplit entry can meet both halves. Other entries are yielded directly.
                 if(node.IsSplitPart || querySplit)
                 {
-                    if (seenUnwwrapped == null)
-                        seenUnwwrapped = new HashSet<T>();
+                    if (seen == null)
+                        seen = new HashSet<T>();
 
-                    bool isNewItem = seenUnwwrapped.Add(node.Value);
+                    bool isNewItem = seen.Add(node.Value);
 
                     if (!isNewItem)
                         continue;
