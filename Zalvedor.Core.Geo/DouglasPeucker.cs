@@ -209,7 +209,7 @@ namespace Zalvedor.Core.Geo
 				
 				var q0 = p1.Components;
 				var q1 = p2.Components;
-				var m = Enumerable.ToArray(q1.Zip(q0, (c0, c1) => c0 - c1));
+				var m = q1.Zip(q0, (c0, c1) => c0 - c1).ToArray();
 
 				if (m.Any(c => !IsZero(c)))
 				{
