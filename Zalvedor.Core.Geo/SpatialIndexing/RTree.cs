@@ -10,7 +10,7 @@ namespace Zalvedor.Core.Geo.SpatialIndexing
         public void Insert(TKey key, Envelope env)
         {
             Entry item = new Entry(key, env);
-            this.Insert(ref item);
+            this.Insert(in item);
         }
 
 

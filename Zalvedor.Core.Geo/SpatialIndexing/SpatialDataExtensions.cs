@@ -12,7 +12,7 @@ namespace Zalvedor.Core.Geo.SpatialIndexing
         {
             Envelope res = Envelope.EmptyBounds;
             foreach (T i in items)
-                res = i.Envelope.Union(ref res);
+                res = i.Envelope.Union(in res);
             return res;
         }
     }
