@@ -158,13 +158,13 @@ namespace Zalvedor.Core.Geo
         }
 
         private void swap<TAnyNum>(in (TAnyNum, TAnyNum) v, in (TAnyNum, TAnyNum) other,
-            out (TAnyNum, TAnyNum) lowerother, out (TAnyNum, TAnyNum) upO)
+            out (TAnyNum, TAnyNum) corner1, out (TAnyNum, TAnyNum) corner2)
             where TAnyNum : struct
         {
             // This swaps the second components between the two corners. (x0, y0) and (x1, y1) give
             // (x0, y1) and (x1, y0). For (0, 0) and (4, 3) that is (0, 3) and (4, 0).
-            lowerother = (v.Item1, other.Item2);
-            upO = (other.Item1, v.Item2);
+            corner1 = (v.Item1, other.Item2);
+            corner2 = (other.Item1, v.Item2);
         }
 
         public void OppositeCorners(in GeoPix.ProjectedPointD p0, in GeoPix.ProjectedPointD p1, 
@@ -215,16 +215,16 @@ namespace Zalvedor.Core.Geo
         // Therefore, making these wrappers around generic implementations for strong typed use elsewhere
         // gives no performance overhead.
 
-        public void CreatePoint(double xMin, double yMin, out GeoPix.ProjectedPointD pp)
+        public void CreatePoint(double x, double y, out GeoPix.ProjectedPointD pp)
         {
-            pp = new GeoPix.ProjectedPointD(xMin, yMin);
+            pp = new GeoPix.ProjectedPointD(x, y);
         }
 
-        public void CreatePoint(double xMin, double yMin, out GeoPix.PixelPointF pp)
+        public void CreatePoint(double x, double y, out GeoPix.PixelPointF pp)
         {
             // Narrowing to float drops precision. A double outside the float range becomes
             // infinity.
-            pp = new GeoPix.PixelPointF((float) xMin, (float) yMin);
+            pp = new GeoPix.PixelPointF((float) x, (float) y);
         }
 
         // Overide for projected type ⬇

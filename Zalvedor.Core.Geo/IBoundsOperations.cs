@@ -21,6 +21,6 @@ namespace Zalvedor.Core.Geo
         bool Intersects(in T pMin1, in T pMax1, in T pMin2, in T pMax2);
         void OppositeCorners(in T p0, in T p1, out T p2, out T p3);
         Bounds<T> Expand(in T pMin, in T pMax, in T size);
-        void CreatePoint(double xMin, double yMin, out T point);
+        void CreatePoint(double x, double y, out T point);
     }
 }
