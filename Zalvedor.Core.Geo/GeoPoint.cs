@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.ComponentModel;
-using App.Resources;
 using Zalvedor.Core.Geo.Formatting;
 using static Zalvedor.Core.Geo.CharacterSubstitutionTable;
 
@@ -382,9 +381,9 @@ namespace Zalvedor.Core.Geo
 
 		private static Angle ParseGeoAngle(bool isLatitude, string inputString, ref int ix, CharacterSubstitutionTable table)
 		{
-			bool opt = ParseToken(TokenType.TokSpace, inputString, ref ix, table);
+			ParseToken(TokenType.TokSpace, inputString, ref ix, table);
 			ParseToken(isLatitude ? TokenType.TokLat : TokenType.TokLon, inputString, ref ix, table);
-			bool sep = ParseToken(TokenType.TokSpace, inputString, ref ix, table);
+			ParseToken(TokenType.TokSpace, inputString, ref ix, table);
 
 			Angle angle = ParseDMSAngle(inputString, ref ix, table);
 			if (!angle.IsValid)
@@ -418,28 +417,28 @@ namespace Zalvedor.Core.Geo
 		{
 			bool preNeg = ParseToken(TokenType.TokMinus, inputString, ref ix, table);
 
-			double degInt;
-			bool negated;
-			if (!TryParseNumber(TokenType.TokDegree, inputString, ref ix, table, out degInt, out negated))
+			double degrees;
+			bool hasFraction;
+			if (!TryParseNumber(TokenType.TokDegree, inputString, ref ix, table, out degrees, out hasFraction))
 			{
 				return default(Angle);
 			}
-			Angle res = new Angle(degInt, AngleUnits.Degs);
+			Angle res = new Angle(degrees, AngleUnits.Degs);
 
-			double minInt;
+			double minutes;
 			// Minutes and seconds are not range-checked. For example 90 and 30 minutes give 90.5°,
 			// which TryParse then rejects.
-			if (TryParseNumber(TokenType.TokMinute, inputString, ref ix, table, out minInt, out negated))
+			if (TryParseNumber(TokenType.TokMinute, inputString, ref ix, table, out minutes, out hasFraction))
 			{
-				res += new Angle(minInt, AngleUnits.Mins);
+				res += new Angle(minutes, AngleUnits.Mins);
 
 				// Seconds are read only when the minutes had no decimal fraction.
-				if (!negated)
+				if (!hasFraction)
 				{
-					double secInt;
-					if (TryParseNumber(TokenType.TokSecond, inputString, ref ix, table, out secInt, out negated))
+					double seconds;
+					if (TryParseNumber(TokenType.TokSecond, inputString, ref ix, table, out seconds, out hasFraction))
 					{
-						res += new Angle(secInt, AngleUnits.Secs);
+						res += new Angle(seconds, AngleUnits.Secs);
 					}
 				}
 			}
@@ -453,12 +452,12 @@ namespace Zalvedor.Core.Geo
 			return res;
 		}
 
-		private static bool TryParseNumber(TokenType ttUnit, string inputString, ref int ix, CharacterSubstitutionTable table, out double val, out bool opt)
+		private static bool TryParseNumber(TokenType ttUnit, string inputString, ref int ix, CharacterSubstitutionTable table, out double val, out bool hasFraction)
 		{
 			// Only a run of ASCII or Unicode digits is read. An empty run or a value beyond int
 			// range fails, and ix stays put.
-			string integerPart = new string(inputString.Substring(ix).ToCharArray().TakeWhile(new Func<char, bool>(char.IsDigit)).ToArray());
-			opt = false;
+			string integerPart = new string(inputString.Substring(ix).ToCharArray().TakeWhile(char.IsDigit).ToArray());
+			hasFraction = false;
 			int intVal;
 			if (int.TryParse(integerPart, out intVal))
 			{
@@ -467,27 +466,27 @@ namespace Zalvedor.Core.Geo
 				ParseToken(TokenType.TokAngleComponentSep, inputString, ref ix, table);
 				ParseToken(TokenType.TokSpace, inputString, ref ix, table);
 				// The unit symbol is optional and may come before or after the fraction.
-				bool unitPresent = ParseToken(ttUnit, inputString, ref ix, table);
+				ParseToken(ttUnit, inputString, ref ix, table);
 				ParseToken(TokenType.TokSpace, inputString, ref ix, table);
 
 				if (ParseToken(TokenType.TokDecimal, inputString, ref ix, table))
 				{
-					string decimalPart = new string(inputString.Substring(ix).ToCharArray().TakeWhile(new Func<char, bool>(char.IsDigit)).ToArray());
+					string decimalPart = new string(inputString.Substring(ix).ToCharArray().TakeWhile(char.IsDigit).ToArray());
 					double decimalVal;
-					if (double.TryParse(decimalPart, NumberStyles.Any, (IFormatProvider)CultureInfo.InvariantCulture, out decimalVal))
+					if (double.TryParse(decimalPart, NumberStyles.Any, CultureInfo.InvariantCulture, out decimalVal))
 					{
 						// The fraction is rejoined with an invariant dot, so the input's own
 						// decimal token may be any character the table maps.
 						string doubleString = integerPart + "." + decimalPart;
 
-						val = double.Parse(doubleString, NumberStyles.Any, (IFormatProvider)CultureInfo.InvariantCulture);
-						opt = true;
+						val = double.Parse(doubleString, NumberStyles.Any, CultureInfo.InvariantCulture);
+						hasFraction = true;
 
 						ix += decimalPart.Length;
 						ParseToken(TokenType.TokSpace, inputString, ref ix, table);
 						ParseToken(TokenType.TokAngleComponentSep, inputString, ref ix, table);
 						ParseToken(TokenType.TokSpace, inputString, ref ix, table);
-						bool flag = ParseToken(ttUnit, inputString, ref ix, table);
+						ParseToken(ttUnit, inputString, ref ix, table);
 						ParseToken(TokenType.TokSpace, inputString, ref ix, table);
 						return true;
 					}
@@ -495,7 +494,7 @@ namespace Zalvedor.Core.Geo
 
 				// A decimal token with no digits after it is consumed, and the integer alone is
 				// returned.
-				val = (double)intVal;
+				val = intVal;
 				return true;
 			}
 
