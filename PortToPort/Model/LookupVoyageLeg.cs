@@ -46,12 +46,11 @@ public class LookupVoyageLeg : VoyageLeg
       var isUserInputed =
           this.Any(w => w.Name == waypoint.Name);
 
-      var userWaypint = new UserWaypoint(
+      yield return new UserWaypoint(
           waypoint.GreatCircleToPrevious,
           waypoint.Position,
           waypoint.Name,
           isUserInputed);
-      yield return userWaypint;
     }
   }
 

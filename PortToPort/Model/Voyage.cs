@@ -58,7 +58,7 @@ public class Voyage : List<VoyageLeg>
 
     #region Port management
 
-public void AddPort(Port port)
+    public void AddPort(Port port)
     {
         Ports.Add(port);
         BuildLegs();
@@ -215,7 +215,7 @@ public void AddPort(Port port)
 
     public bool RecalculationRequired => State == VoyageState.CalculatedButStale;
 
-private void CalculateLeg(VoyageLeg modelVoyageLeg) {
+    private void CalculateLeg(VoyageLeg modelVoyageLeg) {
         CalculateResult calculateResult = modelVoyageLeg.Calculate();
         Distance += calculateResult.Distance;
         DistanceExcludingCanals += calculateResult.DistanceExcludingCanals;
@@ -320,9 +320,7 @@ private void CalculateLeg(VoyageLeg modelVoyageLeg) {
 
     private VoyageLeg FindMatchingExistingLeg(Port fromPort, Port toPort, List<VoyageLeg> legsTaken)
     {
-        var existingLeg = this.FirstOrDefault(x => x.FromPort.PortId == fromPort.PortId && x.ToPort.PortId == toPort.PortId && !legsTaken.Contains(x));
-        if (existingLeg == null) return null;
-        return existingLeg;
+        return this.FirstOrDefault(x => x.FromPort.PortId == fromPort.PortId && x.ToPort.PortId == toPort.PortId && !legsTaken.Contains(x));
     }
     #endregion
 }

@@ -40,7 +40,7 @@ public abstract class VoyageLeg : List<Waypoint>
     public static VoyageLeg CreateVoyageLeg(Port fromPort, Port toPort, RoutingPoints voyageRoutingPoints) {
         // An engine-routed leg is used when the engine can compute the pair; otherwise a lookup
         // leg is used.
-        return EngineService.CanCalculateDistance(fromPort, toPort) ? new EngineVoyageLeg(fromPort, toPort, voyageRoutingPoints) : (VoyageLeg) new LookupVoyageLeg(fromPort, toPort);
+        return EngineService.CanCalculateDistance(fromPort, toPort) ? new EngineVoyageLeg(fromPort, toPort, voyageRoutingPoints) : new LookupVoyageLeg(fromPort, toPort);
     }
 
     protected static IEnumerable<DALRIVIO.Navvie.Waypoint> Simplify(IEnumerable<DALRIVIO.Navvie.Waypoint> waypoints) {
