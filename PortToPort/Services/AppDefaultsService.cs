@@ -19,14 +19,13 @@ namespace PortToPort.Services
         {
             try
             {
-                var fileAndPath = @Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\CalmeNix Plc\PortToPort" + @"\" + _appDefaultsFileName;
+                var fileAndPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\CalmeNix Plc\PortToPort" + @"\" + _appDefaultsFileName;
                 if (!File.Exists(fileAndPath))
                     return;
 
                 using (var reader = new StreamReader(fileAndPath))
                 {
-                    Type type = AppDefaults.GetType();
-                    var serializer = new XmlSerializer(type);
+                    var serializer = new XmlSerializer(AppDefaults.GetType());
                     AppDefaults = (ApplicationDefaults) serializer.Deserialize(reader.BaseStream);
                 }
             }
@@ -43,7 +42,7 @@ namespace PortToPort.Services
         public static void SaveApplicationDefaultsToFile()
         {
             var ser = new XmlSerializer(AppDefaults.GetType());
-            var dir = @Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\CalmeNix Plc\PortToPort";
+            var dir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\CalmeNix Plc\PortToPort";
             Directory.CreateDirectory(dir);
             using (var writer = new StreamWriter(dir + @"\" + _appDefaultsFileName))
                 ser.Serialize(writer.BaseStream, AppDefaults);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using DALRIVIO.Navvie;
 using DALRIVIO.Bralalor.Calculation;
 using PortToPort.Classes;
@@ -37,7 +36,6 @@ namespace PortToPort.Services
         /// </summary>
         static EngineService()
         {
-            var assembly = typeof(EngineService).GetTypeInfo().Assembly;
             var programDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             const string baseProgramDataPath = @"CalmeNix\PortToPort\primer.bin";
             var engineFilePath = Path.Combine(programDataPath, baseProgramDataPath);
@@ -339,9 +337,7 @@ namespace PortToPort.Services
             var fromPort = GetPortById(leg.FromPort.PortId);
             var toPort = GetPortById(leg.ToPort.PortId);
 
-            var voyage = Engine.GetVoyage(fromPort, toPort, routingControls, VoyageOptions);
-            
-            return voyage;
+            return Engine.GetVoyage(fromPort, toPort, routingControls, VoyageOptions);
         }
 
         /// <summary>

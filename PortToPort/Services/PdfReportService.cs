@@ -242,8 +242,7 @@ namespace PortToPort.Services
 		private static float WriteTitle(Page page, float yPos, string text)
 		{
 			const float height = 30f;
-			Label title = new Label(text, 0.0f, yPos, page.Dimensions.Body.Width, height, Font.HelveticaBold, 12.0f, TextAlign.Center);
-			page.Elements.Add(title);
+			page.Elements.Add(new Label(text, 0.0f, yPos, page.Dimensions.Body.Width, height, Font.HelveticaBold, 12.0f, TextAlign.Center));
 			return height;
 		}
 
@@ -320,8 +319,7 @@ namespace PortToPort.Services
 		{
 			// The map is rendered to a 640 x 350 bitmap and placed at the current y at its natural
 			// size.
-			Image image = new Image(_ucMapControl.RenderToBitmap(640, 350), 0.0f, yPos);
-			page.Elements.Add(image);
+			page.Elements.Add(new Image(_ucMapControl.RenderToBitmap(640, 350), 0.0f, yPos));
 		}
 
 		private static float WritePageFooter(Page page)

@@ -31,10 +31,9 @@ namespace PortToPort.Services
         /// </summary>
         internal static List<Port> GetRoutingPorts()
         {
-            List<Port> routingPorts = new();
             // Matches the text anywhere in the code, not only at the start, so any code containing
             // one of these letter pairs counts as a routing port.
-            routingPorts = GetPortsUnfiltered().Where(x =>
+            return GetPortsUnfiltered().Where(x =>
             {
                 List<string> codesToSearch = new();
                 codesToSearch.Add("CP");
@@ -52,8 +51,6 @@ namespace PortToPort.Services
 
                 return false;
             }).ToList();
-
-            return routingPorts;
         }
 
         /// <summary>

@@ -14,14 +14,12 @@ namespace PortToPort.Services
         {
             // A voyage with no legs returns before the save dialog is shown.
             if (VoyageService.Voyage.Legless) return;
-            var fileName = string.Empty;
-            if (!PromptForFileName(out fileName)) return;
+            if (!PromptForFileName(out var fileName)) return;
             // Each waypoint carries the type of the leg leading into it, taken from
             // GreatCircleToPrevious, which matches PropertiesForPreviousLeg.
             var route = new Route(GetWaypointsForExporter(VoyageService.Voyage), WayPointStyle.PropertiesForPreviousLeg);
-            var rtzExporter = new RtzExporter();
             // Null schedule info means the file gets no schedules element.
-            rtzExporter.CreateFile(route, fileName, null);
+            new RtzExporter().CreateFile(route, fileName, null);
         }
 
         private static IEnumerable<WayPoint> GetWaypointsForExporter(Voyage voyage)

@@ -28,10 +28,6 @@ namespace PortToPort.Services
             internal string Description { get; private set; }
         }
 
-        public ShapeFileToMapZoneService()
-        {
-        }
-
         public static List<ZonePortToPort> LoadINLZones()
         {
             return ReadGeoJSONFile("PortToPort.INL.geojson", ZonePortToPortType.INL); 
@@ -44,9 +40,7 @@ namespace PortToPort.Services
 
         public static List<ZonePortToPort> LoadTSSZones()
         {
-            var l = new List<ZonePortToPort>();
-            l.AddRange(ReadGeoJSONFile("PortToPort.TrafficSeparationSchemes.geojson", ZonePortToPortType.TrafficSeparation));
-            return l;
+            return ReadGeoJSONFile("PortToPort.TrafficSeparationSchemes.geojson", ZonePortToPortType.TrafficSeparation);
         }
 
         public static List<ZonePortToPort> LoadArchipelagicSeaLanes()
@@ -56,16 +50,12 @@ namespace PortToPort.Services
 
         public static List<ZonePortToPort> LoadAreasToBeAvoided()
         {
-            var l = new List<ZonePortToPort>();
-            l.AddRange(ReadGeoJSONFile("PortToPort.AreasToBeAvoided.geojson", ZonePortToPortType.AreasToBeAvoided));
-            return l;
+            return ReadGeoJSONFile("PortToPort.AreasToBeAvoided.geojson", ZonePortToPortType.AreasToBeAvoided);
         }
 
         public static List<ZonePortToPort> LoadPSSAZones()
         {
-            var l = new List<ZonePortToPort>();
-            l.AddRange(ReadGeoJSONFile("PortToPort.ParticularlySensitiveSeaAreas.geojson", ZonePortToPortType.ParticularlySensitiveSeaAreas));
-            return l;
+            return ReadGeoJSONFile("PortToPort.ParticularlySensitiveSeaAreas.geojson", ZonePortToPortType.ParticularlySensitiveSeaAreas);
         }
 
         /// <summary>
@@ -83,7 +73,7 @@ namespace PortToPort.Services
             {
                 text = reader.ReadToEnd();
             }
-            var jData = Newtonsoft.Json.Linq.JObject.Parse(text);
+            var jData = JObject.Parse(text);
             // Expects a FeatureCollection; a file without "features" fails at the loop below.
             var jFeatures = (JArray)jData["features"];
             foreach (var s in jFeatures)
@@ -125,21 +115,21 @@ namespace PortToPort.Services
                     switch (s["geometry"]["type"].ToString())
                     {
                         case "Polygon":
-                            AddPolygonToZone(s["geometry"]["coordinates"], ref zone);
+                            AddPolygonToZone(s["geometry"]["coordinates"], zone);
                             break;
                         case "MultiPolygon":
                             foreach (var jPolygon in s["geometry"]["coordinates"])
                             {
-                                AddPolygonToZone(jPolygon, ref zone);
+                                AddPolygonToZone(jPolygon, zone);
                             };
                             break;
                         case "LineString":
-                            AddLineToZone(s["geometry"]["coordinates"], ref zone);
+                            AddLineToZone(s["geometry"]["coordinates"], zone);
                             break;
                         case "MultiLineString":
                             foreach (var jLine in s["geometry"]["coordinates"])
                             {
-                                AddLineToZone(jLine, ref zone);
+                                AddLineToZone(jLine, zone);
                             };
                             break;
                         default:
@@ -156,7 +146,7 @@ namespace PortToPort.Services
         /// Every ring of the polygon becomes its own area. Inner rings are added as separate areas,
         /// not subtracted from the outer one.
         /// </summary>
-        private static void AddPolygonToZone(JToken jPolygon, ref ZonePortToPort zone)
+        private static void AddPolygonToZone(JToken jPolygon, ZonePortToPort zone)
         {
             foreach (var jPoly in jPolygon)
             {
@@ -172,7 +162,7 @@ namespace PortToPort.Services
             }
         }
 
-        private static void AddLineToZone(JToken jLine, ref ZonePortToPort zone)
+        private static void AddLineToZone(JToken jLine, ZonePortToPort zone)
         {
             // A line of n points gives n - 1 rhumb segments, for example 4 points give 3 segments.
             // Fewer than two points add nothing.

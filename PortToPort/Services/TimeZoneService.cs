@@ -5,10 +5,6 @@ namespace PortToPort.Services
 {
 	public static class TimeZoneService
 	{
-		static TimeZoneService()
-		{
-		}
-
 		/// <summary>Converts a source datetime to the desired point on Earth (e.g. Souce[PST] to Destination [CST]).
 		/// </summary>
 		public static DateTime ConvertDatetimeToDatetimeAtPoint(DateTime dt, TimeZoneInfo sourceTz, GeoPoint destinationGPt)

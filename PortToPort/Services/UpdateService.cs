@@ -135,7 +135,7 @@ namespace PortToPort.Services
                     Version currentDataVersion = GetCurrentDataVersion();
                                       
                     using HttpClient httpClient = GetHttpClient();
-					string requestString = string.Format($"{PortToPortLatestVersionPage}?currentApplicationVersion={currentApplicationVersion}&currentDataVersion={currentDataVersion}");
+					string requestString = $"{PortToPortLatestVersionPage}?currentApplicationVersion={currentApplicationVersion}&currentDataVersion={currentDataVersion}";
 					string latestVersionNumString = (await httpClient.GetStringAsync(requestString)).Replace("\"", "");
 
 					Version latestVersionNum = new Version(latestVersionNumString);
@@ -175,7 +175,7 @@ namespace PortToPort.Services
             {
                 Version currentApplicationVersion = new Version(FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion);
                 Version currentDataVersion = GetCurrentDataVersion();
-                string requestString = string.Format($"{DownloadPortToPortLatestVersionPage}?currentApplicationVersion={currentApplicationVersion}&currentDataVersion={currentDataVersion}");
+                string requestString = $"{DownloadPortToPortLatestVersionPage}?currentApplicationVersion={currentApplicationVersion}&currentDataVersion={currentDataVersion}";
 
                 using HttpClient httpClient = GetHttpClient();
                 HttpResponseMessage response = await httpClient.GetAsync(requestString, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
