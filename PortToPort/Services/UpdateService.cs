@@ -332,13 +332,13 @@ namespace PortToPort.Services
 
 		private static void DeleteUnwantedDownloads(string updateFileDir)
 		{
-			var filesToDelete = SoftwareUpdateFile.Files(updateFileDir, true).OrderByDescending(u => u.Version).Skip(1);
+			var olderPartialDownloads = SoftwareUpdateFile.Files(updateFileDir, true).OrderByDescending(u => u.Version).Skip(1);
 
-			foreach (var f in filesToDelete)
+			foreach (var f in olderPartialDownloads)
 				File.Delete(Path.Combine(updateFileDir, f.FileName));
             
-			var uncompleted = SoftwareUpdateFile.Files(updateFileDir).OrderByDescending(u => u.Version).Skip(1);
-			foreach (var f in uncompleted)
+			var olderDownloads = SoftwareUpdateFile.Files(updateFileDir).OrderByDescending(u => u.Version).Skip(1);
+			foreach (var f in olderDownloads)
 				File.Delete(Path.Combine(updateFileDir, f.FileName));
 		}
 
