@@ -26,7 +26,7 @@ namespace PortToPort.Services
         public void CreateFile(Route route, string filePath, List<WayPointInfo> wayPointsInfo)
         {
             var doc = new XDocument();
-            XNamespace ns = "http://www.acme.com/RTZ/1/0";
+            XNamespace ns = "http://www.cirm.org/RTZ/1/0";
             var routeNode = new XElement(ns + "route");
             routeNode.Add(
                 new XAttribute("version", "1.0"),
