@@ -37,7 +37,7 @@ namespace PortToPort.Services
             var dialog = new Microsoft.Win32.SaveFileDialog
             {
                 FileName = "CalmeNixVoyage",
-                DefaultExt = ".rtz",
+                DefaultExt = RtzExporter.RtzFileExtension,
                 Filter = "rtz files (.rtz)|*.rtz"
             };
             // ShowDialog returns a nullable bool, so cancel or close gives false or null and only
