@@ -135,7 +135,7 @@ namespace PortToPort.Services
                     Version currentDataVersion = GetCurrentDataVersion();
                                       
                     using HttpClient httpClient = GetHttpClient();
-					string requestString = string.Format($"{PortToPortLatestVersionPage}?currentApplicationVersion={currentApplicationVersion}&currentDataVersion={currentDataVersion}");
+					string requestString = $"{PortToPortLatestVersionPage}?currentApplicationVersion={currentApplicationVersion}&currentDataVersion={currentDataVersion}";
 					string latestVersionNumString = (await httpClient.GetStringAsync(requestString)).Replace("\"", "");
 
 					Version latestVersionNum = new Version(latestVersionNumString);
@@ -175,7 +175,7 @@ namespace PortToPort.Services
             {
                 Version currentApplicationVersion = new Version(FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion);
                 Version currentDataVersion = GetCurrentDataVersion();
-                string requestString = string.Format($"{DownloadPortToPortLatestVersionPage}?currentApplicationVersion={currentApplicationVersion}&currentDataVersion={currentDataVersion}");
+                string requestString = $"{DownloadPortToPortLatestVersionPage}?currentApplicationVersion={currentApplicationVersion}&currentDataVersion={currentDataVersion}";
 
                 using HttpClient httpClient = GetHttpClient();
                 HttpResponseMessage response = await httpClient.GetAsync(requestString, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
@@ -332,13 +332,13 @@ namespace PortToPort.Services
 
 		private static void DeleteUnwantedDownloads(string updateFileDir)
 		{
-			var filesToDelete = SoftwareUpdateFile.Files(updateFileDir, true).OrderByDescending(u => u.Version).Skip(1);
+			var olderPartialDownloads = SoftwareUpdateFile.Files(updateFileDir, true).OrderByDescending(u => u.Version).Skip(1);
 
-			foreach (var f in filesToDelete)
+			foreach (var f in olderPartialDownloads)
 				File.Delete(Path.Combine(updateFileDir, f.FileName));
             
-			var uncompleted = SoftwareUpdateFile.Files(updateFileDir).OrderByDescending(u => u.Version).Skip(1);
-			foreach (var f in uncompleted)
+			var olderDownloads = SoftwareUpdateFile.Files(updateFileDir).OrderByDescending(u => u.Version).Skip(1);
+			foreach (var f in olderDownloads)
 				File.Delete(Path.Combine(updateFileDir, f.FileName));
 		}
 
