@@ -1,6 +1,6 @@
 using System;
 
-namespace A
+namespace Zalvedor
 {
     internal class AssemblyInfoAttribute : Attribute
     {
