@@ -6,8 +6,8 @@ namespace Zalvedor.Core.Shp
 {
     public class ShapeCoordinateTransform
     {
-        private Func<ShapeCoordinate, GeoPoint> _fp;
-        private Func<ShapeBoundingBox, CylRect> _br;
+        private Func<ShapeCoordinate, GeoPoint> _coordinateTransformation;
+        private Func<ShapeBoundingBox, CylRect> _bboxTransformation;
 
         /// <summary>
         /// Bounding boxes go through the same point conversion, applied to their two corners.
@@ -20,16 +20,16 @@ namespace Zalvedor.Core.Shp
         public ShapeCoordinateTransform(Func<ShapeCoordinate, GeoPoint> coordinateTransformation,
                                         Func<ShapeBoundingBox, CylRect> bboxTransformation)
         {
-            _fp = coordinateTransformation;
-            _br = bboxTransformation;
+            _coordinateTransformation = coordinateTransformation;
+            _bboxTransformation = bboxTransformation;
         }
 
         /// <summary>
         /// Only the Min and Max corners are converted, and the rectangle is built from those two
         /// points.
         /// </summary>
-        private static Func<ShapeBoundingBox, CylRect> CreateBoundingBoxTransformer(Func<ShapeCoordinate, GeoPoint> cfp)
-            => (bbox) => new CylRect(cfp(bbox.Min), cfp(bbox.Max));
+        private static Func<ShapeBoundingBox, CylRect> CreateBoundingBoxTransformer(Func<ShapeCoordinate, GeoPoint> coordinateTransformation)
+            => (bbox) => new CylRect(coordinateTransformation(bbox.Min), coordinateTransformation(bbox.Max));
 
         /// <summary>
         /// Y is the latitude, limited to plus or minus CS_MAX_EW_RAD. X is the longitude, limited
@@ -42,7 +42,7 @@ namespace Zalvedor.Core.Shp
 
         public static ShapeCoordinateTransform WGS84 { get => _wgs84; }
 
-        public GeoPoint Transform(ShapeCoordinate arg) => _fp(arg);
-        public CylRect Transform(ShapeBoundingBox arg) => _br(arg);
+        public GeoPoint Transform(ShapeCoordinate arg) => _coordinateTransformation(arg);
+        public CylRect Transform(ShapeBoundingBox arg) => _bboxTransformation(arg);
     }
 }
