@@ -33,7 +33,7 @@ namespace Zalvedor.Core.Geo.GeoPix
         	}
         	
         	// Any other ProjectionType value throws.
-        	throw new InvalidOperationException(String.Format(LES.GeoOperation, e));
+        	throw new InvalidOperationException(String.Format(ErrorMessages.GeoOperation, e));
         }
     }
 }
