@@ -299,7 +299,7 @@ namespace Annotations
             {
                 // Both ends are projected before clipping, and the clipper works in pixel space
                 // against lineBounds.
-                ProjectedPoint2 start = new ProjectedPoint2(geoLine.Start, this), end = new ProjectedPoint2(geoLine.End, this);
+                ViewportPoint start = new ViewportPoint(geoLine.Start, this), end = new ViewportPoint(geoLine.End, this);
                 LineClipper clipper = new LineClipper(geoLine, new PixelRectF(lineBounds.PixelBounds));
                 int
                     depth = geoLine.MaxRecursionDepth;
@@ -547,7 +547,7 @@ namespace Annotations
         /// budget. At or below the floor, the piece is added straight unless it crosses the date
         /// line.
         /// </summary>
-        void SubdivideLine(ref PolyLineF pl, LineClipper clipper, ProjectedPoint2 start, ProjectedPoint2 end, double tolerance, int depth)
+        void SubdivideLine(ref PolyLineF pl, LineClipper clipper, ViewportPoint start, ViewportPoint end, double tolerance, int depth)
         {
             bool
                 wraps = CrossesAntimeridian(start.sp, end.sp, centrePoint.LonICU);
@@ -579,8 +579,8 @@ namespace Annotations
             // The midpoint comes from the source line's own geometry, not from the pixel chord.
             // Its offset from the chord midpoint therefore shows how much the projected line
             // bends.
-            ProjectedPoint2
-                mid = new ProjectedPoint2(clipper.SourceLine.MidpointOf(start.cll, end.cll), this);
+            ViewportPoint
+                mid = new ViewportPoint(clipper.SourceLine.MidpointOf(start.cll, end.cll), this);
             double
                 chordMidX, chordMidY, midX, midY;
             bool

@@ -6,13 +6,13 @@ namespace Annotations
     /// <summary>
     /// A geographic point together with its SPoint and its pixel in the owner's view.
     /// </summary>
-    internal struct ProjectedPoint2
+    internal struct ViewportPoint
     {
         internal GeoPoint cll;
         internal SPoint sp;
         internal PixelPointF pixel;
 
-        internal ProjectedPoint2(GeoPoint cll, GeoPixViewport owner)
+        internal ViewportPoint(GeoPoint cll, GeoPixViewport owner)
         {
             this.cll = cll;
             sp = new SPoint(cll);
