@@ -84,22 +84,19 @@ namespace Annotations
 
             public CylRect Rect
             {
-                [Tag]
-                get { return rect; }
+                readonly get { return rect; }
                 set { rect = value; }
             }
 
             public int Begin
             {
-                [Tag]
-                get { return begin; }
+                readonly get { return begin; }
                 set { begin = value; }
             }
 
             public int End
             {
-                [Tag]
-                get { return end; }
+                readonly get { return end; }
                 set { end = value; }
             }
         }
