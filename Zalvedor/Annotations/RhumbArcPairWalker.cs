@@ -79,7 +79,7 @@ namespace Annotations
             public ArcSpan(int begin) : this()
             {
                 Begin = begin;
-                End = End;
+                End = begin;
             }
 
             public CylRect Rect
