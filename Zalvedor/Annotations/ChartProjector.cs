@@ -120,16 +120,10 @@ namespace Annotations {
 			double x, y;
 			float xScreen, yScreen;
 
-			{
-				var cpPixel = projected;
-				// The longitude is unwrapped about the centre so points across the date line fall
-				// on the correct side.
-				x = UnwrapLon(cpPixel.LonICU, centre.LonICU) - centre.LonICU;
-			}
-			{
-				var cpPixel = projected;
-				y = (cpPixel.Lat - centreProjectedLat) * COMF.Value;
-			}
+			// The longitude is unwrapped about the centre so points across the date line fall
+			// on the correct side.
+			x = UnwrapLon(projected.LonICU, centre.LonICU) - centre.LonICU;
+			y = (projected.Lat - centreProjectedLat) * COMF.Value;
 
 			xScreen = (float)(toPixelXX * x + toPixelXY * y + viewCentre._x);
 			yScreen = (float)(toPixelYX * x + toPixelYY * y + viewCentre._y);
@@ -147,14 +141,8 @@ namespace Annotations {
 		PixelPointF ProjectToPixel(in ProjectedVertex vertex) {
 			double x, y;
 
-			{
-				var geoSPoint = vertex;
-				x = geoSPoint.GetLon() - centre.LonICU;
-			}
-			{
-				var geoSPoint = vertex;
-				y = (geoSPoint.GetPoint().Lat - centreProjectedLat) * COMF.Value;
-			}
+			x = vertex.GetLon() - centre.LonICU;
+			y = (vertex.GetPoint().Lat - centreProjectedLat) * COMF.Value;
 			return new PixelPointF(
 				(float)(toPixelXX * x + toPixelXY * y + viewCentre._x),
 				(float)(toPixelYX * x + toPixelYY * y + viewCentre._y));
@@ -410,12 +398,7 @@ namespace Annotations {
 			return Math.Abs(lonL - lonR) > COMF.MaxLon;
 		}
 		void SubdivideLine(ref PolyLineF polyLine, LineClipper clipper, AnchoredPoint start, AnchoredPoint end, double prevDistSq, int depth) {
-			bool r;
-			{
-				var startSp = start.sp;
-				var endSp = end.sp;
-				r = CrossesAntimeridian(startSp, endSp, centre.LonICU);
-			}
+			bool r = CrossesAntimeridian(start.sp, end.sp, centre.LonICU);
 			if (depth <= 0) {
 				if (r == false) {
 					clipper.AddSegment(ref polyLine, start.pixel, end.pixel);
@@ -423,16 +406,10 @@ namespace Annotations {
 				return;
 			}
 			double xL, yL, xR, yR, xDelta;
-			{
-				var startPixel = start.pixel;
-				xL = startPixel._x;
-				yL = startPixel._y;
-			}
-			{
-				var endPixel = end.pixel;
-				xR = endPixel._x;
-				yR = endPixel._y;
-			}
+			xL = start.pixel._x;
+			yL = start.pixel._y;
+			xR = end.pixel._x;
+			yR = end.pixel._y;
 			xDelta = Math.Pow(xR - xL, 2) + Math.Pow(yR - yL, 2);
 			if (xDelta < 1 && depth < 10) {
 				if (r == false) {
@@ -650,19 +627,9 @@ namespace Annotations {
 		ProjectedPoint ClipToBounds(ProjectedVertex inside, ProjectedVertex outside, int outCode, ref ViewBounds bounds) {
 			var exit = new ProjectedVertex(outside);
 			if ((outCode & 3) != 0) {
-				long latDeltaAbs;
-				{
-					var first = exit.GetPoint().LatICU;
-					var enter = inside.GetPoint().LatICU;
-					latDeltaAbs = first - enter;
-				}
+				long latDeltaAbs = exit.GetPoint().LatICU - inside.GetPoint().LatICU;
 				if (latDeltaAbs != 0) {
-					long lonDelta;
-					{
-						var first = exit.GetLon();
-						var enter = inside.GetLon();
-						lonDelta = first - enter;
-					}
+					long lonDelta = exit.GetLon() - inside.GetLon();
 					int latIcuEntryOrExitBoundary = (outCode & 1) != 0 ? bounds.projectedBounds.NorthICU : bounds.projectedBounds.SouthICU;
 					var lon = inside.GetLon() + (lonDelta * (latIcuEntryOrExitBoundary -
 						inside.GetPoint().LatICU) / latDeltaAbs);
@@ -671,12 +638,7 @@ namespace Annotations {
 				}
 			}
 			if ((outCode & 12) != 0) {
-				long lonDeltaAbs;
-				{
-					var first = exit.GetLon();
-					var enter = inside.GetLon();
-					lonDeltaAbs = first - enter;
-				}
+				long lonDeltaAbs = exit.GetLon() - inside.GetLon();
 				if (lonDeltaAbs != 0) {
 					long lonIcuEntryOrExitBoundary = (outCode & 8) != 0 ? bounds.eastLon : bounds.westLon;
 					var lat = inside.GetPoint().LatICU + ((exit.GetPoint().LatICU - inside.GetPoint().LatICU) * (lonIcuEntryOrExitBoundary - inside.GetLon()) / lonDeltaAbs);
@@ -725,16 +687,8 @@ namespace Annotations {
 				// surrounds the view still fill it.
 				if ((current.GetLon() > bounds.centreLon) !=
 					(previous.GetLon() > bounds.centreLon)) {
-					bool r1;
-					{
-						var first = current.GetPoint();
-						r1 = first.LatICU > bounds.centreLatIcu;
-					}
-					bool r2;
-					{
-						var second = previous.GetPoint();
-						r2 = second.LatICU > bounds.centreLatIcu;
-					}
+					bool r1 = current.GetPoint().LatICU > bounds.centreLatIcu;
+					bool r2 = previous.GetPoint().LatICU > bounds.centreLatIcu;
 					if (r1 == r2) {
 						if (r1) {
 							if (current.GetLon() > bounds.centreLon) {
@@ -809,19 +763,8 @@ namespace Annotations {
 		/// Its sign together with the direction of travel gives the answer.
 		/// </summary>
 		static bool PassesAboveCentre(ProjectedVertex from, ProjectedVertex to, int centreLat, long centreLon) {
-			long lonDeltaAbs;
-			long a;
-			{
-				var second = to.GetLon();
-				var first = from.GetLon();
-				lonDeltaAbs = second - first;
-			}
-			{
-				var first = to.GetPoint().LatICU - from.GetPoint().LatICU;
-				var second = centreLon - from.GetLon();
-				var third = from.GetPoint().LatICU - centreLat;
-				a = first * second + third * lonDeltaAbs;
-			}
+			long lonDeltaAbs = to.GetLon() - from.GetLon();
+			long a = (to.GetPoint().LatICU - from.GetPoint().LatICU) * (centreLon - from.GetLon()) + (from.GetPoint().LatICU - centreLat) * lonDeltaAbs;
 			if (lonDeltaAbs <= 0) {
 				return a < 0;
 			}
@@ -853,23 +796,13 @@ namespace Annotations {
 				}
 			}
 			if (lat1 > bounds.projectedBounds.NorthICU) {
-				long lat1Delta;
-				{
-					var first = lat1;
-					var second = inside.GetPoint().LatICU;
-					lat1Delta = first - second;
-				}
+				long lat1Delta = lat1 - inside.GetPoint().LatICU;
 				if (lat1Delta != 0) {
 					lat1 = bounds.projectedBounds.NorthICU;
 					lon1 = lon0 + ((lon1 - lon0) * (lat1 - inside.GetPoint().LatICU)) / lat1Delta;
 				}
 			} else if (lat1 < bounds.projectedBounds.SouthICU) {
-				long lat1Delta;
-				{
-					var first = lat1;
-					var second = inside.GetPoint().LatICU;
-					lat1Delta = first - second;
-				}
+				long lat1Delta = lat1 - inside.GetPoint().LatICU;
 				if (lat1Delta != 0) {
 					lat1 = bounds.projectedBounds.SouthICU;
 					lon1 = lon0 + ((lon1 - lon0) * (lat1 -
@@ -1161,9 +1094,7 @@ namespace Annotations {
 
 			var dvert = new Distance(EmbeddedResource.ReadDouble(10708) * lvert, Distance.Units.Metres);
 
-			var geoPoint = centre.ToGeoPoint();
-			var latGeodimp = geoPoint.LatGeodetic;
-			PixelsPerUnit(out double imp, out _, scaling, latGeodimp, Angle.Zero, 1);
+			PixelsPerUnit(out double imp, out _, scaling, centre.ToGeoPoint().LatGeodetic, Angle.Zero, 1);
 
 			displayScale = Convert.ToInt32(dvert / distOnePixel * imp);
 
@@ -1336,8 +1267,7 @@ namespace Annotations {
 		}
 
 		public bool TryToPixel(out PixelPointF pixel, in SPoint_Meridional point) {
-			var tmp = point;
-			var sp = tmp.ToSPoint();
+			var sp = point.ToSPoint();
 			return TryToPixel(out pixel, in sp);
 		}
 
@@ -1348,8 +1278,7 @@ namespace Annotations {
 		}
 
 		public PixelPointF ToPixel(in SPoint_Meridional point) {
-			var tmp = point;
-			var sp = tmp.ToSPoint();
+			var sp = point.ToSPoint();
 			return ToPixel(in sp);
 		}
 
