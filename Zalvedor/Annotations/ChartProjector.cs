@@ -225,17 +225,17 @@ namespace Annotations {
 			if (geoLine.IsValid) {
 				var start = new AnchoredPoint(geoLine.Start, projection.Project(geoLine.Start), this);
 				var end = new AnchoredPoint(geoLine.End, projection.Project(geoLine.End), this);
-				var gar = new LineClipper(geoLine, new PixelRectF(lineBounds.clipRect));
+				var clipper = new LineClipper(geoLine, new PixelRectF(lineBounds.clipRect));
 				// Any MaxRecursionDepth above 1, or below 0, is treated as 2.
 				switch (geoLine.MaxRecursionDepth) {
 				case 0:
-					SubdivideLine(ref polyLine, gar, start, end, 0, 0);
+					SubdivideLine(ref polyLine, clipper, start, end, 0, 0);
 					return;
 				case 1:
-					SubdivideLine(ref polyLine, gar, start, end, 0, 1);
+					SubdivideLine(ref polyLine, clipper, start, end, 0, 1);
 					return;
 				default:
-					SubdivideLine(ref polyLine, gar, start, end, 0, 2);
+					SubdivideLine(ref polyLine, clipper, start, end, 0, 2);
 					return;
 				}
 			}
@@ -278,7 +278,7 @@ namespace Annotations {
 			var toVisit = vectorArea.GetArea(Extent, boundsWithoutMargin.bounds, boundsWithMargin.bounds);
 			bool first = true;
 			ProjectedVertex firstVertex = new ProjectedVertex(), previous = new ProjectedVertex();
-			var ofs = new AreaBuilder(boundsWithoutMargin.clipRect, cornerStep);
+			var builder = new AreaBuilder(boundsWithoutMargin.clipRect, cornerStep);
 
 			// Only areas that could enclose the bounds take the corner-wrapping path. Others use
 			// AddAreaEdgeNoWrap.
@@ -287,17 +287,17 @@ namespace Annotations {
 				var sp = project(vertex);
 				if (first) {
 					firstVertex = new ProjectedVertex(sp, centre.LonICU, ref boundsWithoutMargin);
-					ofs.MoveTo(ProjectToPixel(in firstVertex));
+					builder.MoveTo(ProjectToPixel(in firstVertex));
 					previous = firstVertex;
 					first = false;
 				} else {
 					if (encloses) {
 						var current = new ProjectedVertex(sp, centre.LonICU, ref boundsWithoutMargin);
-						AddAreaEdge(ref ofs, previous, current, ref boundsWithoutMargin);
+						AddAreaEdge(ref builder, previous, current, ref boundsWithoutMargin);
 						previous = current;
 					} else {
 						var current = new ProjectedVertex(sp, centre.LonICU, ref boundsWithoutMargin);
-						AddAreaEdgeNoWrap(ref ofs, previous, current, ref boundsWithoutMargin);
+						AddAreaEdgeNoWrap(ref builder, previous, current, ref boundsWithoutMargin);
 						previous = current;
 					}
 				}
@@ -307,13 +307,13 @@ namespace Annotations {
 			// and Finish receives an empty builder.
 			if (first == false) {
 				if (encloses) {
-					AddAreaEdge(ref ofs, previous, firstVertex, ref boundsWithoutMargin);
+					AddAreaEdge(ref builder, previous, firstVertex, ref boundsWithoutMargin);
 				} else {
-					AddAreaEdgeNoWrap(ref ofs, previous, firstVertex, ref boundsWithoutMargin);
+					AddAreaEdgeNoWrap(ref builder, previous, firstVertex, ref boundsWithoutMargin);
 				}
 			}
 
-			ofs.Finish(ref area, new PolyLineF());
+			builder.Finish(ref area, new PolyLineF());
 			return area.IsEmpty;
 		}
 		/// <summary>
@@ -398,81 +398,81 @@ namespace Annotations {
 			return Math.Abs(lonL - lonR) > COMF.MaxLon;
 		}
 		void SubdivideLine(ref PolyLineF polyLine, LineClipper clipper, AnchoredPoint start, AnchoredPoint end, double prevDistSq, int depth) {
-			bool r = CrossesAntimeridian(start.sp, end.sp, centre.LonICU);
+			bool wraps = CrossesAntimeridian(start.sp, end.sp, centre.LonICU);
 			if (depth <= 0) {
-				if (r == false) {
+				if (wraps == false) {
 					clipper.AddSegment(ref polyLine, start.pixel, end.pixel);
 				}
 				return;
 			}
-			double xL, yL, xR, yR, xDelta;
+			double xL, yL, xR, yR, lengthSq;
 			xL = start.pixel._x;
 			yL = start.pixel._y;
 			xR = end.pixel._x;
 			yR = end.pixel._y;
-			xDelta = Math.Pow(xR - xL, 2) + Math.Pow(yR - yL, 2);
-			if (xDelta < 1 && depth < 10) {
-				if (r == false) {
+			lengthSq = Math.Pow(xR - xL, 2) + Math.Pow(yR - yL, 2);
+			if (lengthSq < 1 && depth < 10) {
+				if (wraps == false) {
 					clipper.AddSegment(ref polyLine, start.pixel, end.pixel);
 				}
 				return;
 			}
 			var middle = clipper.line.MidpointOf(start.cll, end.cll);
-			var c = new AnchoredPoint(middle, projection.Project(middle), this);
+			var mid = new AnchoredPoint(middle, projection.Project(middle), this);
 			double x, y, xc, yc;
-			bool s, t;
-			PixelRectF r1;
+			bool drawFirst, drawSecond;
+			PixelRectF bounds;
 			double distCsq;
 			// A chord crossing the antimeridian is never emitted as a segment. It is only split
 			// further, or dropped when its ends are within 1000 of each other in LonICU, or within
 			// 1000 of a full 1000 * COMF.Value span.
-			if (r) {
+			if (wraps) {
 				if (depth < 10) {
 					var lonDelta = (uint)AbsDifference(start.sp.LonICU, end.sp.LonICU);
 					if (lonDelta < 1_000 || lonDelta > 1_000 * COMF.Value - 1000) {
 						return;
 					}
 				}
-				SubdivideLine(ref polyLine, clipper, start, c, prevDistSq, depth - 1);
-				SubdivideLine(ref polyLine, clipper, c, end, prevDistSq, depth - 1);
+				SubdivideLine(ref polyLine, clipper, start, mid, prevDistSq, depth - 1);
+				SubdivideLine(ref polyLine, clipper, mid, end, prevDistSq, depth - 1);
 				return;
 			}
 			x = (xL + xR) / 2.0;
 			y = (yL + yR) / 2.0;
-			xc = c.pixel._x;
-			yc = c.pixel._y;
-			s = true;
-			t = true;
-			r1 = new PixelRectF(lineBounds.clipRect);
+			xc = mid.pixel._x;
+			yc = mid.pixel._y;
+			drawFirst = true;
+			drawSecond = true;
+			bounds = new PixelRectF(lineBounds.clipRect);
 			if (xc != x || yc != y) {
 				int nrOut = 0;
 
 				// SideFlag returns 1, 16 or 32, so the OR over the four clip-rect corners is
 				// exactly 1 or 16 only when every corner lies strictly on the same side of the
 				// line through the chord midpoint and the curve midpoint.
-				nrOut |= SideFlag((r1._top - y) * (xc - x) - (r1._left - x) * (yc - y));
-				nrOut |= SideFlag((r1._top - y) * (xc - x) - (r1._right - x) * (yc - y));
-				nrOut |= SideFlag((r1._bottom - y) * (xc - x) - (r1._left - x) * (yc - y));
-				nrOut |= SideFlag((r1._bottom - y) * (xc - x) - (r1._right - x) * (yc - y));
+				nrOut |= SideFlag((bounds._top - y) * (xc - x) - (bounds._left - x) * (yc - y));
+				nrOut |= SideFlag((bounds._top - y) * (xc - x) - (bounds._right - x) * (yc - y));
+				nrOut |= SideFlag((bounds._bottom - y) * (xc - x) - (bounds._left - x) * (yc - y));
+				nrOut |= SideFlag((bounds._bottom - y) * (xc - x) - (bounds._right - x) * (yc - y));
 
 				// When all corners lie on one side, only the half whose start point is on that
-				// side can reach the view, so the other half (s or t) is dropped. Any mixed or
-				// zero result keeps both halves.
+				// side can reach the view, so the other half (drawFirst or drawSecond) is dropped. Any
+				// mixed or zero result keeps both halves.
 				switch (nrOut) {
 				case 1:
 					var f0 = (yL - y) * (xc - x) - (xL - x) * (yc - y);
 					if (f0 < 0) {
-						t = false;
+						drawSecond = false;
 					} else if (f0 > 0) {
-						s = false;
+						drawFirst = false;
 					}
 					break;
 				case 16:
 					var f = (yL - y) * (xc - x) - (xL - x) * (yc - y);
 					if (f < 0) {
-						s = false;
+						drawFirst = false;
 					} else if (f > 0) {
-						t = false;
+						drawSecond = false;
 					}
 					break;
 				}
@@ -480,40 +480,40 @@ namespace Annotations {
 
 			// Squared perpendicular distance of the curve midpoint from the chord. Dividing by at
 			// least 1 keeps near-zero chords from blowing it up.
-			distCsq = Math.Pow((xc - x) * (yL - yR) - (yc - y) * (xL - xR), 2) / Math.Max(xDelta, 1.0);
+			distCsq = Math.Pow((xc - x) * (yL - yR) - (yc - y) * (xL - xR), 2) / Math.Max(lengthSq, 1.0);
 			// A half is skipped when both its end and the curve midpoint lie beyond the same edge
 			// of the clip rect. The rect is grown by just over the current deviation so a bulging
 			// curve is not cut.
 			if (depth < 10 && distCsq < prevDistSq) {
-				var r2 = new PixelRectF(r1);
+				var inflated = new PixelRectF(bounds);
 				float grow = (float)(Math.Sqrt(distCsq) * 1.01);
-				r2 = PixelRectF.Inflate(r2, new PixelRectF(grow, grow, grow, grow));     // a bit of fuzz factor to hopefully pick up edges
-				if (s) {
-					if ((start.pixel._y < r2._top && c.pixel._y < r2._top)
-						|| (start.pixel._x < r2._left && c.pixel._x < r2._left)
-						|| (start.pixel._x > r2._right && c.pixel._x > r2._right)
-						|| (start.pixel._y > r2._bottom && c.pixel._y > r2._bottom)) {
-						s = false;
+				inflated = PixelRectF.Inflate(inflated, new PixelRectF(grow, grow, grow, grow));     // a bit of fuzz factor to hopefully pick up edges
+				if (drawFirst) {
+					if ((start.pixel._y < inflated._top && mid.pixel._y < inflated._top)
+						|| (start.pixel._x < inflated._left && mid.pixel._x < inflated._left)
+						|| (start.pixel._x > inflated._right && mid.pixel._x > inflated._right)
+						|| (start.pixel._y > inflated._bottom && mid.pixel._y > inflated._bottom)) {
+						drawFirst = false;
 					}
 				}
-				if (t) {
-					if ((end.pixel._y < r2._top && c.pixel._y < r2._top)
-						|| (end.pixel._x < r2._left && c.pixel._x < r2._left)
-						|| (end.pixel._x > r2._right && c.pixel._x > r2._right)
-						|| (end.pixel._y > r2._bottom && c.pixel._y > r2._bottom)) {
-						t = false;
+				if (drawSecond) {
+					if ((end.pixel._y < inflated._top && mid.pixel._y < inflated._top)
+						|| (end.pixel._x < inflated._left && mid.pixel._x < inflated._left)
+						|| (end.pixel._x > inflated._right && mid.pixel._x > inflated._right)
+						|| (end.pixel._y > inflated._bottom && mid.pixel._y > inflated._bottom)) {
+						drawSecond = false;
 					}
 				}
 			}
 
 			if (distCsq < 0.5) {    // Means on same line => already accurate enough
 				if (prevDistSq < 1.0 && prevDistSq >= EmbeddedResource.ReadDouble(10044)) {
-					if (r == false) {
-						if (s) {
-							clipper.AddSegment(ref polyLine, start.pixel, c.pixel);
+					if (wraps == false) {
+						if (drawFirst) {
+							clipper.AddSegment(ref polyLine, start.pixel, mid.pixel);
 						}
-						if (t) {
-							clipper.AddSegment(ref polyLine, c.pixel, end.pixel);
+						if (drawSecond) {
+							clipper.AddSegment(ref polyLine, mid.pixel, end.pixel);
 						}
 					}
 					return;
@@ -522,21 +522,21 @@ namespace Annotations {
 
 			// The half that is shorter in pixels from the curve midpoint recurses with depth
 			// halved, and the other with depth - 1.
-			if (s) {
-				if (t) {
+			if (drawFirst) {
+				if (drawSecond) {
 					if (Math.Pow(xc - xL, 2) + Math.Pow(yc - yL, 2) < Math.Pow(xc - xR, 2) + Math.Pow(yc - yR, 2)) {
-						SubdivideLine(ref polyLine, clipper, start, c, distCsq, depth / 2);
-						SubdivideLine(ref polyLine, clipper, c, end, distCsq, depth - 1);
+						SubdivideLine(ref polyLine, clipper, start, mid, distCsq, depth / 2);
+						SubdivideLine(ref polyLine, clipper, mid, end, distCsq, depth - 1);
 					} else {
-						SubdivideLine(ref polyLine, clipper, start, c, distCsq, depth - 1);
-						SubdivideLine(ref polyLine, clipper, c, end, distCsq, depth / 2);
+						SubdivideLine(ref polyLine, clipper, start, mid, distCsq, depth - 1);
+						SubdivideLine(ref polyLine, clipper, mid, end, distCsq, depth / 2);
 					}
 				} else {
-					SubdivideLine(ref polyLine, clipper, start, c, distCsq, depth - 1);
+					SubdivideLine(ref polyLine, clipper, start, mid, distCsq, depth - 1);
 				}
 			} else {
-				if (t) {
-					SubdivideLine(ref polyLine, clipper, c, end, distCsq, depth - 1);
+				if (drawSecond) {
+					SubdivideLine(ref polyLine, clipper, mid, end, distCsq, depth - 1);
 				}
 			}
 		}
@@ -687,10 +687,10 @@ namespace Annotations {
 				// surrounds the view still fill it.
 				if ((current.GetLon() > bounds.centreLon) !=
 					(previous.GetLon() > bounds.centreLon)) {
-					bool r1 = current.GetPoint().LatICU > bounds.centreLatIcu;
-					bool r2 = previous.GetPoint().LatICU > bounds.centreLatIcu;
-					if (r1 == r2) {
-						if (r1) {
+					bool currentNorth = current.GetPoint().LatICU > bounds.centreLatIcu;
+					bool previousNorth = previous.GetPoint().LatICU > bounds.centreLatIcu;
+					if (currentNorth == previousNorth) {
+						if (currentNorth) {
 							if (current.GetLon() > bounds.centreLon) {
 								builder.WrapNorthEastward();
 							} else {
@@ -702,7 +702,7 @@ namespace Annotations {
 							builder.WrapSouthEastward();
 						}
 					} else {
-						if (r1 || r2) {
+						if (currentNorth || previousNorth) {
 							if (PassesAboveCentre(previous, current, bounds.centreLatIcu, bounds.centreLon)) {
 								if (current.GetLon() > bounds.centreLon) {
 									builder.WrapNorthEastward();
@@ -1148,8 +1148,8 @@ namespace Annotations {
 		/// </summary>
 		public bool Scroll(PixelSize size, bool bPreserveDirectionOfUp) {
 			if (size._width != 0 || size._height != 0) {
-				var temp = new PixelPointF(viewCentre._x + size._width, viewCentre._y + size._height);
-				var _ = TryToGeo(out SPoint crGrf, in temp);
+				var pixel = new PixelPointF(viewCentre._x + size._width, viewCentre._y + size._height);
+				var _ = TryToGeo(out SPoint crGrf, in pixel);
 				centre = crGrf;
 				Recalculate();
 				return true;
@@ -1244,8 +1244,8 @@ namespace Annotations {
 					Recalculate();
 				}
 			} else {
-				var c28 = new PixelPointF((float)centreInvarient._x, (float)centreInvarient._y);
-				var _ = TryToGeo(out SPoint preservedNow, in c28);
+				var pixel = new PixelPointF((float)centreInvarient._x, (float)centreInvarient._y);
+				var _ = TryToGeo(out SPoint preservedNow, in pixel);
 				if (preservedNow.Distinct(newSPoint, geodeticDist * 3)) {
 					MoveGeoToPixel(newSPoint, centreInvarient);
 				}
@@ -1258,8 +1258,8 @@ namespace Annotations {
 					directionOfUp = brg;
 					Recalculate();
 				} else {
-					var c28 = new PixelPointF((float)centreInvarient._x, (float)centreInvarient._y);
-					TryToGeo(out SPoint preserved, in c28);
+					var pixel = new PixelPointF((float)centreInvarient._x, (float)centreInvarient._y);
+					TryToGeo(out SPoint preserved, in pixel);
 					directionOfUp = brg;
 					MoveGeoToPixel(preserved, centreInvarient);
 				}
