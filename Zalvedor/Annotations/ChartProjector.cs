@@ -428,7 +428,7 @@ namespace Annotations {
 			// 1000 of a full 1000 * COMF.Value span.
 			if (wraps) {
 				if (depth < 10) {
-					var lonDelta = (uint)AbsDifference(start.sp.LonICU, end.sp.LonICU);
+					var lonDelta = AbsDifference(start.sp.LonICU, end.sp.LonICU);
 					if (lonDelta < 1_000 || lonDelta > 1_000 * COMF.Value - 1000) {
 						return;
 					}
@@ -604,7 +604,7 @@ namespace Annotations {
 		/// </summary>
 		void FlushVisible(ref PolyLineF polyLine, List<ProjectedPoint> visible) {
 			if (visible.Count >= 2) {
-				polyLine.EnsureCapacity((int)visible.Count);
+				polyLine.EnsureCapacity(visible.Count);
 				PixelPointF previous;
 				{
 					var first = visible[0];
@@ -1055,8 +1055,6 @@ namespace Annotations {
 			toPixelYX = -sinBrg * ncOne / COMF.Value;
 			toPixelYY = -cosBrg * nIcuOne / COMF.Value;
 
-			var lne = new double[] { Math.Abs(toPixelXX), Math.Abs(toPixelXY), Math.Abs(toPixelYX), Math.Abs(toPixelYY) };
-			var ndlne = MathX.MaxMany(lne);
 
 			lineBounds = new ViewBounds(this, viewRect, lineMargin, centre.LonICU);
 			boundsWithoutMargin = new ViewBounds(this, viewRect, 0, centre.LonICU);
@@ -1136,7 +1134,7 @@ namespace Annotations {
 					Recalculate();
 				} else {
 					var crPreserved = new PixelPointF(displayScaleInvarient);
-					var pos = TryToGeo(out SPoint crGrfInvarient, in crPreserved);
+					TryToGeo(out SPoint crGrfInvarient, in crPreserved);
 					this.displayScale = displayScale;
 					MoveGeoToPixel(crGrfInvarient, displayScaleInvarient);
 				}
@@ -1244,7 +1242,7 @@ namespace Annotations {
 					Recalculate();
 				}
 			} else {
-				var pixel = new PixelPointF((float)centreInvarient._x, (float)centreInvarient._y);
+				var pixel = new PixelPointF(centreInvarient._x, centreInvarient._y);
 				var _ = TryToGeo(out SPoint preservedNow, in pixel);
 				if (preservedNow.Distinct(newSPoint, geodeticDist * 3)) {
 					MoveGeoToPixel(newSPoint, centreInvarient);
@@ -1258,7 +1256,7 @@ namespace Annotations {
 					directionOfUp = brg;
 					Recalculate();
 				} else {
-					var pixel = new PixelPointF((float)centreInvarient._x, (float)centreInvarient._y);
+					var pixel = new PixelPointF(centreInvarient._x, centreInvarient._y);
 					TryToGeo(out SPoint preserved, in pixel);
 					directionOfUp = brg;
 					MoveGeoToPixel(preserved, centreInvarient);

@@ -325,7 +325,7 @@ namespace Annotations
         public Distance ErrorAllowed
         {
             get {
-                return Distance.FromMetres(EmbeddedResource.ReadDouble(8088)) * (double)currentScale;
+                return Distance.FromMetres(EmbeddedResource.ReadDouble(8088)) * currentScale;
             }
         }
 
@@ -1166,8 +1166,8 @@ namespace Annotations
         Angle LimitLatitude(Angle lat, Angle span, CylRect bounds)
         {
             double
-                north = (double)bounds.NorthICU / (double)COMF.Value,
-                south = (double)bounds.SouthICU / (double)COMF.Value,
+                north = (double)bounds.NorthICU / COMF.Value,
+                south = (double)bounds.SouthICU / COMF.Value,
                 margin = Math.Min((north - south) * EmbeddedResource.ReadDouble(8632), span.Value((AngleUnits)EmbeddedResource.ReadInt(8640))) * EmbeddedResource.ReadDouble(8644),
                 maxLat = Math.Min(north - margin, EmbeddedResource.ReadDouble(8652)),
                 minLat = Math.Max(south + margin, EmbeddedResource.ReadDouble(8660));
@@ -1182,8 +1182,8 @@ namespace Annotations
                 // East below west means the bounds cross the date line, so a turn is added to the
                 // width.
                 double
-                    east = (double)bounds.EastICU / (double)COMF.Value,
-                    west = (double)bounds.WestICU / (double)COMF.Value,
+                    east = (double)bounds.EastICU / COMF.Value,
+                    west = (double)bounds.WestICU / COMF.Value,
                     margin = Math.Min((east - west + ((east < west) ? EmbeddedResource.ReadDouble(8680) : EmbeddedResource.ReadDouble(8672))) * EmbeddedResource.ReadDouble(8688), Math.Min(span.Value((AngleUnits)EmbeddedResource.ReadInt(8696)), EmbeddedResource.ReadDouble(8700))) * EmbeddedResource.ReadDouble(8708),
                     maxLon = east - margin,
                     minLon = west + margin,
@@ -1283,10 +1283,10 @@ namespace Annotations
                 corners = new PixelPointF[EmbeddedResource.ReadInt(8880)];
             // The corners are stored round the rectangle in order: top-left, top-right,
             // bottom-right, bottom-left.
-            corners[EmbeddedResource.ReadInt(8884)] = new PixelPointF((float)area._left, (float)area._top);
-            corners[EmbeddedResource.ReadInt(8888)] = new PixelPointF((float)area._right, (float)area._top);
-            corners[EmbeddedResource.ReadInt(8892)] = new PixelPointF((float)area._right, (float)area._bottom);
-            corners[EmbeddedResource.ReadInt(8896)] = new PixelPointF((float)area._left, (float)area._bottom);
+            corners[EmbeddedResource.ReadInt(8884)] = new PixelPointF(area._left, area._top);
+            corners[EmbeddedResource.ReadInt(8888)] = new PixelPointF(area._right, area._top);
+            corners[EmbeddedResource.ReadInt(8892)] = new PixelPointF(area._right, area._bottom);
+            corners[EmbeddedResource.ReadInt(8896)] = new PixelPointF(area._left, area._bottom);
             long[]
                 lats = new long[EmbeddedResource.ReadInt(8900)], lons = new long[EmbeddedResource.ReadInt(8904)];
             for (int
@@ -1366,7 +1366,7 @@ namespace Annotations
             double
                 halfView = Math.Min(viewSize._width, viewSize._height) * EmbeddedResource.ReadDouble(9004);
             Distance
-                onePixel = distOnePixel * (double)currentScale;
+                onePixel = distOnePixel * currentScale;
             double
                 latPerPixel = onePixel.Value((Distance.Units)EmbeddedResource.ReadInt(9012)) / EmbeddedResource.ReadDouble(9016);
             double
@@ -1488,7 +1488,7 @@ namespace Annotations
             // Each axis gets its own per-pixel step, so a rectangle of a different shape from the
             // view is stretched to fill it. The cross terms take stored values because there is no
             // rotation.
-            lonPerPixel = (double)extent.LonRangeICU / (double)COMF.Value / viewSize._width;
+            lonPerPixel = (double)extent.LonRangeICU / COMF.Value / viewSize._width;
             heightOfPixel = new Distance(EmbeddedResource.ReadDouble(9184) * latPerPixel, (Distance.Units)EmbeddedResource.ReadInt(9192));
             Angle
                 lat = centrePoint.ToGeoPoint().LatGeodetic;
@@ -1593,7 +1593,7 @@ namespace Annotations
                 SPoint
                     newCentre;
                 PixelPointF
-                    pixel = new PixelPointF((float)(viewCentre._x + size._width), (float)(viewCentre._y + size._height));
+                    pixel = new PixelPointF(viewCentre._x + size._width, viewCentre._y + size._height);
                 // The geographic point under the shifted centre becomes the new centre, so a
                 // positive width moves the view toward larger x.
                 Point(out newCentre, in pixel);
@@ -1631,7 +1631,7 @@ namespace Annotations
                     break;
                 }
                 double
-                    error = Math.Pow(offset._width, EmbeddedResource.ReadDouble(9388)) + Math.Pow((double)offset._height, EmbeddedResource.ReadDouble(9396));
+                    error = Math.Pow(offset._width, EmbeddedResource.ReadDouble(9388)) + Math.Pow(offset._height, EmbeddedResource.ReadDouble(9396));
                 if (error > EmbeddedResource.ReadDouble(9404) * previousError)
                 {
                     break;
@@ -1738,7 +1738,7 @@ namespace Annotations
                     SPoint
                         fixedPoint;
                     PixelPointF
-                        pixel = new PixelPointF((float)centreInvarient._x, (float)centreInvarient._y);
+                        pixel = new PixelPointF(centreInvarient._x, centreInvarient._y);
                     Point(out fixedPoint, in pixel);
                     directionOfUp = brg;
                     MoveToKeepPointAt(fixedPoint, centreInvarient);
@@ -1760,7 +1760,7 @@ namespace Annotations
             SPoint
                 target = new SPoint(centre);
             Distance
-                tolerance = distOnePixel * (double)currentScale;
+                tolerance = distOnePixel * currentScale;
             if (centreInvarient._x == EmbeddedResource.ReadInt(9504) || centreInvarient._y == EmbeddedResource.ReadInt(9508))
             {
                 if (centrePoint.Distinct(target, tolerance * EmbeddedResource.ReadDouble(9512)))
@@ -1774,7 +1774,7 @@ namespace Annotations
                 SPoint
                     current;
                 PixelPointF
-                    pixel = new PixelPointF((float)centreInvarient._x, (float)centreInvarient._y);
+                    pixel = new PixelPointF(centreInvarient._x, centreInvarient._y);
                 Point(out current, in pixel);
                 if (current.Distinct(target, tolerance * EmbeddedResource.ReadDouble(9520)))
                 {
