@@ -627,21 +627,21 @@ namespace Annotations {
 		ProjectedPoint ClipToBounds(ProjectedVertex inside, ProjectedVertex outside, int outCode, ref ViewBounds bounds) {
 			var exit = new ProjectedVertex(outside);
 			if ((outCode & 3) != 0) {
-				long latDeltaAbs = exit.GetPoint().LatICU - inside.GetPoint().LatICU;
-				if (latDeltaAbs != 0) {
+				long latDelta = exit.GetPoint().LatICU - inside.GetPoint().LatICU;
+				if (latDelta != 0) {
 					long lonDelta = exit.GetLon() - inside.GetLon();
 					int latIcuEntryOrExitBoundary = (outCode & 1) != 0 ? bounds.projectedBounds.NorthICU : bounds.projectedBounds.SouthICU;
 					var lon = inside.GetLon() + (lonDelta * (latIcuEntryOrExitBoundary -
-						inside.GetPoint().LatICU) / latDeltaAbs);
+						inside.GetPoint().LatICU) / latDelta);
 					exit = new ProjectedVertex(latIcuEntryOrExitBoundary, lon, centre.LonICU, ref bounds);
 					outCode = exit.GetOutCode();
 				}
 			}
 			if ((outCode & 12) != 0) {
-				long lonDeltaAbs = exit.GetLon() - inside.GetLon();
-				if (lonDeltaAbs != 0) {
+				long lonDelta = exit.GetLon() - inside.GetLon();
+				if (lonDelta != 0) {
 					long lonIcuEntryOrExitBoundary = (outCode & 8) != 0 ? bounds.eastLon : bounds.westLon;
-					var lat = inside.GetPoint().LatICU + ((exit.GetPoint().LatICU - inside.GetPoint().LatICU) * (lonIcuEntryOrExitBoundary - inside.GetLon()) / lonDeltaAbs);
+					var lat = inside.GetPoint().LatICU + ((exit.GetPoint().LatICU - inside.GetPoint().LatICU) * (lonIcuEntryOrExitBoundary - inside.GetLon()) / lonDelta);
 					exit = new ProjectedVertex((int)lat, lonIcuEntryOrExitBoundary, centre.LonICU, ref bounds);
 				}
 			}
@@ -759,16 +759,16 @@ namespace Annotations {
 		}
 
 		/// <summary>
-		/// a equals (latitude where the edge meets centreLon minus centreLat) times lonDeltaAbs.
+		/// cross equals (latitude where the edge meets centreLon minus centreLat) times lonDelta.
 		/// Its sign together with the direction of travel gives the answer.
 		/// </summary>
 		static bool PassesAboveCentre(ProjectedVertex from, ProjectedVertex to, int centreLat, long centreLon) {
-			long lonDeltaAbs = to.GetLon() - from.GetLon();
-			long a = (to.GetPoint().LatICU - from.GetPoint().LatICU) * (centreLon - from.GetLon()) + (from.GetPoint().LatICU - centreLat) * lonDeltaAbs;
-			if (lonDeltaAbs <= 0) {
-				return a < 0;
+			long lonDelta = to.GetLon() - from.GetLon();
+			long cross = (to.GetPoint().LatICU - from.GetPoint().LatICU) * (centreLon - from.GetLon()) + (from.GetPoint().LatICU - centreLat) * lonDelta;
+			if (lonDelta <= 0) {
+				return cross < 0;
 			}
-			return (a < 0) == false;
+			return (cross < 0) == false;
 		}
 
 		/// <summary>
