@@ -1023,16 +1023,16 @@ namespace Annotations {
 			var cylRadiusEastMargin = cylToIcuEastUnits / nPixelOneUnitWest;
 			var cylRadiusNorthMargin = cylToIcuNorthUnits / nPixelOneUnitNorth;
 
-			var radiusEastRadians = Angle.FromDegrees(cylRadiusEastMargin * screenBoundsRadius);
-			var radiusNorthRadians = Angle.FromDegrees(cylRadiusNorthMargin * screenBoundsRadius);
+			var radiusEast = Angle.FromDegrees(cylRadiusEastMargin * screenBoundsRadius);
+			var radiusNorth = Angle.FromDegrees(cylRadiusNorthMargin * screenBoundsRadius);
 
-			var maxCylLat = LimitCentreLat(Angle.FromDegrees(latAtCylO), radiusNorthRadians, limits);
-			var maxCylLon = LimitCentreLon(Angle.FromDegrees(centre.LonDegs), radiusEastRadians, limits);
+			var limitedLat = LimitCentreLat(Angle.FromDegrees(latAtCylO), radiusNorth, limits);
+			var limitedLon = LimitCentreLon(Angle.FromDegrees(centre.LonDegs), radiusEast, limits);
 
-			PixelsPerUnit(out pixelsPerUnitNorth, out pixelsPerUnitWest, scaling, maxCylLat, radiusNorthRadians, displayScale);
+			PixelsPerUnit(out pixelsPerUnitNorth, out pixelsPerUnitWest, scaling, limitedLat, radiusNorth, displayScale);
 
-			centre = new SPoint(maxCylLat.Value(AngleUnits.Degrees), maxCylLon.Value(AngleUnits.Degrees), AngleUnits.Degrees);
-			centreProjectedLat = ToProjectedLat(maxCylLat.Value(AngleUnits.Degrees));
+			centre = new SPoint(limitedLat.Value(AngleUnits.Degrees), limitedLon.Value(AngleUnits.Degrees), AngleUnits.Degrees);
+			centreProjectedLat = ToProjectedLat(limitedLat.Value(AngleUnits.Degrees));
 
 			cornerStep = new PixelSizeF((float)cosBrg * EmbeddedResource.ReadFloat(10612), -(float)sinBrg * EmbeddedResource.ReadFloat(10616));
 
