@@ -120,16 +120,10 @@ namespace Annotations {
 			double x, y;
 			float xScreen, yScreen;
 
-			{
-				var cpPixel = projected;
-				// The longitude is unwrapped about the centre so points across the date line fall
-				// on the correct side.
-				x = UnwrapLon(cpPixel.LonICU, centre.LonICU) - centre.LonICU;
-			}
-			{
-				var cpPixel = projected;
-				y = (cpPixel.Lat - centreProjectedLat) * COMF.Value;
-			}
+			// The longitude is unwrapped about the centre so points across the date line fall
+			// on the correct side.
+			x = UnwrapLon(projected.LonICU, centre.LonICU) - centre.LonICU;
+			y = (projected.Lat - centreProjectedLat) * COMF.Value;
 
 			xScreen = (float)(toPixelXX * x + toPixelXY * y + viewCentre._x);
 			yScreen = (float)(toPixelYX * x + toPixelYY * y + viewCentre._y);
@@ -147,14 +141,8 @@ namespace Annotations {
 		PixelPointF ProjectToPixel(in ProjectedVertex vertex) {
 			double x, y;
 
-			{
-				var geoSPoint = vertex;
-				x = geoSPoint.GetLon() - centre.LonICU;
-			}
-			{
-				var geoSPoint = vertex;
-				y = (geoSPoint.GetPoint().Lat - centreProjectedLat) * COMF.Value;
-			}
+			x = vertex.GetLon() - centre.LonICU;
+			y = (vertex.GetPoint().Lat - centreProjectedLat) * COMF.Value;
 			return new PixelPointF(
 				(float)(toPixelXX * x + toPixelXY * y + viewCentre._x),
 				(float)(toPixelYX * x + toPixelYY * y + viewCentre._y));
@@ -237,17 +225,17 @@ namespace Annotations {
 			if (geoLine.IsValid) {
 				var start = new AnchoredPoint(geoLine.Start, projection.Project(geoLine.Start), this);
 				var end = new AnchoredPoint(geoLine.End, projection.Project(geoLine.End), this);
-				var gar = new LineClipper(geoLine, new PixelRectF(lineBounds.clipRect));
+				var clipper = new LineClipper(geoLine, new PixelRectF(lineBounds.clipRect));
 				// Any MaxRecursionDepth above 1, or below 0, is treated as 2.
 				switch (geoLine.MaxRecursionDepth) {
 				case 0:
-					SubdivideLine(ref polyLine, gar, start, end, 0, 0);
+					SubdivideLine(ref polyLine, clipper, start, end, 0, 0);
 					return;
 				case 1:
-					SubdivideLine(ref polyLine, gar, start, end, 0, 1);
+					SubdivideLine(ref polyLine, clipper, start, end, 0, 1);
 					return;
 				default:
-					SubdivideLine(ref polyLine, gar, start, end, 0, 2);
+					SubdivideLine(ref polyLine, clipper, start, end, 0, 2);
 					return;
 				}
 			}
@@ -290,7 +278,7 @@ namespace Annotations {
 			var toVisit = vectorArea.GetArea(Extent, boundsWithoutMargin.bounds, boundsWithMargin.bounds);
 			bool first = true;
 			ProjectedVertex firstVertex = new ProjectedVertex(), previous = new ProjectedVertex();
-			var ofs = new AreaBuilder(boundsWithoutMargin.clipRect, cornerStep);
+			var builder = new AreaBuilder(boundsWithoutMargin.clipRect, cornerStep);
 
 			// Only areas that could enclose the bounds take the corner-wrapping path. Others use
 			// AddAreaEdgeNoWrap.
@@ -299,17 +287,17 @@ namespace Annotations {
 				var sp = project(vertex);
 				if (first) {
 					firstVertex = new ProjectedVertex(sp, centre.LonICU, ref boundsWithoutMargin);
-					ofs.MoveTo(ProjectToPixel(in firstVertex));
+					builder.MoveTo(ProjectToPixel(in firstVertex));
 					previous = firstVertex;
 					first = false;
 				} else {
 					if (encloses) {
 						var current = new ProjectedVertex(sp, centre.LonICU, ref boundsWithoutMargin);
-						AddAreaEdge(ref ofs, previous, current, ref boundsWithoutMargin);
+						AddAreaEdge(ref builder, previous, current, ref boundsWithoutMargin);
 						previous = current;
 					} else {
 						var current = new ProjectedVertex(sp, centre.LonICU, ref boundsWithoutMargin);
-						AddAreaEdgeNoWrap(ref ofs, previous, current, ref boundsWithoutMargin);
+						AddAreaEdgeNoWrap(ref builder, previous, current, ref boundsWithoutMargin);
 						previous = current;
 					}
 				}
@@ -319,13 +307,13 @@ namespace Annotations {
 			// and Finish receives an empty builder.
 			if (first == false) {
 				if (encloses) {
-					AddAreaEdge(ref ofs, previous, firstVertex, ref boundsWithoutMargin);
+					AddAreaEdge(ref builder, previous, firstVertex, ref boundsWithoutMargin);
 				} else {
-					AddAreaEdgeNoWrap(ref ofs, previous, firstVertex, ref boundsWithoutMargin);
+					AddAreaEdgeNoWrap(ref builder, previous, firstVertex, ref boundsWithoutMargin);
 				}
 			}
 
-			ofs.Finish(ref area, new PolyLineF());
+			builder.Finish(ref area, new PolyLineF());
 			return area.IsEmpty;
 		}
 		/// <summary>
@@ -410,92 +398,81 @@ namespace Annotations {
 			return Math.Abs(lonL - lonR) > COMF.MaxLon;
 		}
 		void SubdivideLine(ref PolyLineF polyLine, LineClipper clipper, AnchoredPoint start, AnchoredPoint end, double prevDistSq, int depth) {
-			bool r;
-			{
-				var startSp = start.sp;
-				var endSp = end.sp;
-				r = CrossesAntimeridian(startSp, endSp, centre.LonICU);
-			}
+			bool wraps = CrossesAntimeridian(start.sp, end.sp, centre.LonICU);
 			if (depth <= 0) {
-				if (r == false) {
+				if (wraps == false) {
 					clipper.AddSegment(ref polyLine, start.pixel, end.pixel);
 				}
 				return;
 			}
-			double xL, yL, xR, yR, xDelta;
-			{
-				var startPixel = start.pixel;
-				xL = startPixel._x;
-				yL = startPixel._y;
-			}
-			{
-				var endPixel = end.pixel;
-				xR = endPixel._x;
-				yR = endPixel._y;
-			}
-			xDelta = Math.Pow(xR - xL, 2) + Math.Pow(yR - yL, 2);
-			if (xDelta < 1 && depth < 10) {
-				if (r == false) {
+			double xL, yL, xR, yR, lengthSq;
+			xL = start.pixel._x;
+			yL = start.pixel._y;
+			xR = end.pixel._x;
+			yR = end.pixel._y;
+			lengthSq = Math.Pow(xR - xL, 2) + Math.Pow(yR - yL, 2);
+			if (lengthSq < 1 && depth < 10) {
+				if (wraps == false) {
 					clipper.AddSegment(ref polyLine, start.pixel, end.pixel);
 				}
 				return;
 			}
 			var middle = clipper.line.MidpointOf(start.cll, end.cll);
-			var c = new AnchoredPoint(middle, projection.Project(middle), this);
+			var mid = new AnchoredPoint(middle, projection.Project(middle), this);
 			double x, y, xc, yc;
-			bool s, t;
-			PixelRectF r1;
+			bool drawFirst, drawSecond;
+			PixelRectF bounds;
 			double distCsq;
 			// A chord crossing the antimeridian is never emitted as a segment. It is only split
 			// further, or dropped when its ends are within 1000 of each other in LonICU, or within
 			// 1000 of a full 1000 * COMF.Value span.
-			if (r) {
+			if (wraps) {
 				if (depth < 10) {
-					var lonDelta = (uint)AbsDifference(start.sp.LonICU, end.sp.LonICU);
+					var lonDelta = AbsDifference(start.sp.LonICU, end.sp.LonICU);
 					if (lonDelta < 1_000 || lonDelta > 1_000 * COMF.Value - 1000) {
 						return;
 					}
 				}
-				SubdivideLine(ref polyLine, clipper, start, c, prevDistSq, depth - 1);
-				SubdivideLine(ref polyLine, clipper, c, end, prevDistSq, depth - 1);
+				SubdivideLine(ref polyLine, clipper, start, mid, prevDistSq, depth - 1);
+				SubdivideLine(ref polyLine, clipper, mid, end, prevDistSq, depth - 1);
 				return;
 			}
 			x = (xL + xR) / 2.0;
 			y = (yL + yR) / 2.0;
-			xc = c.pixel._x;
-			yc = c.pixel._y;
-			s = true;
-			t = true;
-			r1 = new PixelRectF(lineBounds.clipRect);
+			xc = mid.pixel._x;
+			yc = mid.pixel._y;
+			drawFirst = true;
+			drawSecond = true;
+			bounds = new PixelRectF(lineBounds.clipRect);
 			if (xc != x || yc != y) {
 				int nrOut = 0;
 
 				// SideFlag returns 1, 16 or 32, so the OR over the four clip-rect corners is
 				// exactly 1 or 16 only when every corner lies strictly on the same side of the
 				// line through the chord midpoint and the curve midpoint.
-				nrOut |= SideFlag((r1._top - y) * (xc - x) - (r1._left - x) * (yc - y));
-				nrOut |= SideFlag((r1._top - y) * (xc - x) - (r1._right - x) * (yc - y));
-				nrOut |= SideFlag((r1._bottom - y) * (xc - x) - (r1._left - x) * (yc - y));
-				nrOut |= SideFlag((r1._bottom - y) * (xc - x) - (r1._right - x) * (yc - y));
+				nrOut |= SideFlag((bounds._top - y) * (xc - x) - (bounds._left - x) * (yc - y));
+				nrOut |= SideFlag((bounds._top - y) * (xc - x) - (bounds._right - x) * (yc - y));
+				nrOut |= SideFlag((bounds._bottom - y) * (xc - x) - (bounds._left - x) * (yc - y));
+				nrOut |= SideFlag((bounds._bottom - y) * (xc - x) - (bounds._right - x) * (yc - y));
 
 				// When all corners lie on one side, only the half whose start point is on that
-				// side can reach the view, so the other half (s or t) is dropped. Any mixed or
-				// zero result keeps both halves.
+				// side can reach the view, so the other half (drawFirst or drawSecond) is dropped. Any
+				// mixed or zero result keeps both halves.
 				switch (nrOut) {
 				case 1:
 					var f0 = (yL - y) * (xc - x) - (xL - x) * (yc - y);
 					if (f0 < 0) {
-						t = false;
+						drawSecond = false;
 					} else if (f0 > 0) {
-						s = false;
+						drawFirst = false;
 					}
 					break;
 				case 16:
 					var f = (yL - y) * (xc - x) - (xL - x) * (yc - y);
 					if (f < 0) {
-						s = false;
+						drawFirst = false;
 					} else if (f > 0) {
-						t = false;
+						drawSecond = false;
 					}
 					break;
 				}
@@ -503,40 +480,40 @@ namespace Annotations {
 
 			// Squared perpendicular distance of the curve midpoint from the chord. Dividing by at
 			// least 1 keeps near-zero chords from blowing it up.
-			distCsq = Math.Pow((xc - x) * (yL - yR) - (yc - y) * (xL - xR), 2) / Math.Max(xDelta, 1.0);
+			distCsq = Math.Pow((xc - x) * (yL - yR) - (yc - y) * (xL - xR), 2) / Math.Max(lengthSq, 1.0);
 			// A half is skipped when both its end and the curve midpoint lie beyond the same edge
 			// of the clip rect. The rect is grown by just over the current deviation so a bulging
 			// curve is not cut.
 			if (depth < 10 && distCsq < prevDistSq) {
-				var r2 = new PixelRectF(r1);
+				var inflated = new PixelRectF(bounds);
 				float grow = (float)(Math.Sqrt(distCsq) * 1.01);
-				r2 = PixelRectF.Inflate(r2, new PixelRectF(grow, grow, grow, grow));     // a bit of fuzz factor to hopefully pick up edges
-				if (s) {
-					if ((start.pixel._y < r2._top && c.pixel._y < r2._top)
-						|| (start.pixel._x < r2._left && c.pixel._x < r2._left)
-						|| (start.pixel._x > r2._right && c.pixel._x > r2._right)
-						|| (start.pixel._y > r2._bottom && c.pixel._y > r2._bottom)) {
-						s = false;
+				inflated = PixelRectF.Inflate(inflated, new PixelRectF(grow, grow, grow, grow));     // a bit of fuzz factor to hopefully pick up edges
+				if (drawFirst) {
+					if ((start.pixel._y < inflated._top && mid.pixel._y < inflated._top)
+						|| (start.pixel._x < inflated._left && mid.pixel._x < inflated._left)
+						|| (start.pixel._x > inflated._right && mid.pixel._x > inflated._right)
+						|| (start.pixel._y > inflated._bottom && mid.pixel._y > inflated._bottom)) {
+						drawFirst = false;
 					}
 				}
-				if (t) {
-					if ((end.pixel._y < r2._top && c.pixel._y < r2._top)
-						|| (end.pixel._x < r2._left && c.pixel._x < r2._left)
-						|| (end.pixel._x > r2._right && c.pixel._x > r2._right)
-						|| (end.pixel._y > r2._bottom && c.pixel._y > r2._bottom)) {
-						t = false;
+				if (drawSecond) {
+					if ((end.pixel._y < inflated._top && mid.pixel._y < inflated._top)
+						|| (end.pixel._x < inflated._left && mid.pixel._x < inflated._left)
+						|| (end.pixel._x > inflated._right && mid.pixel._x > inflated._right)
+						|| (end.pixel._y > inflated._bottom && mid.pixel._y > inflated._bottom)) {
+						drawSecond = false;
 					}
 				}
 			}
 
 			if (distCsq < 0.5) {    // Means on same line => already accurate enough
 				if (prevDistSq < 1.0 && prevDistSq >= EmbeddedResource.ReadDouble(10044)) {
-					if (r == false) {
-						if (s) {
-							clipper.AddSegment(ref polyLine, start.pixel, c.pixel);
+					if (wraps == false) {
+						if (drawFirst) {
+							clipper.AddSegment(ref polyLine, start.pixel, mid.pixel);
 						}
-						if (t) {
-							clipper.AddSegment(ref polyLine, c.pixel, end.pixel);
+						if (drawSecond) {
+							clipper.AddSegment(ref polyLine, mid.pixel, end.pixel);
 						}
 					}
 					return;
@@ -545,21 +522,21 @@ namespace Annotations {
 
 			// The half that is shorter in pixels from the curve midpoint recurses with depth
 			// halved, and the other with depth - 1.
-			if (s) {
-				if (t) {
+			if (drawFirst) {
+				if (drawSecond) {
 					if (Math.Pow(xc - xL, 2) + Math.Pow(yc - yL, 2) < Math.Pow(xc - xR, 2) + Math.Pow(yc - yR, 2)) {
-						SubdivideLine(ref polyLine, clipper, start, c, distCsq, depth / 2);
-						SubdivideLine(ref polyLine, clipper, c, end, distCsq, depth - 1);
+						SubdivideLine(ref polyLine, clipper, start, mid, distCsq, depth / 2);
+						SubdivideLine(ref polyLine, clipper, mid, end, distCsq, depth - 1);
 					} else {
-						SubdivideLine(ref polyLine, clipper, start, c, distCsq, depth - 1);
-						SubdivideLine(ref polyLine, clipper, c, end, distCsq, depth / 2);
+						SubdivideLine(ref polyLine, clipper, start, mid, distCsq, depth - 1);
+						SubdivideLine(ref polyLine, clipper, mid, end, distCsq, depth / 2);
 					}
 				} else {
-					SubdivideLine(ref polyLine, clipper, start, c, distCsq, depth - 1);
+					SubdivideLine(ref polyLine, clipper, start, mid, distCsq, depth - 1);
 				}
 			} else {
-				if (t) {
-					SubdivideLine(ref polyLine, clipper, c, end, distCsq, depth - 1);
+				if (drawSecond) {
+					SubdivideLine(ref polyLine, clipper, mid, end, distCsq, depth - 1);
 				}
 			}
 		}
@@ -627,7 +604,7 @@ namespace Annotations {
 		/// </summary>
 		void FlushVisible(ref PolyLineF polyLine, List<ProjectedPoint> visible) {
 			if (visible.Count >= 2) {
-				polyLine.EnsureCapacity((int)visible.Count);
+				polyLine.EnsureCapacity(visible.Count);
 				PixelPointF previous;
 				{
 					var first = visible[0];
@@ -650,36 +627,21 @@ namespace Annotations {
 		ProjectedPoint ClipToBounds(ProjectedVertex inside, ProjectedVertex outside, int outCode, ref ViewBounds bounds) {
 			var exit = new ProjectedVertex(outside);
 			if ((outCode & 3) != 0) {
-				long latDeltaAbs;
-				{
-					var first = exit.GetPoint().LatICU;
-					var enter = inside.GetPoint().LatICU;
-					latDeltaAbs = first - enter;
-				}
-				if (latDeltaAbs != 0) {
-					long lonDelta;
-					{
-						var first = exit.GetLon();
-						var enter = inside.GetLon();
-						lonDelta = first - enter;
-					}
+				long latDelta = exit.GetPoint().LatICU - inside.GetPoint().LatICU;
+				if (latDelta != 0) {
+					long lonDelta = exit.GetLon() - inside.GetLon();
 					int latIcuEntryOrExitBoundary = (outCode & 1) != 0 ? bounds.projectedBounds.NorthICU : bounds.projectedBounds.SouthICU;
 					var lon = inside.GetLon() + (lonDelta * (latIcuEntryOrExitBoundary -
-						inside.GetPoint().LatICU) / latDeltaAbs);
+						inside.GetPoint().LatICU) / latDelta);
 					exit = new ProjectedVertex(latIcuEntryOrExitBoundary, lon, centre.LonICU, ref bounds);
 					outCode = exit.GetOutCode();
 				}
 			}
 			if ((outCode & 12) != 0) {
-				long lonDeltaAbs;
-				{
-					var first = exit.GetLon();
-					var enter = inside.GetLon();
-					lonDeltaAbs = first - enter;
-				}
-				if (lonDeltaAbs != 0) {
+				long lonDelta = exit.GetLon() - inside.GetLon();
+				if (lonDelta != 0) {
 					long lonIcuEntryOrExitBoundary = (outCode & 8) != 0 ? bounds.eastLon : bounds.westLon;
-					var lat = inside.GetPoint().LatICU + ((exit.GetPoint().LatICU - inside.GetPoint().LatICU) * (lonIcuEntryOrExitBoundary - inside.GetLon()) / lonDeltaAbs);
+					var lat = inside.GetPoint().LatICU + ((exit.GetPoint().LatICU - inside.GetPoint().LatICU) * (lonIcuEntryOrExitBoundary - inside.GetLon()) / lonDelta);
 					exit = new ProjectedVertex((int)lat, lonIcuEntryOrExitBoundary, centre.LonICU, ref bounds);
 				}
 			}
@@ -725,18 +687,10 @@ namespace Annotations {
 				// surrounds the view still fill it.
 				if ((current.GetLon() > bounds.centreLon) !=
 					(previous.GetLon() > bounds.centreLon)) {
-					bool r1;
-					{
-						var first = current.GetPoint();
-						r1 = first.LatICU > bounds.centreLatIcu;
-					}
-					bool r2;
-					{
-						var second = previous.GetPoint();
-						r2 = second.LatICU > bounds.centreLatIcu;
-					}
-					if (r1 == r2) {
-						if (r1) {
+					bool currentNorth = current.GetPoint().LatICU > bounds.centreLatIcu;
+					bool previousNorth = previous.GetPoint().LatICU > bounds.centreLatIcu;
+					if (currentNorth == previousNorth) {
+						if (currentNorth) {
 							if (current.GetLon() > bounds.centreLon) {
 								builder.WrapNorthEastward();
 							} else {
@@ -748,7 +702,7 @@ namespace Annotations {
 							builder.WrapSouthEastward();
 						}
 					} else {
-						if (r1 || r2) {
+						if (currentNorth || previousNorth) {
 							if (PassesAboveCentre(previous, current, bounds.centreLatIcu, bounds.centreLon)) {
 								if (current.GetLon() > bounds.centreLon) {
 									builder.WrapNorthEastward();
@@ -805,27 +759,16 @@ namespace Annotations {
 		}
 
 		/// <summary>
-		/// a equals (latitude where the edge meets centreLon minus centreLat) times lonDeltaAbs.
+		/// cross equals (latitude where the edge meets centreLon minus centreLat) times lonDelta.
 		/// Its sign together with the direction of travel gives the answer.
 		/// </summary>
 		static bool PassesAboveCentre(ProjectedVertex from, ProjectedVertex to, int centreLat, long centreLon) {
-			long lonDeltaAbs;
-			long a;
-			{
-				var second = to.GetLon();
-				var first = from.GetLon();
-				lonDeltaAbs = second - first;
+			long lonDelta = to.GetLon() - from.GetLon();
+			long cross = (to.GetPoint().LatICU - from.GetPoint().LatICU) * (centreLon - from.GetLon()) + (from.GetPoint().LatICU - centreLat) * lonDelta;
+			if (lonDelta <= 0) {
+				return cross < 0;
 			}
-			{
-				var first = to.GetPoint().LatICU - from.GetPoint().LatICU;
-				var second = centreLon - from.GetLon();
-				var third = from.GetPoint().LatICU - centreLat;
-				a = first * second + third * lonDeltaAbs;
-			}
-			if (lonDeltaAbs <= 0) {
-				return a < 0;
-			}
-			return (a < 0) == false;
+			return (cross < 0) == false;
 		}
 
 		/// <summary>
@@ -853,23 +796,13 @@ namespace Annotations {
 				}
 			}
 			if (lat1 > bounds.projectedBounds.NorthICU) {
-				long lat1Delta;
-				{
-					var first = lat1;
-					var second = inside.GetPoint().LatICU;
-					lat1Delta = first - second;
-				}
+				long lat1Delta = lat1 - inside.GetPoint().LatICU;
 				if (lat1Delta != 0) {
 					lat1 = bounds.projectedBounds.NorthICU;
 					lon1 = lon0 + ((lon1 - lon0) * (lat1 - inside.GetPoint().LatICU)) / lat1Delta;
 				}
 			} else if (lat1 < bounds.projectedBounds.SouthICU) {
-				long lat1Delta;
-				{
-					var first = lat1;
-					var second = inside.GetPoint().LatICU;
-					lat1Delta = first - second;
-				}
+				long lat1Delta = lat1 - inside.GetPoint().LatICU;
 				if (lat1Delta != 0) {
 					lat1 = bounds.projectedBounds.SouthICU;
 					lon1 = lon0 + ((lon1 - lon0) * (lat1 -
@@ -1090,16 +1023,16 @@ namespace Annotations {
 			var cylRadiusEastMargin = cylToIcuEastUnits / nPixelOneUnitWest;
 			var cylRadiusNorthMargin = cylToIcuNorthUnits / nPixelOneUnitNorth;
 
-			var radiusEastRadians = Angle.FromDegrees(cylRadiusEastMargin * screenBoundsRadius);
-			var radiusNorthRadians = Angle.FromDegrees(cylRadiusNorthMargin * screenBoundsRadius);
+			var radiusEast = Angle.FromDegrees(cylRadiusEastMargin * screenBoundsRadius);
+			var radiusNorth = Angle.FromDegrees(cylRadiusNorthMargin * screenBoundsRadius);
 
-			var maxCylLat = LimitCentreLat(Angle.FromDegrees(latAtCylO), radiusNorthRadians, limits);
-			var maxCylLon = LimitCentreLon(Angle.FromDegrees(centre.LonDegs), radiusEastRadians, limits);
+			var limitedLat = LimitCentreLat(Angle.FromDegrees(latAtCylO), radiusNorth, limits);
+			var limitedLon = LimitCentreLon(Angle.FromDegrees(centre.LonDegs), radiusEast, limits);
 
-			PixelsPerUnit(out pixelsPerUnitNorth, out pixelsPerUnitWest, scaling, maxCylLat, radiusNorthRadians, displayScale);
+			PixelsPerUnit(out pixelsPerUnitNorth, out pixelsPerUnitWest, scaling, limitedLat, radiusNorth, displayScale);
 
-			centre = new SPoint(maxCylLat.Value(AngleUnits.Degrees), maxCylLon.Value(AngleUnits.Degrees), AngleUnits.Degrees);
-			centreProjectedLat = ToProjectedLat(maxCylLat.Value(AngleUnits.Degrees));
+			centre = new SPoint(limitedLat.Value(AngleUnits.Degrees), limitedLon.Value(AngleUnits.Degrees), AngleUnits.Degrees);
+			centreProjectedLat = ToProjectedLat(limitedLat.Value(AngleUnits.Degrees));
 
 			cornerStep = new PixelSizeF((float)cosBrg * EmbeddedResource.ReadFloat(10612), -(float)sinBrg * EmbeddedResource.ReadFloat(10616));
 
@@ -1122,8 +1055,6 @@ namespace Annotations {
 			toPixelYX = -sinBrg * ncOne / COMF.Value;
 			toPixelYY = -cosBrg * nIcuOne / COMF.Value;
 
-			var lne = new double[] { Math.Abs(toPixelXX), Math.Abs(toPixelXY), Math.Abs(toPixelYX), Math.Abs(toPixelYY) };
-			var ndlne = MathX.MaxMany(lne);
 
 			lineBounds = new ViewBounds(this, viewRect, lineMargin, centre.LonICU);
 			boundsWithoutMargin = new ViewBounds(this, viewRect, 0, centre.LonICU);
@@ -1161,9 +1092,7 @@ namespace Annotations {
 
 			var dvert = new Distance(EmbeddedResource.ReadDouble(10708) * lvert, Distance.Units.Metres);
 
-			var geoPoint = centre.ToGeoPoint();
-			var latGeodimp = geoPoint.LatGeodetic;
-			PixelsPerUnit(out double imp, out _, scaling, latGeodimp, Angle.Zero, 1);
+			PixelsPerUnit(out double imp, out _, scaling, centre.ToGeoPoint().LatGeodetic, Angle.Zero, 1);
 
 			displayScale = Convert.ToInt32(dvert / distOnePixel * imp);
 
@@ -1205,7 +1134,7 @@ namespace Annotations {
 					Recalculate();
 				} else {
 					var crPreserved = new PixelPointF(displayScaleInvarient);
-					var pos = TryToGeo(out SPoint crGrfInvarient, in crPreserved);
+					TryToGeo(out SPoint crGrfInvarient, in crPreserved);
 					this.displayScale = displayScale;
 					MoveGeoToPixel(crGrfInvarient, displayScaleInvarient);
 				}
@@ -1217,8 +1146,8 @@ namespace Annotations {
 		/// </summary>
 		public bool Scroll(PixelSize size, bool bPreserveDirectionOfUp) {
 			if (size._width != 0 || size._height != 0) {
-				var temp = new PixelPointF(viewCentre._x + size._width, viewCentre._y + size._height);
-				var _ = TryToGeo(out SPoint crGrf, in temp);
+				var pixel = new PixelPointF(viewCentre._x + size._width, viewCentre._y + size._height);
+				var _ = TryToGeo(out SPoint crGrf, in pixel);
 				centre = crGrf;
 				Recalculate();
 				return true;
@@ -1313,8 +1242,8 @@ namespace Annotations {
 					Recalculate();
 				}
 			} else {
-				var c28 = new PixelPointF((float)centreInvarient._x, (float)centreInvarient._y);
-				var _ = TryToGeo(out SPoint preservedNow, in c28);
+				var pixel = new PixelPointF(centreInvarient._x, centreInvarient._y);
+				var _ = TryToGeo(out SPoint preservedNow, in pixel);
 				if (preservedNow.Distinct(newSPoint, geodeticDist * 3)) {
 					MoveGeoToPixel(newSPoint, centreInvarient);
 				}
@@ -1327,8 +1256,8 @@ namespace Annotations {
 					directionOfUp = brg;
 					Recalculate();
 				} else {
-					var c28 = new PixelPointF((float)centreInvarient._x, (float)centreInvarient._y);
-					TryToGeo(out SPoint preserved, in c28);
+					var pixel = new PixelPointF(centreInvarient._x, centreInvarient._y);
+					TryToGeo(out SPoint preserved, in pixel);
 					directionOfUp = brg;
 					MoveGeoToPixel(preserved, centreInvarient);
 				}
@@ -1336,8 +1265,7 @@ namespace Annotations {
 		}
 
 		public bool TryToPixel(out PixelPointF pixel, in SPoint_Meridional point) {
-			var tmp = point;
-			var sp = tmp.ToSPoint();
+			var sp = point.ToSPoint();
 			return TryToPixel(out pixel, in sp);
 		}
 
@@ -1348,8 +1276,7 @@ namespace Annotations {
 		}
 
 		public PixelPointF ToPixel(in SPoint_Meridional point) {
-			var tmp = point;
-			var sp = tmp.ToSPoint();
+			var sp = point.ToSPoint();
 			return ToPixel(in sp);
 		}
 
