@@ -1,17 +1,22 @@
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace Zalvedor.Core.Geo.GeoPix
 {
-    /// <summary>
-    /// Implementers must supply these generic overloads plus every member inherited from IGeoPix
-    /// and IGeoPixer.
-    /// </summary>
-    public interface IGeoPixer<T> : IGeoPix, IGeoPixer
+	[System.Obsolete("Don't use this in new code")]
+    public interface IGeoPixer
     {
-        bool Point(out PixelPointF pft, in T sp);
-        bool Point(out T sp, in PixelPointF ptF);
-        PixelPointF Point(in T sp);
-        bool Line(out PolyLineF pl, IVectorChartLine<T> line);
-        bool Area(out PolyAreaF pa, IVectorChartArea<T> area);
+        /// <summary>
+        /// These overloads differ only in ref and out types, which must match exactly at each call
+        /// site.
+        /// </summary>
+        bool Point(out PixelPointF pft, in GeoPoint gp);
+        bool Point(out PixelPointF pft, in SPoint sp);
+        bool Point(out SPoint sp, in PixelPointF ptf);
+        PixelPointF Point(in SPoint sp);
+        bool Line(out PolyLineF pl, GeoLine geoLine);
+        bool Line(out PolyLineF pl, IEnumerable<GeoLine> geoLines);
+        bool Area(out PolyAreaF paf, GeoArea_Rhumb gar);
+        PolyAreaF AreaFromFlattenedPoints(List<SPoint> points);
     }
 }
