@@ -12,9 +12,4 @@ namespace Zalvedor.Core.Geo
         MercatorWGS84,
         MercatorSphere
     }
-    public enum LineKind
-    {
-        RhumbLine,
-        GreatCircle
-    }
 }

@@ -8,15 +8,4 @@ namespace Zalvedor.Core.Geo
         /// </summary>
         bool CouldEncloseCylRect { get; }
     }
-
-
-    /// <summary>
-    /// Capless is first, so it is the default value and an unset end type means Capless.
-    /// </summary>
-    public enum SausageEndType
-    {
-        Capless,
-        Square,
-        Rounded
-    }
 }

@@ -1,0 +1,8 @@
+namespace Zalvedor.Core.Geo
+{
+    public enum LineKind
+    {
+        RhumbLine,
+        GreatCircle
+    }
+}
