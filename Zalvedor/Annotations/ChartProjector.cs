@@ -128,7 +128,7 @@ namespace Annotations {
 			}
 			{
 				var cpPixel = projected;
-				y = (cpPixel.Lat - centreProjectedLat) * COMF.Value;
+				y = (cpPixel.Lat - centreProjectedLat) * ICU.PerDegree;
 			}
 
 			xScreen = (float)(toPixelXX * x + toPixelXY * y + viewCentre._x);
@@ -138,7 +138,7 @@ namespace Annotations {
 		}
 		void ProjectToPixel(out PixelPointF pixel, in SPoint point) {
 			var x = UnwrapLon(point.LonICU, centre.LonICU) - centre.LonICU;
-			var y = (ProjectedLat(point) - centreProjectedLat) * COMF.Value;
+			var y = (ProjectedLat(point) - centreProjectedLat) * ICU.PerDegree;
 			var xScreen = (float)(toPixelXX * x + toPixelXY * y + viewCentre._x);
 			var yScreen = (float)(toPixelYX * x + toPixelYY * y + viewCentre._y);
 
@@ -153,7 +153,7 @@ namespace Annotations {
 			}
 			{
 				var geoSPoint = vertex;
-				y = (geoSPoint.GetPoint().Lat - centreProjectedLat) * COMF.Value;
+				y = (geoSPoint.GetPoint().Lat - centreProjectedLat) * ICU.PerDegree;
 			}
 			return new PixelPointF(
 				(float)(toPixelXX * x + toPixelXY * y + viewCentre._x),
@@ -188,18 +188,18 @@ namespace Annotations {
 		public bool TryToGeo(out SPoint point, in PixelPointF pixel) {
 			long y, x;
 			PixelToIcu(out y, out x, pixel);
-			if (x > COMF.MaxLon) {
-				x -= COMF.MaxLonRange;
-			} else if (x < -COMF.MaxLon) {
-				x += COMF.MaxLonRange;
+			if (x > ICU.MaxLon) {
+				x -= ICU.MaxLonRange;
+			} else if (x < -ICU.MaxLon) {
+				x += ICU.MaxLonRange;
 			}
-			if (y < -COMF.MaxLat || y > COMF.MaxLat || x < -COMF.MaxLon || x > COMF.MaxLon) {
-				y = MathX.Limit(y, -COMF.MaxLat, COMF.MaxLat);
-				while (x > COMF.MaxLon) {
-					x -= COMF.MaxLonRange;
+			if (y < -ICU.MaxLat || y > ICU.MaxLat || x < -ICU.MaxLon || x > ICU.MaxLon) {
+				y = MathX.Limit(y, -ICU.MaxLat, ICU.MaxLat);
+				while (x > ICU.MaxLon) {
+					x -= ICU.MaxLonRange;
 				}
-				while (x < -COMF.MaxLon) {
-					x += COMF.MaxLonRange;
+				while (x < -ICU.MaxLon) {
+					x += ICU.MaxLonRange;
 				}
 				point = new SPoint((int)y, (int)x);
 				return true;
@@ -407,7 +407,7 @@ namespace Annotations {
 		static bool CrossesAntimeridian(ProjectedPoint left, ProjectedPoint right, int centreLon) {
 			var lonL = UnwrapLon(left.LonICU, centreLon);
 			var lonR = UnwrapLon(right.LonICU, centreLon);
-			return Math.Abs(lonL - lonR) > COMF.MaxLon;
+			return Math.Abs(lonL - lonR) > ICU.MaxLon;
 		}
 		void SubdivideLine(ref PolyLineF polyLine, LineClipper clipper, AnchoredPoint start, AnchoredPoint end, double prevDistSq, int depth) {
 			bool r;
@@ -448,11 +448,11 @@ namespace Annotations {
 			double distCsq;
 			// A chord crossing the antimeridian is never emitted as a segment. It is only split
 			// further, or dropped when its ends are within 1000 of each other in LonICU, or within
-			// 1000 of a full 1000 * COMF.Value span.
+			// 1000 of a full 1000 * ICU.PerDegree span.
 			if (r) {
 				if (depth < 10) {
 					var lonDelta = (uint)AbsDifference(start.sp.LonICU, end.sp.LonICU);
-					if (lonDelta < 1_000 || lonDelta > 1_000 * COMF.Value - 1000) {
+					if (lonDelta < 1_000 || lonDelta > 1_000 * ICU.PerDegree - 1000) {
 						return;
 					}
 				}
@@ -579,7 +579,7 @@ namespace Annotations {
 			// A jump of more than MaxLon between unwrapped longitudes means the segment crosses
 			// the far side. It is split at the bounds on each side through WrapIntersection
 			// instead of being drawn across the whole view.
-			if (Math.Abs(current.GetLon() - previous.GetLon()) > COMF.MaxLon) {
+			if (Math.Abs(current.GetLon() - previous.GetLon()) > ICU.MaxLon) {
 				if (current.GetOutCode() == 0 || previous.GetOutCode() == 0) {
 					if (previous.GetOutCode() == 0) {
 						var exit = WrapIntersection(previous, current, ref bounds);
@@ -687,7 +687,7 @@ namespace Annotations {
 		}
 
 		void AddAreaEdge(ref AreaBuilder builder, ProjectedVertex previous, ProjectedVertex current, ref ViewBounds bounds) {
-			if (Math.Abs(current.GetLon() - previous.GetLon()) > COMF.MaxLon) {
+			if (Math.Abs(current.GetLon() - previous.GetLon()) > ICU.MaxLon) {
 				if (current.GetOutCode() == 0 || previous.GetOutCode() == 0) {
 					if (previous.GetOutCode() == 0) {
 						var exit = WrapIntersection(previous, current, ref bounds);
@@ -768,7 +768,7 @@ namespace Annotations {
 
 		void AddAreaEdgeNoWrap(ref AreaBuilder builder, ProjectedVertex previous, ProjectedVertex current, ref ViewBounds bounds) {
 
-			if (Math.Abs(current.GetLon() - previous.GetLon()) > COMF.MaxLon) {
+			if (Math.Abs(current.GetLon() - previous.GetLon()) > ICU.MaxLon) {
 				if (current.GetOutCode() == 0 || previous.GetOutCode() == 0) {
 					PixelPointF bo;
 					ProjectedPoint enter;
@@ -840,10 +840,10 @@ namespace Annotations {
 			var centreMerLon = centre.LonICU;
 			if (lon0 < centreMerLon) {
 				if (lon1 > centreMerLon) {
-					lon1 -= COMF.MaxLonRange;                   // Crossing prime meridian => adjust to make calc not go crazy
+					lon1 -= ICU.MaxLonRange;                   // Crossing prime meridian => adjust to make calc not go crazy
 				}
 			} else if (lon1 < centreMerLon) {
-				lon1 += COMF.MaxLonRange;
+				lon1 += ICU.MaxLonRange;
 			}
 			{
 				var lonDelta = lon1 - lon0;
@@ -899,12 +899,12 @@ namespace Annotations {
 		/// </summary>
 		static long UnwrapLon(long lon, int centreLon) {
 			if (centreLon > 0) {
-				if (lon < centreLon - COMF.MaxLon) {
-					return lon + COMF.MaxLonRange + 1;
+				if (lon < centreLon - ICU.MaxLon) {
+					return lon + ICU.MaxLonRange + 1;
 				}
 			} else if (centreLon < 0) {
-				if (lon > centreLon + COMF.MaxLon) {
-					return lon - COMF.MaxLonRange - 1;
+				if (lon > centreLon + ICU.MaxLon) {
+					return lon - ICU.MaxLonRange - 1;
 				}
 			}
 			return lon;
@@ -916,12 +916,12 @@ namespace Annotations {
 		/// </summary>
 		static int WrapLon(long lon, int centreLon) {
 			if (centreLon > 0) {
-				if (lon > COMF.MaxLon) {
-					return (int)(lon - COMF.MaxLonRange - 1);
+				if (lon > ICU.MaxLon) {
+					return (int)(lon - ICU.MaxLonRange - 1);
 				}
 			} else if (centreLon < 0) {
-				if (lon < -COMF.MaxLon) {
-					return (int)(lon + COMF.MaxLonRange + 1);
+				if (lon < -ICU.MaxLon) {
+					return (int)(lon + ICU.MaxLonRange + 1);
 				}
 			}
 			return (int)lon;
@@ -935,8 +935,8 @@ namespace Annotations {
 			// smaller of the limit height and the view radius. For example, limits ±86 with a 10°
 			// radius give min(86, 10) / 2 = 5, so the centre stays within ±81. The 89.99999 guard
 			// keeps it off the poles.
-			var maxLat = (double)limitRect.NorthICU / COMF.Value;
-			var minLat = (double)limitRect.SouthICU / COMF.Value;
+			var maxLat = (double)limitRect.NorthICU / ICU.PerDegree;
+			var minLat = (double)limitRect.SouthICU / ICU.PerDegree;
 
 			var latHalfVertDist = Math.Min((maxLat - minLat) * 0.5, radius.Value(AngleUnits.Degrees)) / 2;
 			var maxLatMinusGuard = Math.Min(maxLat - latHalfVertDist, 89.99999);
@@ -946,12 +946,12 @@ namespace Annotations {
 		}
 		static Angle LimitCentreLon(Angle centreLon, Angle radius, CylRect limitRect) {
 			// A limit spanning all longitudes never restricts the centre.
-			if (limitRect.LonRangeICU >= COMF.MaxLonRange) {
+			if (limitRect.LonRangeICU >= ICU.MaxLonRange) {
 				return centreLon;
 			}
 			{ // Cylindrical  - let's not spin round more than twice our longitudinal range.
-				var east = (double)limitRect.EastICU / COMF.Value;
-				var west = (double)limitRect.WestICU / COMF.Value;
+				var east = (double)limitRect.EastICU / ICU.PerDegree;
+				var west = (double)limitRect.WestICU / ICU.PerDegree;
 
 				// A range that wraps (east < west) gets 360 added. For example, east 10 and west
 				// -10 with a 30° radius give min(10, 30) / 2 = 5, so the centre lon is held in
@@ -988,8 +988,8 @@ namespace Annotations {
 			var x = pixel._x - viewCentre._x;
 			var y = pixel._y - viewCentre._y;
 			var mx = centre.LonICU + toGeoLonX * x + toGeoLonY * y;
-			var my = centreProjectedLat + (toGeoLatX * x + toGeoLatY * y) / COMF.Value;
-			var geodLat = ToGeodeticLat(my) * COMF.Value;
+			var my = centreProjectedLat + (toGeoLatX * x + toGeoLatY * y) / ICU.PerDegree;
+			var geodLat = ToGeodeticLat(my) * ICU.PerDegree;
 			var lonLimited = MathX.Limit(mx, EmbeddedResource.ReadDouble(10372), EmbeddedResource.ReadDouble(10380));
 			var latLimited = MathX.Limit(geodLat, EmbeddedResource.ReadDouble(10388), EmbeddedResource.ReadDouble(10396));
 			// Rounds half away from zero: 2.5 gives 3, and -2.5 gives -3.
@@ -1037,8 +1037,8 @@ namespace Annotations {
 
 			// Keeps W and E within 1000 of a half-turn from the centre, so the extent never
 			// reaches the antimeridian on either side before wrapping.
-			var icu90 = centre.LonICU + COMF.MaxLonInt64 - 1000;
-			var icuM90 = centre.LonICU - COMF.MaxLonInt64 + 1000;
+			var icu90 = centre.LonICU + ICU.MaxLonInt64 - 1000;
+			var icuM90 = centre.LonICU - ICU.MaxLonInt64 + 1000;
 			if (W > icu90) {
 				W = icu90;
 			}
@@ -1046,21 +1046,21 @@ namespace Annotations {
 				E = icuM90;
 			}
 
-			N = MathX.Limit(N, -COMF.MaxLatInt64, COMF.MaxLatInt64);
-			S = MathX.Limit(S, -COMF.MaxLatInt64, COMF.MaxLatInt64);
-			while (W > COMF.MaxLonInt64) {
-				W -= COMF.MaxLonRange;
+			N = MathX.Limit(N, -ICU.MaxLatInt64, ICU.MaxLatInt64);
+			S = MathX.Limit(S, -ICU.MaxLatInt64, ICU.MaxLatInt64);
+			while (W > ICU.MaxLonInt64) {
+				W -= ICU.MaxLonRange;
 			}
 
-			while (W < -COMF.MaxLonInt64) {
-				W += COMF.MaxLonRange;
+			while (W < -ICU.MaxLonInt64) {
+				W += ICU.MaxLonRange;
 			}
-			while (E > COMF.MaxLonInt64) {
-				E -= COMF.MaxLonRange;
+			while (E > ICU.MaxLonInt64) {
+				E -= ICU.MaxLonRange;
 			}
 
-			while (E < -COMF.MaxLonInt64) {
-				E += COMF.MaxLonRange;
+			while (E < -ICU.MaxLonInt64) {
+				E += ICU.MaxLonRange;
 			}
 			return CylRect.FromICU((int)N, (int)S, (int)W, (int)E);
 		}
@@ -1108,19 +1108,19 @@ namespace Annotations {
 
 			// Screen y grows downward, so both latitude terms and the y rows carry a negative
 			// sign. The pair of 2x2 terms rotates by directionOfUp.
-			toGeoLonX = scaleNorth * cosBrg * COMF.Value;
-			toGeoLonY = -scaleNorth * sinBrg * COMF.Value;
-			toGeoLatX = -scaleEast * sinBrg * COMF.Value;
-			toGeoLatY = -scaleEast * cosBrg * COMF.Value;
+			toGeoLonX = scaleNorth * cosBrg * ICU.PerDegree;
+			toGeoLonY = -scaleNorth * sinBrg * ICU.PerDegree;
+			toGeoLatX = -scaleEast * sinBrg * ICU.PerDegree;
+			toGeoLatY = -scaleEast * cosBrg * ICU.PerDegree;
 
 			extent = ExtentFor(viewRect, new PixelRect(0, 0, 0, 0));
 
 			var nIcuOne = 1000 / scaleEast;
 			var ncOne = 1000 / scaleNorth;
-			toPixelXX = cosBrg * ncOne / COMF.Value;
-			toPixelXY = -sinBrg * nIcuOne / COMF.Value;
-			toPixelYX = -sinBrg * ncOne / COMF.Value;
-			toPixelYY = -cosBrg * nIcuOne / COMF.Value;
+			toPixelXX = cosBrg * ncOne / ICU.PerDegree;
+			toPixelXY = -sinBrg * nIcuOne / ICU.PerDegree;
+			toPixelYX = -sinBrg * ncOne / ICU.PerDegree;
+			toPixelYY = -cosBrg * nIcuOne / ICU.PerDegree;
 
 			var lne = new double[] { Math.Abs(toPixelXX), Math.Abs(toPixelXY), Math.Abs(toPixelYX), Math.Abs(toPixelYY) };
 			var ndlne = MathX.MaxMany(lne);
@@ -1157,7 +1157,7 @@ namespace Annotations {
 
 			double lvert = (ToProjectedLat(extent.NorthGeodeticDegrees) - ToProjectedLat(extent.SouthGeodeticDegrees)) /
 			   viewSize._height;
-			double lhoriz = (double)extent.LonRangeICU / COMF.Value / viewSize._width;
+			double lhoriz = (double)extent.LonRangeICU / ICU.PerDegree / viewSize._width;
 
 			var dvert = new Distance(EmbeddedResource.ReadDouble(10708) * lvert, Distance.Units.Metres);
 
@@ -1170,17 +1170,17 @@ namespace Annotations {
 			pixelsPerUnitNorth = 1;
 			pixelsPerUnitWest = 1;
 			cornerStep = new PixelSizeF(1, 1);
-			toGeoLonX = lhoriz * COMF.Value;
+			toGeoLonX = lhoriz * ICU.PerDegree;
 			toGeoLonY = 0;
 			toGeoLatX = 0;
-			toGeoLatY = -lvert * COMF.Value;
+			toGeoLatY = -lvert * ICU.PerDegree;
 
 			var scaleN = 100 / lvert;
 			var scaleE = 100 / lhoriz;
-			toPixelXX = scaleE / COMF.Value;
+			toPixelXX = scaleE / ICU.PerDegree;
 			toPixelXY = 0;
 			toPixelYX = 0;
-			toPixelYY = -scaleN / COMF.Value;
+			toPixelYY = -scaleN / ICU.PerDegree;
 
 			lineBounds = new ViewBounds(this, viewRect, lineMargin, centre.LonICU);
 			// Here the unbordered bounds get a 2-pixel margin, not 0 as in Recalculate.
@@ -1286,12 +1286,12 @@ namespace Annotations {
 				var lonIcu = (long)(((double)newPos.LonICU - (double)geo.LonICU) * Math.Cos(geo.ToGeoPoint().LatGeodetic.Radians) / Math.Cos(centre.ToGeoPoint().LatGeodetic.Radians));
 
 				var latN = centre.GeodeticLatICU - latIcu;
-				latN = MathX.Limit(latN, -COMF.MaxLat, COMF.MaxLat);
+				latN = MathX.Limit(latN, -ICU.MaxLat, ICU.MaxLat);
 				var lonN = centre.LonICU - lonIcu;
-				if (lonN > COMF.MaxLon) {
-					lonN -= COMF.MaxLonRange;
-				} else if (lonN < -COMF.MaxLon) {
-					lonN += COMF.MaxLonRange;
+				if (lonN > ICU.MaxLon) {
+					lonN -= ICU.MaxLonRange;
+				} else if (lonN < -ICU.MaxLon) {
+					lonN += ICU.MaxLonRange;
 				}
 
 				centre = new SPoint((int)latN, (int)lonN);

@@ -82,12 +82,12 @@ namespace Annotations
             {
                 if (lon1 > centreLon)
                 {
-                    lon1 -= COMF.MaxLonRange;
+                    lon1 -= ICU.MaxLonRange;
                 }
             }
             else if (lon1 < centreLon)
             {
-                lon1 += COMF.MaxLonRange;
+                lon1 += ICU.MaxLonRange;
             }
             var lonDelta = lon1 - lon0;
             if (lonDelta != 0)

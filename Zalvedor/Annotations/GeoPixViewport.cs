@@ -133,7 +133,7 @@ namespace Annotations
 
         /// <summary>
         /// Longitude is unwrapped about the centre first, so points just over the date line land
-        /// beside it. The projected latitude difference is multiplied by COMF.Value to share dLon's
+        /// beside it. The projected latitude difference is multiplied by ICU.PerDegree to share dLon's
         /// ICU units before the rotation terms apply.
         /// </summary>
         void ToPixel(out PixelPointF pixel, in SPoint sp)
@@ -143,7 +143,7 @@ namespace Annotations
                 UnwrapLon(sp.LonICU, centrePoint.LonICU) -
                 centrePoint.LonICU,
                 dLat = (LatToProjected(sp.GeodeticLatDegs) - centreProjectedLat) *
-                COMF.Value;
+                ICU.PerDegree;
             pixel._x =
                 (float)
                 (toPixelXX * dLon + toPixelXY * dLat +
@@ -163,7 +163,7 @@ namespace Annotations
                 dLon = point.UnwrappedLon() - centrePoint.LonICU,
                 dLat =
                 (LatToProjected(point.Location().GeodeticLatDegs) -
-                centreProjectedLat) * COMF.Value;
+                centreProjectedLat) * ICU.PerDegree;
             return new PixelPointF((float)
                                    (toPixelXX * dLon + toPixelXY * dLat +
                                     viewCentre._x),
@@ -220,24 +220,24 @@ namespace Annotations
                 lat = EmbeddedResource.ReadInt(8016),
                 lon = EmbeddedResource.ReadInt(8020);
             PixelToICU(ref lat, ref lon, in pixel);
-            if (lon > COMF.MaxLon)
+            if (lon > ICU.MaxLon)
             {
-                lon -= COMF.MaxLonRange;
+                lon -= ICU.MaxLonRange;
             }
-            else if (lon < -COMF.MaxLon)
+            else if (lon < -ICU.MaxLon)
             {
-                lon += COMF.MaxLonRange;
+                lon += ICU.MaxLonRange;
             }
-            if (lat < -COMF.MaxLat || lat > COMF.MaxLat || lon < -COMF.MaxLon || lon > COMF.MaxLon)
+            if (lat < -ICU.MaxLat || lat > ICU.MaxLat || lon < -ICU.MaxLon || lon > ICU.MaxLon)
             {
-                lat = MathX.Limit(lat, -COMF.MaxLat, (long)COMF.MaxLat);
-                while (lon > COMF.MaxLon)
+                lat = MathX.Limit(lat, -ICU.MaxLat, (long)ICU.MaxLat);
+                while (lon > ICU.MaxLon)
                 {
-                    lon -= COMF.MaxLonRange;
+                    lon -= ICU.MaxLonRange;
                 }
-                while (lon < -COMF.MaxLon)
+                while (lon < -ICU.MaxLon)
                 {
-                    lon += COMF.MaxLonRange;
+                    lon += ICU.MaxLonRange;
                 }
                 sp = new SPoint((int)lat, (int)lon);
                 return EmbeddedResource.ReadInt(8024) != 0;
@@ -538,7 +538,7 @@ namespace Annotations
             long
                 firstLon = UnwrapLon(first.LonICU, centreLon),
                 secondLon = UnwrapLon(second.LonICU, centreLon);
-            return Math.Abs(firstLon - secondLon) > COMF.MaxLon;
+            return Math.Abs(firstLon - secondLon) > ICU.MaxLon;
         }
 
         /// <summary>
@@ -597,7 +597,7 @@ namespace Annotations
                 {
                     uint
                         lonDiff = AbsDifference(start.sp.LonICU, end.sp.LonICU);
-                    if (lonDiff < (uint)EmbeddedResource.ReadInt(8200) || lonDiff > (uint)(EmbeddedResource.ReadInt(8204) * COMF.Value - EmbeddedResource.ReadInt(8208)))
+                    if (lonDiff < (uint)EmbeddedResource.ReadInt(8200) || lonDiff > (uint)(EmbeddedResource.ReadInt(8204) * ICU.PerDegree - EmbeddedResource.ReadInt(8208)))
                     {
                         return;
                     }
@@ -761,7 +761,7 @@ namespace Annotations
             // Across the date line, an inside start closes its run at the crossing, and an inside
             // end opens a new run at the crossing on its own side. No segment is drawn across the
             // view.
-            if (Math.Abs(next.UnwrappedLon() - previous.UnwrappedLon()) > COMF.MaxLon)
+            if (Math.Abs(next.UnwrappedLon() - previous.UnwrappedLon()) > ICU.MaxLon)
             {
                 if (next.OutCode() == 0 || previous.OutCode() == 0)
                 {
@@ -852,7 +852,7 @@ namespace Annotations
         void AddAreaEdgeEnclosing(ref AreaBuilder builder, in ClipPoint previous, in ClipPoint next,
             in ViewBounds bounds)
         {
-            if (Math.Abs(next.UnwrappedLon() - previous.UnwrappedLon()) > COMF.MaxLon)
+            if (Math.Abs(next.UnwrappedLon() - previous.UnwrappedLon()) > ICU.MaxLon)
             {
                 if (next.OutCode() == 0 || previous.OutCode() == 0)
                 {
@@ -980,7 +980,7 @@ namespace Annotations
         /// </summary>
         void AddAreaEdge(ref AreaBuilder builder, ClipPoint previous, ClipPoint next, ViewBounds bounds)
         {
-            if (Math.Abs(next.UnwrappedLon() - previous.UnwrappedLon()) > COMF.MaxLon)
+            if (Math.Abs(next.UnwrappedLon() - previous.UnwrappedLon()) > ICU.MaxLon)
             {
                 if (next.OutCode() == 0 || previous.OutCode() == 0)
                 {
@@ -1079,16 +1079,16 @@ namespace Annotations
         {
             if (centreLon > EmbeddedResource.ReadInt(8500))
             {
-                if (lon < (long)centreLon - (long)COMF.MaxLon)
+                if (lon < (long)centreLon - (long)ICU.MaxLon)
                 {
-                    return lon + COMF.MaxLonRange + EmbeddedResource.ReadInt(8504);
+                    return lon + ICU.MaxLonRange + EmbeddedResource.ReadInt(8504);
                 }
             }
             else if (centreLon < EmbeddedResource.ReadInt(8508))
             {
-                if (lon > (long)centreLon + (long)COMF.MaxLon)
+                if (lon > (long)centreLon + (long)ICU.MaxLon)
                 {
-                    return lon - COMF.MaxLonRange - EmbeddedResource.ReadInt(8512);
+                    return lon - ICU.MaxLonRange - EmbeddedResource.ReadInt(8512);
                 }
             }
             return lon;
@@ -1102,16 +1102,16 @@ namespace Annotations
         {
             if (centreLon > EmbeddedResource.ReadInt(8516))
             {
-                if (lon > COMF.MaxLon)
+                if (lon > ICU.MaxLon)
                 {
-                    return (int)(lon - COMF.MaxLonRange - EmbeddedResource.ReadInt(8520));
+                    return (int)(lon - ICU.MaxLonRange - EmbeddedResource.ReadInt(8520));
                 }
             }
             else if (centreLon < EmbeddedResource.ReadInt(8524))
             {
-                if (lon < -COMF.MaxLon)
+                if (lon < -ICU.MaxLon)
                 {
-                    return (int)(lon + COMF.MaxLonRange + EmbeddedResource.ReadInt(8528));
+                    return (int)(lon + ICU.MaxLonRange + EmbeddedResource.ReadInt(8528));
                 }
             }
             return (int)lon;
@@ -1166,8 +1166,8 @@ namespace Annotations
         Angle LimitLatitude(Angle lat, Angle span, CylRect bounds)
         {
             double
-                north = (double)bounds.NorthICU / (double)COMF.Value,
-                south = (double)bounds.SouthICU / (double)COMF.Value,
+                north = (double)bounds.NorthICU / (double)ICU.PerDegree,
+                south = (double)bounds.SouthICU / (double)ICU.PerDegree,
                 margin = Math.Min((north - south) * EmbeddedResource.ReadDouble(8632), span.Value((AngleUnits)EmbeddedResource.ReadInt(8640))) * EmbeddedResource.ReadDouble(8644),
                 maxLat = Math.Min(north - margin, EmbeddedResource.ReadDouble(8652)),
                 minLat = Math.Max(south + margin, EmbeddedResource.ReadDouble(8660));
@@ -1177,13 +1177,13 @@ namespace Annotations
         Angle LimitLongitude(Angle lon, Angle span, CylRect bounds)
         {
             // Bounds covering the full circle leave longitude free.
-            if (bounds.LonRangeICU < COMF.MaxLonRange)
+            if (bounds.LonRangeICU < ICU.MaxLonRange)
             {
                 // East below west means the bounds cross the date line, so a turn is added to the
                 // width.
                 double
-                    east = (double)bounds.EastICU / (double)COMF.Value,
-                    west = (double)bounds.WestICU / (double)COMF.Value,
+                    east = (double)bounds.EastICU / (double)ICU.PerDegree,
+                    west = (double)bounds.WestICU / (double)ICU.PerDegree,
                     margin = Math.Min((east - west + ((east < west) ? EmbeddedResource.ReadDouble(8680) : EmbeddedResource.ReadDouble(8672))) * EmbeddedResource.ReadDouble(8688), Math.Min(span.Value((AngleUnits)EmbeddedResource.ReadInt(8696)), EmbeddedResource.ReadDouble(8700))) * EmbeddedResource.ReadDouble(8708),
                     maxLon = east - margin,
                     minLon = west + margin,
@@ -1238,8 +1238,8 @@ namespace Annotations
                 dy = pixel._y - viewCentre._y,
                 lonICU = centrePoint.LonICU + toLonX * dx + toLonY * dy,
                 projectedLat =
-                centreProjectedLat + (toLatX * dx + toLatY * dy) / COMF.Value,
-                latICU = ProjectedToLat(projectedLat) * COMF.Value,
+                centreProjectedLat + (toLatX * dx + toLatY * dy) / ICU.PerDegree,
+                latICU = ProjectedToLat(projectedLat) * ICU.PerDegree,
                 limitedLon = MathX.Limit(lonICU, EmbeddedResource.ReadDouble(8784), EmbeddedResource.ReadDouble(8792)),
                 limitedLat = MathX.Limit(latICU, EmbeddedResource.ReadDouble(8800), EmbeddedResource.ReadDouble(8808));
             lon = (limitedLon < EmbeddedResource.ReadDouble(8816) ? -(long)(-limitedLon + EmbeddedResource.ReadDouble(8832)) : (long)(limitedLon + EmbeddedResource.ReadDouble(8824)));
@@ -1313,9 +1313,9 @@ namespace Annotations
             corner = ((corner == EmbeddedResource.ReadInt(8968)) ? EmbeddedResource.ReadInt(8976) : corner + EmbeddedResource.ReadInt(8972));
             long
                 west = lons[corner],
-                eastLimit = centrePoint.LonICU + COMF.MaxLonInt64 - EmbeddedResource.ReadInt(8980);
+                eastLimit = centrePoint.LonICU + ICU.MaxLonInt64 - EmbeddedResource.ReadInt(8980);
             long
-                westLimit = centrePoint.LonICU - COMF.MaxLonInt64 + EmbeddedResource.ReadInt(8984);
+                westLimit = centrePoint.LonICU - ICU.MaxLonInt64 + EmbeddedResource.ReadInt(8984);
             // East and west are kept within half a turn of the centre, so the box cannot overlap
             // itself, and are then wrapped into range.
             if (east > eastLimit)
@@ -1326,23 +1326,23 @@ namespace Annotations
             {
                 west = westLimit;
             }
-            north = MathX.Limit(north, -COMF.MaxLatInt64, COMF.MaxLatInt64);
-            south = MathX.Limit(south, -COMF.MaxLatInt64, COMF.MaxLatInt64);
-            while (east > COMF.MaxLonInt64)
+            north = MathX.Limit(north, -ICU.MaxLatInt64, ICU.MaxLatInt64);
+            south = MathX.Limit(south, -ICU.MaxLatInt64, ICU.MaxLatInt64);
+            while (east > ICU.MaxLonInt64)
             {
-                east -= COMF.MaxLonRange;
+                east -= ICU.MaxLonRange;
             }
-            while (east < -COMF.MaxLonInt64)
+            while (east < -ICU.MaxLonInt64)
             {
-                east += COMF.MaxLonRange;
+                east += ICU.MaxLonRange;
             }
-            while (west > COMF.MaxLonInt64)
+            while (west > ICU.MaxLonInt64)
             {
-                west -= COMF.MaxLonRange;
+                west -= ICU.MaxLonRange;
             }
-            while (west < -COMF.MaxLonInt64)
+            while (west < -ICU.MaxLonInt64)
             {
-                west += COMF.MaxLonRange;
+                west += ICU.MaxLonRange;
             }
             return CylRect.FromICU((int)north, (int)south, (int)east, (int)west);
         }
@@ -1401,19 +1401,19 @@ namespace Annotations
             // toLon and toLat map a pixel offset from viewCentre to an ICU offset, rotated by
             // directionOfUp. The toPixel terms below are the opposite rotation scaled by the
             // reciprocal factors, so the two directions round-trip.
-            toLonX = lonFactor * cos * COMF.Value;
-            toLonY = -lonFactor * sin * COMF.Value;
-            toLatX = -latFactor * sin * COMF.Value;
-            toLatY = -latFactor * cos * COMF.Value;
+            toLonX = lonFactor * cos * ICU.PerDegree;
+            toLonY = -lonFactor * sin * ICU.PerDegree;
+            toLatX = -latFactor * sin * ICU.PerDegree;
+            toLatY = -latFactor * cos * ICU.PerDegree;
             // extent must be set before lineBounds and innerBounds, because Point tests extent
             // before it accepts a pixel.
             extent = ExtentFor(viewRect, new PixelRect(EmbeddedResource.ReadInt(9048), EmbeddedResource.ReadInt(9052), EmbeddedResource.ReadInt(9056), EmbeddedResource.ReadInt(9060)));
             latInverse = EmbeddedResource.ReadDouble(9064) / latFactor;
             lonInverse = EmbeddedResource.ReadDouble(9072) / lonFactor;
-            toPixelXX = cos * lonInverse / COMF.Value;
-            toPixelXY = -sin * latInverse / COMF.Value;
-            toPixelYX = -sin * lonInverse / COMF.Value;
-            toPixelYY = -cos * latInverse / COMF.Value;
+            toPixelXX = cos * lonInverse / ICU.PerDegree;
+            toPixelXY = -sin * latInverse / ICU.PerDegree;
+            toPixelYX = -sin * lonInverse / ICU.PerDegree;
+            toPixelYY = -cos * latInverse / ICU.PerDegree;
             double[]
                 coefficients = new double[EmbeddedResource.ReadInt(9080)];
             coefficients[EmbeddedResource.ReadInt(9084)] = Math.Abs(toPixelXX);
@@ -1488,7 +1488,7 @@ namespace Annotations
             // Each axis gets its own per-pixel step, so a rectangle of a different shape from the
             // view is stretched to fill it. The cross terms take stored values because there is no
             // rotation.
-            lonPerPixel = (double)extent.LonRangeICU / (double)COMF.Value / viewSize._width;
+            lonPerPixel = (double)extent.LonRangeICU / (double)ICU.PerDegree / viewSize._width;
             heightOfPixel = new Distance(EmbeddedResource.ReadDouble(9184) * latPerPixel, (Distance.Units)EmbeddedResource.ReadInt(9192));
             Angle
                 lat = centrePoint.ToGeoPoint().LatGeodetic;
@@ -1502,16 +1502,16 @@ namespace Annotations
             latScale = EmbeddedResource.ReadDouble(9200);
             lonScale = EmbeddedResource.ReadDouble(9208);
             pixelAspect = new PixelSizeF(EmbeddedResource.ReadFloat(9216), EmbeddedResource.ReadFloat(9220));
-            toLonX = lonPerPixel * COMF.Value;
+            toLonX = lonPerPixel * ICU.PerDegree;
             toLonY = EmbeddedResource.ReadDouble(9224);
             toLatX = EmbeddedResource.ReadDouble(9232);
-            toLatY = -latPerPixel * COMF.Value;
+            toLatY = -latPerPixel * ICU.PerDegree;
             latInverse = EmbeddedResource.ReadDouble(9240) / latPerPixel;
             lonInverse = EmbeddedResource.ReadDouble(9248) / lonPerPixel;
-            toPixelXX = lonInverse / COMF.Value;
+            toPixelXX = lonInverse / ICU.PerDegree;
             toPixelXY = EmbeddedResource.ReadDouble(9256);
             toPixelYX = EmbeddedResource.ReadDouble(9264);
-            toPixelYY = -latInverse / COMF.Value;
+            toPixelYY = -latInverse / ICU.PerDegree;
             double[]
                 coefficients = new double[EmbeddedResource.ReadInt(9272)];
             coefficients[EmbeddedResource.ReadInt(9276)] = Math.Abs(toPixelXX);
@@ -1692,15 +1692,15 @@ namespace Annotations
             // the centre, because the offset is measured at one latitude and applied at the other.
             dLon = (long)(((double)landed.LonICU - (double)geoPoint.LonICU) * Math.Cos(geoPoint.ToGeoPoint().LatGeodetic.Radians) / Math.Cos(centrePoint.ToGeoPoint().LatGeodetic.Radians));
             newLat = centrePoint.GeodeticLatICU - dLat;
-            newLat = MathX.Limit(newLat, (long)(-COMF.MaxLat), (long)COMF.MaxLat);
+            newLat = MathX.Limit(newLat, (long)(-ICU.MaxLat), (long)ICU.MaxLat);
             newLon = centrePoint.LonICU - dLon;
-            if (newLon > COMF.MaxLon)
+            if (newLon > ICU.MaxLon)
             {
-                newLon -= COMF.MaxLonRange;
+                newLon -= ICU.MaxLonRange;
             }
-            else if (newLon < -COMF.MaxLon)
+            else if (newLon < -ICU.MaxLon)
             {
-                newLon += COMF.MaxLonRange;
+                newLon += ICU.MaxLonRange;
             }
             centrePoint = new SPoint((int)newLat, (int)newLon);
             Recalculate();

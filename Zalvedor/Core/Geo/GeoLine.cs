@@ -971,7 +971,7 @@ namespace Zalvedor.Core.Geo
       var rect = new CylRect(endpoint).Inflate_ICU(num, num);
       // Near the latitude limit a small distance spans many degrees of longitude. When the
       // inflated box reaches ±MaxLat, it is rebuilt with the longitude bounds read from the table.
-      if (rect.NorthICU == COMF.MaxLat || rect.SouthICU == -COMF.MaxLat)
+      if (rect.NorthICU == ICU.MaxLat || rect.SouthICU == -ICU.MaxLat)
         rect = new CylRect(rect.NorthGeodeticDegrees,
                rect.SouthGeodeticDegrees, Constants.ReadDouble(4122), Constants.ReadDouble(4130),
                (AngleUnits) Constants.ReadInt(4138));

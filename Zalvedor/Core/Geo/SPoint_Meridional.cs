@@ -14,16 +14,16 @@ namespace Zalvedor.Core.Geo
         public SPoint_Meridional(GeoPoint point)
         {
             var sp = new SPoint(point);
-            meridionalLatICU = (int)Math.Round(MathX.Limit(point.LatMeridional.Degrees * COMF.Value, int.MinValue, int.MaxValue));
+            meridionalLatICU = (int)Math.Round(MathX.Limit(point.LatMeridional.Degrees * ICU.PerDegree, int.MinValue, int.MaxValue));
             lonICU = sp.LonICU;
         }
 
         public int LonICU => lonICU;
-        public double MeridionalLatDegs => (double)meridionalLatICU / COMF.Value;
+        public double MeridionalLatDegs => (double)meridionalLatICU / ICU.PerDegree;
 
         public SPoint ToSPoint()
         {
-            return new SPoint(GeoPoint.FromMeridional(MeridionalLatDegs, (double)lonICU / COMF.Value, AngleUnits.Degrees));
+            return new SPoint(GeoPoint.FromMeridional(MeridionalLatDegs, (double)lonICU / ICU.PerDegree, AngleUnits.Degrees));
         }
     }
 }

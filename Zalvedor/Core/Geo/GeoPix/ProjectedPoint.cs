@@ -20,6 +20,6 @@ namespace Zalvedor.Core.Geo.GeoPix
         /// <summary>
         /// The projected latitude in degrees, the unit of Projection.ToProjectedLat.
         /// </summary>
-        public double Lat => (double)latICU / COMF.Value;
+        public double Lat => (double)latICU / ICU.PerDegree;
     }
 }

@@ -87,7 +87,7 @@ namespace Zalvedor.Core.Geo.GeoPix
         /// </summary>
         static int ToICU(double projectedLat)
         {
-            return (int)Math.Round(MathX.Limit(projectedLat * COMF.Value, int.MinValue, int.MaxValue));
+            return (int)Math.Round(MathX.Limit(projectedLat * ICU.PerDegree, int.MinValue, int.MaxValue));
         }
 
         /// <summary>

@@ -4,12 +4,12 @@ namespace Zalvedor.Core.Geo
     /// Internal coordinate units (ICU): the same one millionth of a degree that SPoint and CylRect
     /// store.
     /// </summary>
-    internal static class COMF
+    internal static class ICU
     {
-        public const int Value = SPoint.ICUPerDegree;
-        public const int MaxLat = 90 * Value;
-        public const int MaxLon = 180 * Value;
-        public const int MaxLonRange = 360 * Value;
+        public const int PerDegree = SPoint.ICUPerDegree;
+        public const int MaxLat = 90 * PerDegree;
+        public const int MaxLon = 180 * PerDegree;
+        public const int MaxLonRange = 360 * PerDegree;
         public const long MaxLatInt64 = MaxLat;
         public const long MaxLonInt64 = MaxLon;
     }
