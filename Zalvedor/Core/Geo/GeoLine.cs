@@ -180,8 +180,8 @@ namespace Zalvedor.Core.Geo
       if (bounding_box_1.Intersects(ref bounding_box_2) == false)
         // Starters on bounding box intersection...
         return Constants.ReadInt(3682) != 0;
-      if (!IntersectionIsLatitudinalTerminator(other, tolerance) &&
-          !other.IntersectionIsLatitudinalTerminator(this, tolerance))
+      if (!HasEndpointOn(other, tolerance) &&
+          !other.HasEndpointOn(this, tolerance))
         return Crosses(other);
       return Constants.ReadInt(3686) != 0;
     }
@@ -217,7 +217,7 @@ namespace Zalvedor.Core.Geo
       // ToList materialises the list so the inserts and adds below work on it.
       var intersection_list = CollectIntersectionsWithin(other, intersection_tolerance).ToList();
       var adequate_approximation = Constants.ReadInt(3698) != 0;
-      if (IntersectionIsLatitudinalTerminator(other.Start, endpoint_check_tolerance)) {
+      if (ContainsPoint(other.Start, endpoint_check_tolerance)) {
         // The closest approach can fall beyond either end of this line. Clamping keeps the
         // reported point on the line.
         var intersection_1 = ClampToLine(PointOfClosestApproach(other.Start));
@@ -226,7 +226,7 @@ namespace Zalvedor.Core.Geo
           adequate_approximation = Constants.ReadInt(3702) != 0;
         }
       }
-      if (IntersectionIsLatitudinalTerminator(other.End, endpoint_check_tolerance)) {
+      if (ContainsPoint(other.End, endpoint_check_tolerance)) {
         var intersection_2 = ClampToLine(PointOfClosestApproach(other.End));
         if (intersection_list.All(i => i.Distinct(intersection_2, intersection_tolerance))) {
           intersection_list.Add(intersection_2);
@@ -237,20 +237,20 @@ namespace Zalvedor.Core.Geo
       // compare against the points nearest each end.
       if (adequate_approximation)
         intersection_list = SortAlongLine(intersection_list).ToList();
-      if (other.IntersectionIsLatitudinalTerminator(Start, endpoint_check_tolerance)) {
+      if (other.ContainsPoint(Start, endpoint_check_tolerance)) {
         if (intersection_list.Any()) {
           // Start is inserted only if it is distinct from the current head. End is added only if
           // it is distinct from the current tail.
-          var last_intersect = intersection_list.First();
-          if (last_intersect.Distinct(Start, intersection_tolerance))
+          var head = intersection_list.First();
+          if (head.Distinct(Start, intersection_tolerance))
             intersection_list.Insert(Constants.ReadInt(3710), Start);
         }
         else intersection_list.Insert(Constants.ReadInt(3710), Start);
       }
-      if (other.IntersectionIsLatitudinalTerminator(End, endpoint_check_tolerance)) {
+      if (other.ContainsPoint(End, endpoint_check_tolerance)) {
         if (intersection_list.Any()) {
-          var prev_inter = intersection_list.Last();
-          if (prev_inter.Distinct(End, intersection_tolerance))
+          var tail = intersection_list.Last();
+          if (tail.Distinct(End, intersection_tolerance))
             intersection_list.Add(End);
         }
         else intersection_list.Add(End);
@@ -276,7 +276,7 @@ namespace Zalvedor.Core.Geo
       if (Length() == Distance.Zero || other.Length() == Distance.Zero || Coincides(other))
         return Enumerable.Empty<GeoPoint>();
       GeoLine result1, result2;
-      if (OpenSubdivision(other, out result1, out result2)) {
+      if (TrimToOverlap(other, out result1, out result2)) {
         if (!result1.Crosses(result2))
           return Enumerable.Empty<GeoPoint>();
         return result1.FindIntersections(result2, tolerance, Constants.ReadInt(3714),
@@ -339,17 +339,17 @@ namespace Zalvedor.Core.Geo
     }
 
     /// <summary>
-    /// Both out values are always assigned. Trimming happens only when HasGreatCircleCompletion
+    /// Both out values are always assigned. Trimming happens only when ShouldTrimToOverlap
     /// holds.
     /// </summary>
-    private void ObtainSublines(GeoLine other, out GeoLine defered_subdivision_1,
-      out GeoLine defered_subdivision_2)
+    private void ObtainSublines(GeoLine other, out GeoLine subline1,
+      out GeoLine subline2)
     {
-      if (HasGreatCircleCompletion(other))
-        OpenSubdivision(other, out defered_subdivision_1, out defered_subdivision_2);
+      if (ShouldTrimToOverlap(other))
+        TrimToOverlap(other, out subline1, out subline2);
       else {
-        defered_subdivision_1 = this;
-        defered_subdivision_2 = other;
+        subline1 = this;
+        subline2 = other;
       }
     }
 
@@ -359,7 +359,7 @@ namespace Zalvedor.Core.Geo
     /// Integer division truncates, so a separation smaller than the divisor gives a threshold of
     /// zero.
     /// </summary>
-    private bool HasGreatCircleCompletion(GeoLine other)
+    private bool ShouldTrimToOverlap(GeoLine other)
     {
       var proximity_list = new List<long>();
       proximity_list.Add(BoundingBox.LonRangeICU);
@@ -403,7 +403,7 @@ namespace Zalvedor.Core.Geo
     /// values, and the unchanged pair is returned when the boxes do not overlap or when both are
     /// narrower than WideLonRange. Only the first piece of a box intersection is used.
     /// </summary>
-    private bool OpenSubdivision(GeoLine other, out GeoLine result1, out GeoLine result2)
+    private bool TrimToOverlap(GeoLine other, out GeoLine result1, out GeoLine result2)
     {
       var bounding_box_1 = BoundingBox;
       var intersection = bounding_box_1.Intersection(other.BoundingBox);
@@ -493,7 +493,7 @@ namespace Zalvedor.Core.Geo
           // Enumerable.First throws InvalidOperationException if the intersection yields no piece.
           var rect_2 = rect_1.Intersection(other.BoundingBox).First();
           result1 = this;
-          result2 = other.PrefixForApplication(in rect_2);
+          result2 = other.CutAtMeridians(in rect_2);
         }
         else {
           if (BoundingBox.LonRange < WideLonRange) {
@@ -514,7 +514,7 @@ namespace Zalvedor.Core.Geo
                 WrapAngle(Angle.FromDegrees(boundingBox.EastDegrees) + NarrowLonRange)));
           }
           var rect_4 = rect_3.Intersection(BoundingBox).First();
-          result1 = PrefixForApplication(in rect_4);
+          result1 = CutAtMeridians(in rect_4);
           result2 = other;
         }
       }
@@ -530,12 +530,12 @@ namespace Zalvedor.Core.Geo
           if (separation_x) result1 = this;
           else {
             var intersection_x = mutual_separation.Intersection(BoundingBox).First();
-            result1 = PrefixForApplication(in intersection_x);
+            result1 = CutAtMeridians(in intersection_x);
           }
           if (separation_y) result2 = other;
           else {
             var intersection_y = mutual_separation.Intersection(other.BoundingBox).First();
-            result2 = other.PrefixForApplication(in intersection_y);
+            result2 = other.CutAtMeridians(in intersection_y);
           }
         }
         else {
@@ -543,7 +543,7 @@ namespace Zalvedor.Core.Geo
             GeoLine result_1;
             if (!separation_x) {
               var boundingBox = other.BoundingBox;
-              result_1 = PrefixForApplication_ALT(in boundingBox);
+              result_1 = CutAtEastMeridian(in boundingBox);
             }
             else result_1 = this;
             result1 = result_1;
@@ -551,7 +551,7 @@ namespace Zalvedor.Core.Geo
             if (!separation_y) {
               var outer_east = other;
               var boundingBox = BoundingBox;
-              effective_east_2 = outer_east.SuffixForApplication(in boundingBox);
+              effective_east_2 = outer_east.CutAtWestMeridian(in boundingBox);
             }
             else effective_east_2 = other;
             result2 = effective_east_2;
@@ -560,7 +560,7 @@ namespace Zalvedor.Core.Geo
             GeoLine effective_west_1;
             if (!separation_x) {
               var boundingBox = other.BoundingBox;
-              effective_west_1 = SuffixForApplication(in boundingBox);
+              effective_west_1 = CutAtWestMeridian(in boundingBox);
             }
             else effective_west_1 = this;
             result1 = effective_west_1;
@@ -568,7 +568,7 @@ namespace Zalvedor.Core.Geo
             if (!separation_y) {
               var outer_east = other;
               var boundingBox = BoundingBox;
-              result_2 = outer_east.PrefixForApplication_ALT(in boundingBox);
+              result_2 = outer_east.CutAtEastMeridian(in boundingBox);
             }
             else result_2 = other;
             result2 = result_2;
@@ -582,7 +582,7 @@ namespace Zalvedor.Core.Geo
     /// Cuts this line at the rectangle's west and east meridians. The new line starts at whichever
     /// cut lies nearer Start along this line's type, so it keeps this line's direction.
     /// </summary>
-    private GeoLine PrefixForApplication(in CylRect cylRect)
+    private GeoLine CutAtMeridians(in CylRect cylRect)
     {
       var west = IntersectionWithMeridianAt(Angle.FromDegrees(cylRect.WestDegrees));
       var east = IntersectionWithMeridianAt(Angle.FromDegrees(cylRect.EastDegrees));
@@ -596,7 +596,7 @@ namespace Zalvedor.Core.Geo
     /// Cuts only at the west meridian. It keeps whichever endpoint is nearer the rectangle's east
     /// edge and preserves the original order.
     /// </summary>
-    private GeoLine SuffixForApplication(in CylRect cylRect)
+    private GeoLine CutAtWestMeridian(in CylRect cylRect)
     {
       var west = IntersectionWithMeridianAt(Angle.FromDegrees(cylRect.WestDegrees));
       var west_dominant =
@@ -610,7 +610,7 @@ namespace Zalvedor.Core.Geo
     /// Cuts only at the east meridian. It keeps whichever endpoint is nearer the rectangle's west
     /// edge and preserves the original order.
     /// </summary>
-    private GeoLine PrefixForApplication_ALT(in CylRect cylRect)
+    private GeoLine CutAtEastMeridian(in CylRect cylRect)
     {
       var east = IntersectionWithMeridianAt(Angle.FromDegrees(cylRect.EastDegrees));
       var east_dominant =
@@ -784,7 +784,7 @@ namespace Zalvedor.Core.Geo
           }
         }
         return new List<GeoPoint> {
-          DepthComparison(other, tolerance, depth_this, depth_other, reversed)
+          FindOneIntersection(other, tolerance, depth_this, depth_other, reversed)
         };
       }
       // The endpoints do not lie on opposite sides. Both parts are measured from other.Start along
@@ -798,9 +798,9 @@ namespace Zalvedor.Core.Geo
       var second_crosses = second_part.Crosses(this, depth_other, depth_this);
       if (first_crosses & second_crosses) {
         var both = new List<GeoPoint> {
-          first_part.DepthComparison(this, tolerance, depth_other, depth_this,
+          first_part.FindOneIntersection(this, tolerance, depth_other, depth_this,
             (reversed ? 1 : 0) == Constants.ReadInt(3982)),
-          second_part.DepthComparison(this, tolerance, depth_other, depth_this,
+          second_part.FindOneIntersection(this, tolerance, depth_other, depth_this,
             (reversed ? 1 : 0) == Constants.ReadInt(3986))
         };
         if (!reversed)
@@ -831,15 +831,15 @@ namespace Zalvedor.Core.Geo
         return second_part.FindIntersections(this, tolerance, depth_other, depth_this,
           (reversed ? 1 : 0) == Constants.ReadInt(4022));
       var candidates = new List<GeoPoint>();
-      if (other.IntersectionIsLatitudinalTerminator(Start, CoincidenceTolerance))
+      if (other.ContainsPoint(Start, CoincidenceTolerance))
         candidates.Add(reversed ? other.PointOfClosestApproach(Start) : Start);
-      if (other.IntersectionIsLatitudinalTerminator(End, CoincidenceTolerance))
+      if (other.ContainsPoint(End, CoincidenceTolerance))
         candidates.Add(reversed ? other.PointOfClosestApproach(End) : End);
-      if (IntersectionIsLatitudinalTerminator(other.Start, CoincidenceTolerance))
+      if (ContainsPoint(other.Start, CoincidenceTolerance))
         candidates.Add(reversed ? other.Start : PointOfClosestApproach(other.Start));
-      if (IntersectionIsLatitudinalTerminator(other.BetweenEnds(), CoincidenceTolerance))
+      if (ContainsPoint(other.BetweenEnds(), CoincidenceTolerance))
         candidates.Add(reversed ? other.BetweenEnds() : PointOfClosestApproach(other.BetweenEnds()));
-      if (IntersectionIsLatitudinalTerminator(other.End, CoincidenceTolerance))
+      if (ContainsPoint(other.End, CoincidenceTolerance))
         candidates.Add(reversed ? other.End : PointOfClosestApproach(other.End));
       // Only neighbours in insertion order are compared, and this happens before sorting. The
       // start index must be at least the offset so that index minus offset never goes below zero.
@@ -854,16 +854,16 @@ namespace Zalvedor.Core.Geo
     }
 
     /// <summary>
-    /// Returns the first crossing found by halving. GeoPointSupp1 is used only when that search
-    /// ends without a valid point.
+    /// Returns the first crossing found by halving. HalveToIntersectionOrNearest is used only when
+    /// that search ends without a valid point.
     /// </summary>
-    private GeoPoint DepthComparison(GeoLine other, Distance tolerance,
-      int depth_this, int depth_other, bool reverse_subtended_length_implementation)
+    private GeoPoint FindOneIntersection(GeoLine other, Distance tolerance,
+      int depth_this, int depth_other, bool reversed)
     {
-      var point = GetOneOfUniquelyIdentified(other, tolerance, depth_this,
-        depth_other, Constants.ReadInt(4038) != 0, reverse_subtended_length_implementation);
-      return point.IsValid ? point : GeoPointSupp1(other, tolerance, depth_this,
-        depth_other, reverse_subtended_length_implementation);
+      var point = HalveToIntersection(other, tolerance, depth_this,
+        depth_other, Constants.ReadInt(4038) != 0, reversed);
+      return point.IsValid ? point : HalveToIntersectionOrNearest(other, tolerance, depth_this,
+        depth_other, reversed);
     }
 
     /// <summary>
@@ -871,11 +871,11 @@ namespace Zalvedor.Core.Geo
     /// otherwise into the second half without testing it. Roles swap at each level, so both lines
     /// shrink in turn. The length stop applies only when the flag is false.
     /// </summary>
-    private GeoPoint GetOneOfUniquelyIdentified(
+    private GeoPoint HalveToIntersection(
       GeoLine other, Distance tolerance, int depth_this, int depth_other, bool stop,
-      bool reverse_subtended_length_implementation)
+      bool reversed)
     {
-      if (!reverse_subtended_length_implementation)
+      if (!reversed)
       {
         if (Length() < tolerance)
         {
@@ -886,12 +886,12 @@ namespace Zalvedor.Core.Geo
       }
       var first_half = other.SubLine1();
       if (first_half.Crosses(this, depth_other + Constants.ReadInt(4042), depth_this))
-        return first_half.GetOneOfUniquelyIdentified(this, tolerance,
+        return first_half.HalveToIntersection(this, tolerance,
           depth_other + Constants.ReadInt(4046), depth_this, Constants.ReadInt(4050) != 0,
-          (reverse_subtended_length_implementation ? 1 : 0) == Constants.ReadInt(4054));
-      return other.SubLine2().GetOneOfUniquelyIdentified(this, tolerance,
+          (reversed ? 1 : 0) == Constants.ReadInt(4054));
+      return other.SubLine2().HalveToIntersection(this, tolerance,
         depth_other + Constants.ReadInt(4058), depth_this, Constants.ReadInt(4062) != 0,
-        (reverse_subtended_length_implementation ? 1 : 0) == Constants.ReadInt(4066));
+        (reversed ? 1 : 0) == Constants.ReadInt(4066));
     }
 
     /// <summary>
@@ -899,58 +899,58 @@ namespace Zalvedor.Core.Geo
     /// neither half crosses, it picks among five pairs of points the one with the smallest rhumb
     /// gap, so it always yields a point.
     /// </summary>
-    private GeoPoint GeoPointSupp1(GeoLine other, Distance tolerance,
-      int depth_this, int depth_other, bool reverse_subtended_length_implementation)
+    private GeoPoint HalveToIntersectionOrNearest(GeoLine other, Distance tolerance,
+      int depth_this, int depth_other, bool reversed)
     {
-      if (!reverse_subtended_length_implementation) {
+      if (!reversed) {
         if (Length() < tolerance)
           return Start;
       }
       var first_half = other.SubLine1();
       var second_half = other.SubLine2();
       if (first_half.Crosses(this, depth_other + Constants.ReadInt(4070), depth_this))
-        return first_half.GeoPointSupp1(this, tolerance,
+        return first_half.HalveToIntersectionOrNearest(this, tolerance,
           depth_other + Constants.ReadInt(4074), depth_this,
-          (reverse_subtended_length_implementation ? 1 : 0) == Constants.ReadInt(4078));
+          (reversed ? 1 : 0) == Constants.ReadInt(4078));
       if (second_half.Crosses(this, depth_other + Constants.ReadInt(4082), depth_this))
-        return second_half.GeoPointSupp1(this, tolerance,
+        return second_half.HalveToIntersectionOrNearest(this, tolerance,
           depth_other + Constants.ReadInt(4086), depth_this,
-          (reverse_subtended_length_implementation ? 1 : 0) == Constants.ReadInt(4090));
+          (reversed ? 1 : 0) == Constants.ReadInt(4090));
       var point2_1 = other.PointOfClosestApproach(Start);
       var point2_2 = other.PointOfClosestApproach(End);
       var point1_1 = PointOfClosestApproach(other.Start);
-      var intermediate_conclusion = PointOfClosestApproach(other.BetweenEnds());
+      var point1_mid = PointOfClosestApproach(other.BetweenEnds());
       var point1_2 = PointOfClosestApproach(other.End);
       var list = new List<Distance> {
         new GeoLine_Rhumb(Start, point2_1).Length(),
         new GeoLine_Rhumb(End, point2_2).Length(),
         new GeoLine_Rhumb(other.Start, point1_1).Length(),
-        new GeoLine_Rhumb(other.BetweenEnds(), intermediate_conclusion).Length(),
+        new GeoLine_Rhumb(other.BetweenEnds(), point1_mid).Length(),
         new GeoLine_Rhumb(other.End, point1_2).Length()
       };
       // IndexOf returns the first of equal minima, so ties favour the earlier entries, with Start
       // first.
       switch (list.IndexOf(list.Min())) {
         case 0:
-          return !reverse_subtended_length_implementation ? Start : point2_1;
+          return !reversed ? Start : point2_1;
         case 1:
-          return !reverse_subtended_length_implementation ? End : point2_2;
+          return !reversed ? End : point2_2;
         case 2:
-          return !reverse_subtended_length_implementation ? point1_1 : other.Start;
+          return !reversed ? point1_1 : other.Start;
         case 3:
-          return !reverse_subtended_length_implementation ? intermediate_conclusion :
+          return !reversed ? point1_mid :
             other.BetweenEnds();
         case 4:
-          return !reverse_subtended_length_implementation ? point1_2 : other.End;
+          return !reversed ? point1_2 : other.End;
         default:
           throw new Exception(Texts.ReadString(451));
       }
     }
 
-    private bool IntersectionIsLatitudinalTerminator(GeoLine other, Distance tolerance)
+    private bool HasEndpointOn(GeoLine other, Distance tolerance)
     {
-      if (!other.IntersectionIsLatitudinalTerminator(Start, tolerance))
-        return other.IntersectionIsLatitudinalTerminator(End, tolerance);
+      if (!other.ContainsPoint(Start, tolerance))
+        return other.ContainsPoint(End, tolerance);
       return Constants.ReadInt(4094) != 0;
     }
 
@@ -960,7 +960,7 @@ namespace Zalvedor.Core.Geo
     /// closest-approach distance, then a path-length check that the foot of that approach falls
     /// between the ends and not beyond them.
     /// </summary>
-    private bool IntersectionIsLatitudinalTerminator(GeoPoint endpoint, Distance tolerance)
+    private bool ContainsPoint(GeoPoint endpoint, Distance tolerance)
     {
       if (!endpoint.Distinct(Start, tolerance) || !endpoint.Distinct(End, tolerance))
         return Constants.ReadInt(4098) != 0;
@@ -980,12 +980,12 @@ namespace Zalvedor.Core.Geo
       var closestApproach = PointOfClosestApproach(endpoint);
       if (endpoint.Distinct(closestApproach, tolerance))
         return Constants.ReadInt(4146) != 0;
-      var _ = GeoLineOfThisType(closestApproach, Start).Length();
-      var a = GeoLineOfThisType(closestApproach, End).Length();
+      var fromStart = GeoLineOfThisType(closestApproach, Start).Length();
+      var fromEnd = GeoLineOfThisType(closestApproach, End).Length();
       // Example: on a 10 km line, a foot 3 km from Start and 7 km from End sums to 10 km and
       // passes. A foot 1 km past End sums to 11 km plus 1 km, which fails once that exceeds
       // Length() plus the margin.
-      if (_ + a > Length() + Distance.FromMetres(Constants.ReadDouble(4150)))
+      if (fromStart + fromEnd > Length() + Distance.FromMetres(Constants.ReadDouble(4150)))
         return Constants.ReadInt(4158) != 0;
       if (!PathIsImplementationDefinedGivenApproximateEndpoints)
         return Constants.ReadInt(4162) != 0;
@@ -995,9 +995,9 @@ namespace Zalvedor.Core.Geo
       var d = Length() - c;
       // This is the same path-length check on each half, against the midpoint, with one metre of
       // slack.
-      if (_ + b > c + Distance.Metre)
+      if (fromStart + b > c + Distance.Metre)
         return Constants.ReadInt(4166) != 0;
-      if (b + a > d + Distance.Metre)
+      if (b + fromEnd > d + Distance.Metre)
         return Constants.ReadInt(4170) != 0;
       return Constants.ReadInt(4174) != 0;
     }
@@ -1027,17 +1027,17 @@ namespace Zalvedor.Core.Geo
     }
 
     /// <summary>
-    /// Both directions are tested. A set roll_in from the first test skips the second.
+    /// Both directions are tested. When the first test reports touching, the second is skipped.
     /// </summary>
     private bool IntersectionIsOppositeSideEndpointsPrinciple(GeoLine other)
     {
-      bool roll_in;
+      bool touched;
       if (IntersectionIsOppositeSideEndpointsPrinciple(other,
             Constants.ReadInt(4186) != 0, Constants.ReadInt(4190) != 0,
-            Constants.ReadInt(4194) != 0, out roll_in)) {
-        if (roll_in || other.IntersectionIsOppositeSideEndpointsPrinciple(this,
+            Constants.ReadInt(4194) != 0, out touched)) {
+        if (touched || other.IntersectionIsOppositeSideEndpointsPrinciple(this,
               Constants.ReadInt(4198) != 0, Constants.ReadInt(4202) != 0,
-              Constants.ReadInt(4206) != 0, out roll_in))
+              Constants.ReadInt(4206) != 0, out touched))
           return Constants.ReadInt(4210) != 0;
       }
       return Constants.ReadInt(4214) != 0;
@@ -1045,34 +1045,33 @@ namespace Zalvedor.Core.Geo
 
     /// <summary>
     /// Touching continues the test on the other line from the side reported by Classify, unless
-    /// proceed is false. Contained re-runs the test on this line with construct taken from the
+    /// proceed is false. Contained re-runs the test on this line with recheck taken from the
     /// table.
     /// </summary>
     private bool IntersectionIsOppositeSideEndpointsPrinciple(
-      GeoLine other, bool from_end, bool construct, bool proceed, out bool roll_in)
+      GeoLine other, bool from_end, bool recheck, bool proceed, out bool touched)
     {
-      roll_in = Constants.ReadInt(4218) != 0;
+      touched = Constants.ReadInt(4218) != 0;
       bool? side;
       var comparison_result = ClassifyEndpoints(other, from_end, out side);
       switch (comparison_result) {
         case OverlapKind.Disjoint:
           return Constants.ReadInt(4222) != 0;
         case OverlapKind.Touching:
-          roll_in = Constants.ReadInt(4226) != 0;
+          touched = Constants.ReadInt(4226) != 0;
           if (!proceed)
             return Constants.ReadInt(4230) != 0;
-          bool will_get_looped_later;
           return other.IntersectionIsOppositeSideEndpointsPrinciple(this,
                    side.Value, Constants.ReadInt(4234) != 0, Constants.ReadInt(4238) != 0,
-                   out will_get_looped_later);
+                   out _);
         case OverlapKind.Overlapping:
           return Constants.ReadInt(4242) != 0;
         case OverlapKind.Contained:
-          if (!construct)
+          if (!recheck)
             return Constants.ReadInt(4246) != 0;
           return IntersectionIsOppositeSideEndpointsPrinciple(other,
                    (from_end ? 1 : 0) == Constants.ReadInt(4250), Constants.ReadInt(4254) != 0,
-                   proceed, out roll_in);
+                   proceed, out touched);
         default:
           throw new Exception(string.Format(Texts.ReadString(564), comparison_result));
       }
