@@ -363,37 +363,16 @@ namespace Zalvedor.Core.Geo
     {
       var proximity_list = new List<long>();
       proximity_list.Add(BoundingBox.LonRangeICU);
-      {
-        var cylRect = other.BoundingBox;
-        proximity_list.Add(cylRect.LonRangeICU);
-      }
-      {
-        var cylRect = BoundingBox;
-        var rect = other.BoundingBox;
-        proximity_list.Add(Math.Abs(cylRect.EastICU - rect.WestICU));
-      }
-      {
-        var cylRect = BoundingBox;
-        var box = other.BoundingBox;
-        proximity_list.Add(Math.Abs(cylRect.WestICU - box.EastICU));
-      }
+      proximity_list.Add(other.BoundingBox.LonRangeICU);
+      proximity_list.Add(Math.Abs(BoundingBox.EastICU - other.BoundingBox.WestICU));
+      proximity_list.Add(Math.Abs(BoundingBox.WestICU - other.BoundingBox.EastICU));
       // The list always holds four entries, so Min never sees an empty list.
       var separation = proximity_list.Min();
+      var west_gap = Math.Abs(BoundingBox.WestICU - other.BoundingBox.WestICU);
+      var east_gap = Math.Abs(BoundingBox.EastICU - other.BoundingBox.EastICU);
+      if (west_gap <= separation / Constants.ReadInt(3754))
       {
-        var cylRect = BoundingBox;
-        var span = cylRect.WestICU;
-        var box = other.BoundingBox;
-        var disjunction = Math.Abs(span - box.WestICU);
-        {
-          var cylRect1 = BoundingBox;
-          var east_west = cylRect1.EastICU;
-          var boundingBox = other.BoundingBox;
-          var new_east_west = Math.Abs(east_west - boundingBox.EastICU);
-          if (disjunction <= separation / Constants.ReadInt(3754))
-          {
-            return new_east_west > separation / Constants.ReadInt(3758);
-          }
-        }
+        return east_gap > separation / Constants.ReadInt(3758);
       }
       return Constants.ReadInt(3762) != 0;
     }
@@ -426,30 +405,16 @@ namespace Zalvedor.Core.Geo
       // and east edges, so the cut falls away from the overlap.
       var east_west_middle = Angle.FromDegrees((value.WestDegrees +
         value.EastDegrees) / Constants.ReadDouble(3774)) + HalfTurn;
-      var east_west_angles = new List<(Angle value, bool inParticular)>();
-      {
-        var cylRect = BoundingBox;
-        east_west_angles.Add((Angle.FromDegrees(cylRect.WestDegrees), Constants.ReadInt(3782) != 0));
-      }
-      {
-        var cylRect = BoundingBox;
-        east_west_angles.Add((Angle.FromDegrees(cylRect.EastDegrees), Constants.ReadInt(3786) != 0));
-      }
-      {
-        var cylRect = other.BoundingBox;
-        east_west_angles.Add((Angle.FromDegrees(cylRect.WestDegrees), Constants.ReadInt(3790) != 0));
-      }
-      {
-        var cylRect = other.BoundingBox;
-        east_west_angles.Add((Angle.FromDegrees(cylRect.EastDegrees), Constants.ReadInt(3794) != 0));
-      }
-      var east_west = east_west_angles;
+      var east_west = new List<(Angle value, bool inParticular)>();
+      east_west.Add((Angle.FromDegrees(BoundingBox.WestDegrees), Constants.ReadInt(3782) != 0));
+      east_west.Add((Angle.FromDegrees(BoundingBox.EastDegrees), Constants.ReadInt(3786) != 0));
+      east_west.Add((Angle.FromDegrees(other.BoundingBox.WestDegrees), Constants.ReadInt(3790) != 0));
+      east_west.Add((Angle.FromDegrees(other.BoundingBox.EastDegrees), Constants.ReadInt(3794) != 0));
       for (var i = Constants.ReadInt(3798); i < Constants.ReadInt(3806); i += Constants.ReadInt(3802)) {
         // Each edge gains FullTurn until it is no longer below the cut. All four edges then lie
         // within one turn starting at the cut and sort in eastward order.
         while (east_west[i].value < east_west_middle) {
-          var tmp_4 = east_west[i];
-          east_west[i] = (tmp_4.value + FullTurn, tmp_4.inParticular);
+          east_west[i] = (east_west[i].value + FullTurn, east_west[i].inParticular);
         }
       }
       // List.Sort is unstable, so edges with equal longitude may come out in either order. The
@@ -461,8 +426,7 @@ namespace Zalvedor.Core.Geo
       });
       for (var i = Constants.ReadInt(3810); i < Constants.ReadInt(3818); i += Constants.ReadInt(3814)) {
         while (east_west[i].value > FullTurn) {
-          var tmp_6 = east_west[i];
-          east_west[i] = (tmp_6.value - FullTurn, tmp_6.inParticular);
+          east_west[i] = (east_west[i].value - FullTurn, east_west[i].inParticular);
         }
       }
       // A line whose box is narrower than NarrowLonRange is left untrimmed in the interleaved
@@ -540,38 +504,28 @@ namespace Zalvedor.Core.Geo
         }
         else {
           if (east_west[Constants.ReadInt(3858)].inParticular) {
-            GeoLine result_1;
             if (!separation_x) {
               var boundingBox = other.BoundingBox;
-              result_1 = CutAtEastMeridian(in boundingBox);
+              result1 = CutAtEastMeridian(in boundingBox);
             }
-            else result_1 = this;
-            result1 = result_1;
-            GeoLine effective_east_2;
+            else result1 = this;
             if (!separation_y) {
-              var outer_east = other;
               var boundingBox = BoundingBox;
-              effective_east_2 = outer_east.CutAtWestMeridian(in boundingBox);
+              result2 = other.CutAtWestMeridian(in boundingBox);
             }
-            else effective_east_2 = other;
-            result2 = effective_east_2;
+            else result2 = other;
           }
           else {
-            GeoLine effective_west_1;
             if (!separation_x) {
               var boundingBox = other.BoundingBox;
-              effective_west_1 = CutAtWestMeridian(in boundingBox);
+              result1 = CutAtWestMeridian(in boundingBox);
             }
-            else effective_west_1 = this;
-            result1 = effective_west_1;
-            GeoLine result_2;
+            else result1 = this;
             if (!separation_y) {
-              var outer_east = other;
               var boundingBox = BoundingBox;
-              result_2 = outer_east.CutAtEastMeridian(in boundingBox);
+              result2 = other.CutAtEastMeridian(in boundingBox);
             }
-            else result_2 = other;
-            result2 = result_2;
+            else result2 = other;
           }
         }
       }
