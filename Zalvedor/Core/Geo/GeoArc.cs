@@ -7,10 +7,10 @@ namespace Zalvedor.Core.Geo
     /// </summary>
     public static class GeoArc
     {
-        public const double CS_PI = Math.PI;
+        public const double MaxLonRadians = Math.PI;
         /// <summary>
         /// The largest latitude: a quarter turn.
         /// </summary>
-        public const double CS_MAX_EW_RAD = Math.PI / 2;
+        public const double MaxLatRadians = Math.PI / 2;
     }
 }

@@ -32,12 +32,12 @@ namespace Zalvedor.Core.Shp
             => (bbox) => new CylRect(cfp(bbox.Min), cfp(bbox.Max));
 
         /// <summary>
-        /// Y is the latitude, limited to plus or minus CS_MAX_EW_RAD. X is the longitude, limited
-        /// to plus or minus CS_PI. Values outside these ranges are limited rather than rejected.
+        /// Y is the latitude, limited to plus or minus MaxLatRadians. X is the longitude, limited
+        /// to plus or minus MaxLonRadians. Values outside these ranges are limited rather than rejected.
         /// </summary>
         private static readonly ShapeCoordinateTransform _wgs84 = new ShapeCoordinateTransform(coordinate =>
-            GeoPoint.FromGeodetic(MathX.Limit(coordinate.Y, -GeoArc.CS_MAX_EW_RAD, GeoArc.CS_MAX_EW_RAD), //y: first as is the dimension
-                                    MathX.Limit(coordinate.X, -GeoArc.CS_PI, GeoArc.CS_PI),              //x: second
+            GeoPoint.FromGeodetic(MathX.Limit(coordinate.Y, -GeoArc.MaxLatRadians, GeoArc.MaxLatRadians), //y: first as is the dimension
+                                    MathX.Limit(coordinate.X, -GeoArc.MaxLonRadians, GeoArc.MaxLonRadians), //x: second
                                     AngleUnits.Radians));
 
         public static ShapeCoordinateTransform WGS84 { get => _wgs84; }
