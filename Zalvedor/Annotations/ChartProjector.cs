@@ -928,7 +928,7 @@ namespace Annotations {
 		}
 
 		void PixelsPerUnit(out double lat, out double lon, ProjectionScaling projectionScaling, Angle latitude, Angle radius, int scale) {
-			projection.PixelsPerUnit(out lat, out lon, projectionScaling, latitude, radius, scale);
+			projection.GetScaleFactors(out lat, out lon, projectionScaling, latitude, radius, scale);
 		}
 		static Angle LimitCentreLat(Angle lat, Angle radius, CylRect limitRect) {
 			// The centre is kept far enough from the limit edges. The margin is a quarter of the

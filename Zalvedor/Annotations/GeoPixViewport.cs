@@ -107,11 +107,11 @@ namespace Annotations
         public void SetPositionAndScale(CylRect visibleArea)
         {
             double
-                latSpan = Math.Abs(projection.LatToProjected(visibleArea.NorthGeodeticDegrees) -
-                projection.LatToProjected(visibleArea.SouthGeodeticDegrees)),
-                midProjected = (projection.LatToProjected(visibleArea.NorthGeodeticDegrees) +
-                projection.LatToProjected(visibleArea.SouthGeodeticDegrees)) / EmbeddedResource.ReadDouble(7948),
-                midLat = projection.ProjectedToLat(midProjected),
+                latSpan = Math.Abs(projection.ToProjectedLat(visibleArea.NorthGeodeticDegrees) -
+                projection.ToProjectedLat(visibleArea.SouthGeodeticDegrees)),
+                midProjected = (projection.ToProjectedLat(visibleArea.NorthGeodeticDegrees) +
+                projection.ToProjectedLat(visibleArea.SouthGeodeticDegrees)) / EmbeddedResource.ReadDouble(7948),
+                midLat = projection.ToGeodeticLat(midProjected),
                 scaleForLat = latSpan * EmbeddedResource.ReadDouble(7956) * EmbeddedResource.ReadDouble(7964) / (Rect.Height * DistOnePixel.ToMetres()),
                 scaleForLon = visibleArea.LonRange.Degrees * EmbeddedResource.ReadDouble(7972) *
                 EmbeddedResource.ReadDouble(7980) / (Rect.Width * DistOnePixel.ToMetres());
@@ -1218,12 +1218,12 @@ namespace Annotations
 
         double LatToProjected(double lat)
         {
-            return projection.LatToProjected(lat);
+            return projection.ToProjectedLat(lat);
         }
 
         double ProjectedToLat(double lat)
         {
-            return projection.ProjectedToLat(lat);
+            return projection.ToGeodeticLat(lat);
         }
 
         /// <summary>

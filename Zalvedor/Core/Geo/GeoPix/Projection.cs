@@ -59,9 +59,6 @@ namespace Zalvedor.Core.Geo.GeoPix
             }
         }
 
-        public double LatToProjected(double lat) => ToProjectedLat(lat);
-        public double ProjectedToLat(double projectedLat) => ToGeodeticLat(projectedLat);
-
         public double ProjectedLat(SPoint point) => ToProjectedLat(point.GeodeticLatDegs);
 
         /// <summary>
@@ -96,7 +93,7 @@ namespace Zalvedor.Core.Geo.GeoPix
         /// radius either side (each end held at the pole); Equatorial and NoScaling keep 1. Mercator
         /// is conformal, so its latitude scales with longitude; the cylindrical latitude does not.
         /// </summary>
-        public void PixelsPerUnit(out double lat, out double lon, ProjectionScaling scaling, Angle latitude, Angle radius, int scale)
+        public void GetScaleFactors(out double lat, out double lon, ProjectionScaling scaling, Angle latitude, Angle radius, int scale)
         {
             double factor;
             switch (scaling)
@@ -115,11 +112,6 @@ namespace Zalvedor.Core.Geo.GeoPix
             }
             lon = factor;
             lat = kind == Kind.Cylindrical ? 1 : factor;
-        }
-
-        public void GetScaleFactors(out double latFactor, out double lonFactor, ProjectionScaling scaling, Angle lat, Angle span, int displayScale)
-        {
-            PixelsPerUnit(out latFactor, out lonFactor, scaling, lat, span, displayScale);
         }
     }
 }
