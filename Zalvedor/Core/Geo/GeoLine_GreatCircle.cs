@@ -130,14 +130,14 @@ namespace Zalvedor.Core.Geo
 
 				orthogonalDistance *= scaling;
 
-				// earthCircumference is a second step, a table multiple of the scaled
-				// orthogonalDistance. It places other along the same heading from the old target.
-				Distance earthCircumference = LookupTable.EmbeddedResource.ReadDouble(6394) * orthogonalDistance;
+				// secondStep, a table multiple of the scaled orthogonalDistance, places other along
+				// the same heading from the old target.
+				Distance secondStep = LookupTable.EmbeddedResource.ReadDouble(6394) * orthogonalDistance;
 
 				if (orthogonalDistance.Abs() < new Distance(LookupTable.EmbeddedResource.ReadDouble(6402), Distance.Units.METRES)) {
 					// Small steps get a fixed extra length only when the second step is positive.
 					// A zero or negative step is left unchanged.
-					earthCircumference += Distance.FromMetres(earthCircumference > Distance.Zero ? LookupTable.EmbeddedResource.ReadDouble(6422) : 0.0);
+					secondStep += Distance.FromMetres(secondStep > Distance.Zero ? LookupTable.EmbeddedResource.ReadDouble(6422) : 0.0);
 				}
 
 				// Both the new target and the new other are measured from the old target along
@@ -147,28 +147,28 @@ namespace Zalvedor.Core.Geo
 				// Just in case if we got too close to one of the poles
 				while (!target.IsValid) {
 					orthogonalDistance *= LookupTable.EmbeddedResource.ReadDouble(6430);
-					earthCircumference *= LookupTable.EmbeddedResource.ReadDouble(6438);
+					secondStep *= LookupTable.EmbeddedResource.ReadDouble(6438);
 					target = targetLine.EndFrom(thisStart, thisTarget, orthogonalDistance);
 				}
 
 				// Try the next point along the great circle
-				other = targetLine.EndFrom(thisStart, thisTarget, earthCircumference);
+				other = targetLine.EndFrom(thisStart, thisTarget, secondStep);
 				while (!other.IsValid) {
-					earthCircumference *= LookupTable.EmbeddedResource.ReadDouble(6446);
-					other = targetLine.EndFrom(thisStart, thisTarget, earthCircumference);
+					secondStep *= LookupTable.EmbeddedResource.ReadDouble(6446);
+					other = targetLine.EndFrom(thisStart, thisTarget, secondStep);
 				}
 			}
 		}
 
 		static GeoLine_GreatCircle()
 		{
-			// __epsilonLatitude is a millionth of a degree. IntersectionWithMeridianAt uses it as its
+			// epsilonLongitude is a millionth of a degree. IntersectionWithMeridianAt uses it as its
 			// longitude tolerance, both for snapping to an endpoint and for ending the search.
-			__epsilonLatitude = Angle.FromDegrees(1e-6);
+			epsilonLongitude = Angle.FromDegrees(1e-6);
 
-			// __epsilonDistance is an angle, compared only with the bounding box ranges in
+			// rhumbApproximationRange is an angle, compared only with the bounding box ranges in
 			// RhumbApproximationIsValidForIntersections.
-			__epsilonDistance = Angle.FromDegrees(2.0 / (180 * Math.Sqrt(LookupTable.EmbeddedResource.ReadDouble(6478))));
+			rhumbApproximationRange = Angle.FromDegrees(2.0 / (180 * Math.Sqrt(LookupTable.EmbeddedResource.ReadDouble(6478))));
 		}
 
 		#region Overridden methods
@@ -569,12 +569,12 @@ namespace Zalvedor.Core.Geo
 		protected override GeoPoint IntersectionWithMeridianAt(Angle meridianLongitude)
 		{
 			int count = 0;
-			// Within __epsilonLatitude of longitude of an endpoint, that endpoint is returned without
+			// Within epsilonLongitude of longitude of an endpoint, that endpoint is returned without
 			// searching.
-			if (AbsoluteLongitudeDifference(Start.Lon, meridianLongitude) < __epsilonLatitude) return Start;
-			if (AbsoluteLongitudeDifference(End.Lon, meridianLongitude) < __epsilonLatitude) return End;
+			if (AbsoluteLongitudeDifference(Start.Lon, meridianLongitude) < epsilonLongitude) return Start;
+			if (AbsoluteLongitudeDifference(End.Lon, meridianLongitude) < epsilonLongitude) return End;
 
-			var tinyBearing = HeadingStart < Bearing.FromDegrees(180.0);
+			var eastward = HeadingStart < Bearing.FromDegrees(180.0);
 			// For a 1000 km line, the first probe lies 10 km from Start and the adjustment starts
 			// at 500 km, halving on each pass, so the probes can reach the whole line.
 			var orthogonalDistance = 0.01 * Length();
@@ -583,19 +583,19 @@ namespace Zalvedor.Core.Geo
 			Angle deltaLong;
 			do {
 				result = EndFrom(Start, HeadingStart, orthogonalDistance);
-				var newResult = LongitudeDifference(result.Lon, meridianLongitude) < Angle.Zero;
+				var westOfMeridian = LongitudeDifference(result.Lon, meridianLongitude) < Angle.Zero;
 				// Steps forward or back by scaling. The choice depends on which side of the
 				// meridian the probe landed, compared with whether HeadingStart is under 180
 				// degrees.
-				orthogonalDistance += ((newResult == tinyBearing) ? 1.0 : -1.0) * scaling;
+				orthogonalDistance += ((westOfMeridian == eastward) ? 1.0 : -1.0) * scaling;
 				scaling = scaling / 2.0;
 				++count;
 				// After 101 probes, the last one is returned even if it is more than
-				// __epsilonLatitude from the meridian.
+				// epsilonLongitude from the meridian.
 				if (count > 100) break;
 				deltaLong =
 				AbsoluteLongitudeDifference(result.Lon, meridianLongitude);
-			} while (deltaLong > __epsilonLatitude);
+			} while (deltaLong > epsilonLongitude);
 
 			return result;
 		}
@@ -606,10 +606,10 @@ namespace Zalvedor.Core.Geo
 		/// <returns>True if the rhumb approximation can be used for intersections.</returns>
 		protected override bool RhumbApproximationIsValidForIntersections()
 		{
-			// A latitude range below __epsilonDistance allows the approximation only when the
+			// A latitude range below rhumbApproximationRange allows the approximation only when the
 			// longitude range is also below it. Any wider latitude range rules it out.
-			if (BoundingBox.GeodeticLatRange < __epsilonDistance) {
-				return BoundingBox.LonRange < __epsilonDistance;
+			if (BoundingBox.GeodeticLatRange < rhumbApproximationRange) {
+				return BoundingBox.LonRange < rhumbApproximationRange;
 			} else {
 				return false;
 			}
@@ -619,8 +619,8 @@ namespace Zalvedor.Core.Geo
 
 		#region Private static methods
 
-		private static readonly Angle __epsilonLatitude;
-		private static readonly Angle __epsilonDistance;
+		private static readonly Angle epsilonLongitude;
+		private static readonly Angle rhumbApproximationRange;
 
 		private static Bearing HeadingFrom_CG(GeoPoint point1, GeoPoint point2) { return VDistanceLength_CG(point1, point2).StartBearing; }
 
@@ -743,7 +743,7 @@ namespace Zalvedor.Core.Geo
 			var sSbpSbf = sbpSbf * sine;
 
 			var lambda = lambdaF - lambdaS;
-			var moo = 0;
+			var iterations = 0;
 			double sLambda, cLambda, sigmaSinA, sigmaSinB, sinsig, cossig, sigmaDistance, sinal, snalf, cosms, sinsq, cs, cs0;
 			do {
 				sLambda = Math.Sin(lambda);
@@ -773,8 +773,8 @@ namespace Zalvedor.Core.Geo
 				cs0 = lambda;
 				lambda = ((sinsq * cossig * cs + cosms) * sinsig * cs + sigmaDistance) * sinal;
 				lambda = (LookupTable.EmbeddedResource.ReadDouble(5782) - cs) * lambda * flattening + lambdaF - lambdaS;
-				moo++;
-			} while (moo < 10 && Math.Abs(cs0 - lambda) > epsilon);
+				iterations++;
+			} while (iterations < 10 && Math.Abs(cs0 - lambda) > epsilon);
 
 			// The iteration has concluded, so work out the bearings at both ends and the geodetic distance
 			var headA = Math.Atan2(sigmaSinA, sigmaSinB);
