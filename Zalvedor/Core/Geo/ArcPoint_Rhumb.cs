@@ -28,23 +28,21 @@ namespace Zalvedor.Core.Geo
         static double[] smc_lLongAdjustmentDivisors;
 
         /// <summary>
-        /// gpB0 and gpB1 are the end points of the first and second segments. A segment does not
+        /// end1 and end2 are the end points of the first and second segments. A segment does not
         /// store its own end.
         /// </summary>
-        internal static bool ArcsIntersect(ArcPoint_Rhumb gpathA_0, GeoPoint gpB0, ArcPoint_Rhumb gPathArc2, GeoPoint gpB1)
+        internal static bool ArcsIntersect(ArcPoint_Rhumb arc1, GeoPoint end1, ArcPoint_Rhumb arc2, GeoPoint end2)
         {
             // Bounding boxes test for intersection
-            GeoPoint gpathA0 = gpB0;
-            GeoPoint gpathA1 = gpB1;
-            CylRect bounding0 = gpathA_0.BoundingBox(gpathA0);
-            CylRect bounding1 = gPathArc2.BoundingBox(gpathA1);
+            CylRect bounding0 = arc1.BoundingBox(end1);
+            CylRect bounding1 = arc2.BoundingBox(end2);
             // This is a cheap rejection: segments whose boxes do not overlap cannot cross.
             if (bounding1.Intersects(ref bounding0) == false)
                 return false;
 
             // We should now test if the segments cross over.
-            GeoPoint gpSec1Start = gpathA_0.StartPoint;
-            GeoPoint gpSec2Start = gPathArc2.StartPoint;
+            GeoPoint gpSec1Start = arc1.StartPoint;
+            GeoPoint gpSec2Start = arc2.StartPoint;
 
             // Every endpoint is mapped into one longitude frame centred on the union box, so
             // segments straddling the antimeridian compare in a single plane. The arcs are then
@@ -52,9 +50,9 @@ namespace Zalvedor.Core.Geo
             var boundingUnion = bounding1.Union(ref bounding0);
             var dCentreLongDegs = boundingUnion.Centre.LonDegs;
             LatLonPoint gpSec1Start_lonlat = new LatLonPoint(gpSec1Start.LatMeridional.Degrees, AdjustLonToCentre(gpSec1Start.Lon.Degrees, dCentreLongDegs));
-            LatLonPoint gpSec1End_lonlat = new LatLonPoint(gpathA0.LatMeridional.Degrees, AdjustLonToCentre(gpathA0.Lon.Degrees, dCentreLongDegs));
+            LatLonPoint gpSec1End_lonlat = new LatLonPoint(end1.LatMeridional.Degrees, AdjustLonToCentre(end1.Lon.Degrees, dCentreLongDegs));
             LatLonPoint gpSec2Start_lonlat = new LatLonPoint(gpSec2Start.LatMeridional.Degrees, AdjustLonToCentre(gpSec2Start.Lon.Degrees, dCentreLongDegs));
-            LatLonPoint gpSec2End_lonlat = new LatLonPoint(gpathA1.LatMeridional.Degrees, AdjustLonToCentre(gpathA1.Lon.Degrees, dCentreLongDegs));
+            LatLonPoint gpSec2End_lonlat = new LatLonPoint(end2.LatMeridional.Degrees, AdjustLonToCentre(end2.Lon.Degrees, dCentreLongDegs));
             return LatLonPoint.QuadsIntersect(gpSec1Start_lonlat, gpSec1End_lonlat, gpSec2Start_lonlat, gpSec2End_lonlat);
         }
         /// <summary>
@@ -451,15 +449,15 @@ namespace Zalvedor.Core.Geo
         }
 
         /// <summary>
-        /// Here start is the arc centre. The result lies at the centre-to-first-point distance, on
+        /// The result lies at the centre-to-start distance, on
         /// the bearing halfway between the two headings. It is flipped 180 degrees when the
         /// ordering of the headings disagrees with the curve direction, and wrapped to stay below
         /// 360.
         /// </summary>
-        private static GeoPoint CalcThirdPointOnArc(GeoPoint start, GeoPoint end, GeoPoint gpAnotherEnd, bool bRightCurve)
+        private static GeoPoint CalcThirdPointOnArc(GeoPoint centre, GeoPoint start, GeoPoint end, bool bRightCurve)
         {
-            GeoLine_Rhumb gpLineA = new GeoLine_Rhumb(start, end);
-            GeoLine_Rhumb gpLineB = new GeoLine_Rhumb(start, gpAnotherEnd);
+            GeoLine_Rhumb gpLineA = new GeoLine_Rhumb(centre, start);
+            GeoLine_Rhumb gpLineB = new GeoLine_Rhumb(centre, end);
             Bearing dBearing1 = gpLineA.HeadingStart;
             Bearing dBearing2 = gpLineB.HeadingStart;
 
@@ -481,9 +479,9 @@ namespace Zalvedor.Core.Geo
                 dBrQuick -= 360;
 
             Bearing dBearing = new Bearing(dBrQuick, AngleUnits.Degrees);
-            GeoLine_Rhumb gpLine = new GeoLine_Rhumb(start, end);
+            GeoLine_Rhumb gpLine = new GeoLine_Rhumb(centre, start);
             var dDist = gpLine.Length();
-            var newEnd = new GeoLine_Rhumb(start, dBearing, dDist);
+            var newEnd = new GeoLine_Rhumb(centre, dBearing, dDist);
 
             return newEnd.End;
         }
@@ -522,7 +520,7 @@ namespace Zalvedor.Core.Geo
             }
             public double Lat { get; set; }
             public double Lon { get; set; }
-            public bool IsWithin(LatLonPoint gptTest, Distance distMaxDif)
+            public bool IsFartherThan(LatLonPoint gptTest, Distance distMaxDif)
             {
                 return Math.Pow(Lat - gptTest.Lat, 2.0d) + Math.Pow(Lon - gptTest.Lon, 2.0d)
                     > Math.Pow(distMaxDif.Value(Distance.Units.DEGREES), 2.0d);
@@ -530,13 +528,13 @@ namespace Zalvedor.Core.Geo
             public static bool QuadsIntersect(LatLonPoint gpSec1Start_lonlat, LatLonPoint gpSec1End_lonlat, LatLonPoint gpSec2Start_lonlat, LatLonPoint gpSec2End_lonlat)
             {
                 Distance distKindaApprox = new Distance(10.0d, Distance.Units.Miles);
-                if (!gpSec1Start_lonlat.IsWithin(gpSec2Start_lonlat, distKindaApprox))
+                if (!gpSec1Start_lonlat.IsFartherThan(gpSec2Start_lonlat, distKindaApprox))
                     return false;
-                if (!gpSec1Start_lonlat.IsWithin(gpSec2End_lonlat, distKindaApprox))
+                if (!gpSec1Start_lonlat.IsFartherThan(gpSec2End_lonlat, distKindaApprox))
                     return false;
-                if (!gpSec1End_lonlat.IsWithin(gpSec2Start_lonlat, distKindaApprox))
+                if (!gpSec1End_lonlat.IsFartherThan(gpSec2Start_lonlat, distKindaApprox))
                     return false;
-                if (!gpSec1End_lonlat.IsWithin(gpSec2End_lonlat, distKindaApprox))
+                if (!gpSec1End_lonlat.IsFartherThan(gpSec2End_lonlat, distKindaApprox))
                     return false;
 
                 // Rejection when the latitude ranges do not overlap, checked once in each
