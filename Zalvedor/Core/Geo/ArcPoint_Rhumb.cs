@@ -168,7 +168,6 @@ namespace Zalvedor.Core.Geo
                     dSign = Orientation(gpCentrePoint, gpStart, gpEnd);
                     if (dSign > 0 == IsCurveToRight)
                     {
-                        Distance distApproxRadius = this.distApproxRadius;
                         for (int ii = 0; ii < 4; ii++)
                         {
                             var gpTest = GetQuadrantPoint(gpCentrePoint, distApproxRadius, ii);
@@ -179,7 +178,6 @@ namespace Zalvedor.Core.Geo
                 }
                 else
                 {
-                    Distance distApproxRadius = this.distApproxRadius;
                     if (IsCurveToRight == true)
                     {
                         // Walks the quadrants in the direction of the curve and adds the extreme
@@ -348,7 +346,7 @@ namespace Zalvedor.Core.Geo
             // Converts dSin into a table index, clamped to 839 so that values of 1 or more stay in
             // range. The result is table[index] * dSin. Example: dSin 0.5 gives index 420,
             // 1/cos(pi/4) = 1.4142, and the result is 0.7071.
-            int iLook = (int)Math.Abs((dSin * 840) + 0);
+            int iLook = (int)Math.Abs(dSin * 840);
             if (iLook >= 840)
                 iLook = 840 - 1;
 
@@ -401,8 +399,7 @@ namespace Zalvedor.Core.Geo
             }
 
             GeoLine_Rhumb gpLine = new GeoLine_Rhumb(gpCentrePoint, dAngleToUse, distRadius);
-            var gpAdjusted = gpLine.End;
-            return gpAdjusted;
+            return gpLine.End;
         }
 
         /// <summary>
@@ -479,8 +476,7 @@ namespace Zalvedor.Core.Geo
                 dBrQuick -= 360;
 
             Bearing dBearing = new Bearing(dBrQuick, AngleUnits.Degrees);
-            GeoLine_Rhumb gpLine = new GeoLine_Rhumb(centre, start);
-            var dDist = gpLine.Length();
+            var dDist = gpLineA.Length();
             var newEnd = new GeoLine_Rhumb(centre, dBearing, dDist);
 
             return newEnd.End;
