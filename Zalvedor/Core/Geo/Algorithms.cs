@@ -116,7 +116,7 @@ namespace Zalvedor.Core.Geo
                 var greaterDist = new Distance(latDist * 40, Distance.Units.Ens);
                 // Caps the half width when still near the reference, e.g. latDist 0.5 gives 20
                 // Ens, capped at 1200 Ens.
-                var maxDist = 60 * greaterDist * 1.0;
+                var maxDist = 60 * greaterDist;
                 if (halfCorridorWidth > maxDist)
                     halfCorridorWidth = maxDist;
             }

@@ -56,10 +56,10 @@ namespace Zalvedor.Core.Geo.GeoPix
         {
             // E.g. hit (100,50) with expansion 3 gives corners (97,47) and (103,53).
             var topLeftBounds = new PixelPointF(hitPoint._x - pixelExpansion, hitPoint._y - pixelExpansion);
-            var topLeftValidFlag = ((IGeoPixer)geoPix).Point(out var topLeft, ref topLeftBounds);
+            var topLeftValidFlag = geoPix.Point(out var topLeft, ref topLeftBounds);
 
             var botRightBounds = new PixelPointF(hitPoint._x + pixelExpansion, hitPoint._y + pixelExpansion);
-            var botRightValidFlag = ((IGeoPixer)geoPix).Point(out var botRight, ref botRightBounds);
+            var botRightValidFlag = geoPix.Point(out var botRight, ref botRightBounds);
 
             CylRect tempCylRect;
 

@@ -150,7 +150,7 @@ namespace Zalvedor.Core.Geo.GeoPix
 			var lines = Lines.ToList();
 
 			var sb = new StringBuilder();
-			var sp = sb.AppendLine(string.Format("{0} runs", lines.Count));
+			sb.AppendLine(string.Format("{0} runs", lines.Count));
 			var count = 0;
 			foreach (var line in lines)
 			{
