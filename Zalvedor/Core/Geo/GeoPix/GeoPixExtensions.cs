@@ -28,7 +28,7 @@ namespace Zalvedor.Core.Geo.GeoPix
                 // The search relies on containment holding up to some index and failing beyond it.
                 var level = lowerBoundIndex + ((upperBoundIndex - lowerBoundIndex) / 2);
                 var levelOfDetail = zoomLevelsAscending[level];
-                if (geoPix.ExtentVariants(cylRect, levelOfDetail))
+                if (geoPix.ExtentContainsAt(cylRect, levelOfDetail))
                 {
                     bestFitZoomLevel = Math.Min(bestFitZoomLevel, levelOfDetail);
                     lowerBoundIndex = level + 1;
@@ -44,7 +44,7 @@ namespace Zalvedor.Core.Geo.GeoPix
             geoPix.SetDisplayScale(bestFitZoomLevel, PixelPoint.CentreOfView);
         }
 
-        static bool ExtentVariants(this IGeoPix geoPix, CylRect cylRect, int proposedDisplayScale)
+        static bool ExtentContainsAt(this IGeoPix geoPix, CylRect cylRect, int proposedDisplayScale)
         {
             geoPix.SetCentre(cylRect.Centre.ToGeoPoint(), PixelPoint.CentreOfView);
             geoPix.SetDisplayScale(proposedDisplayScale, PixelPoint.CentreOfView);
