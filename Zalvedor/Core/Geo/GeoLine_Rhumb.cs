@@ -44,40 +44,40 @@ namespace Zalvedor.Core.Geo
 				// Cosine of the angle between the target's heading and the heading to startPoint
 				// gives the share of the offset that lies along the target. For example, 60° gives
 				// 0.5, so half the rhumb distance.
-				double east=(targetLineBearingFromCenter-guessLineBearing).Cos();
-				Distance offsetFromLongitude=new GeoLine_Rhumb(searchStart, startPoint).Length();
-				Distance northSouth;
+				double orthogonalFactor=(targetLineBearingFromCenter-guessLineBearing).Cos();
+				Distance axialIncrement=new GeoLine_Rhumb(searchStart, startPoint).Length();
+				Distance orthogonalDistance;
 				
 				
-				double north;
+				double atan;
 				// Past this offset a flat projection drifts, so an atan/tan form is used instead.
 				// Shorter offsets use the plain cosine projection.
-				if (offsetFromLongitude>Distance.FromMetres(Annotations.EmbeddedResource.ReadDouble(6934)))
+				if (axialIncrement>Distance.FromMetres(Annotations.EmbeddedResource.ReadDouble(6934)))
 				{
-					Angle latAngle=Angle.FromDegrees(offsetFromLongitude.Value((Distance.Units)Annotations.EmbeddedResource.ReadInt(6942))/Annotations.EmbeddedResource.ReadDouble(6946));
-					north=System.Math.Atan(System.Math.Tan(latAngle.Radians)*east);
-					if (((!(east >= Annotations.EmbeddedResource.ReadDouble(6954)) ? 1 : 0)==Annotations.EmbeddedResource.ReadInt(6962))!=((!(north >= Annotations.EmbeddedResource.ReadDouble(6966)) ? 1 : 0)==Annotations.EmbeddedResource.ReadInt(6974)))
+					Angle latAngle=Angle.FromDegrees(axialIncrement.Value((Distance.Units)Annotations.EmbeddedResource.ReadInt(6942))/Annotations.EmbeddedResource.ReadDouble(6946));
+					atan=System.Math.Atan(System.Math.Tan(latAngle.Radians)*orthogonalFactor);
+					if (((!(orthogonalFactor >= Annotations.EmbeddedResource.ReadDouble(6954)) ? 1 : 0)==Annotations.EmbeddedResource.ReadInt(6962))!=((!(atan >= Annotations.EmbeddedResource.ReadDouble(6966)) ? 1 : 0)==Annotations.EmbeddedResource.ReadInt(6974)))
 					{
-						north*=Annotations.EmbeddedResource.ReadDouble(6978);
+						atan*=Annotations.EmbeddedResource.ReadDouble(6978);
 					}
 					double bigLatInDegrees=Annotations.EmbeddedResource.ReadDouble(6986);
-					latAngle=Angle.FromRadians(north);
-					northSouth=new Distance(bigLatInDegrees*latAngle.Degrees,(Distance.Units)Annotations.EmbeddedResource.ReadInt(6994));
+					latAngle=Angle.FromRadians(atan);
+					orthogonalDistance=new Distance(bigLatInDegrees*latAngle.Degrees,(Distance.Units)Annotations.EmbeddedResource.ReadInt(6994));
 				}
 				else
 				{
-					northSouth=east*offsetFromLongitude;
+					orthogonalDistance=orthogonalFactor*axialIncrement;
 				}
 				
 				Distance[] candidates=new Distance[Annotations.EmbeddedResource.ReadInt(6998)];
 				candidates[Annotations.EmbeddedResource.ReadInt(7002)]=minTolerance;
-				candidates[Annotations.EmbeddedResource.ReadInt(7006)]=Annotations.EmbeddedResource.ReadDouble(7010)*offsetFromLongitude;
+				candidates[Annotations.EmbeddedResource.ReadInt(7006)]=Annotations.EmbeddedResource.ReadDouble(7010)*axialIncrement;
 				// The stop tolerance is the larger of the fixed minimum and a share proportional
 				// to the current offset. Very large offsets replace it with a fixed value.
 				Distance twistTolerance=Distance.Max(candidates);
-				if (offsetFromLongitude>Distance.FromMetres(Annotations.EmbeddedResource.ReadDouble(7018)))
+				if (axialIncrement>Distance.FromMetres(Annotations.EmbeddedResource.ReadDouble(7018)))
 					twistTolerance=Distance.FromMetres(Annotations.EmbeddedResource.ReadDouble(7026));
-				if (northSouth.Abs()<twistTolerance)
+				if (orthogonalDistance.Abs()<twistTolerance)
 				{
 					endPoint=searchStart;
 					return;
@@ -107,7 +107,7 @@ namespace Zalvedor.Core.Geo
 
 				// The step scale changes depending on which way the last step went along the
 				// target. The bounds stop it from changing without limit.
-				if (northSouth > Distance.Zero)
+				if (orthogonalDistance > Distance.Zero)
 				{
 					if (currentTwistResolution > Annotations.EmbeddedResource.ReadDouble(7082))
                     {
@@ -121,30 +121,30 @@ namespace Zalvedor.Core.Geo
                         currentTwistResolution *= Annotations.EmbeddedResource.ReadDouble(7106);
                     }
 				}
-				northSouth*=currentTwistResolution;
+				orthogonalDistance*=currentTwistResolution;
 				double oversideFactor=Annotations.EmbeddedResource.ReadDouble(7114);
-				Distance oversideNorthSouth=oversideFactor*northSouth;
-				if (northSouth.Abs()<new Distance(Annotations.EmbeddedResource.ReadDouble(7122),(Distance.Units)Annotations.EmbeddedResource.ReadInt(7130)))
+				Distance secondStep=oversideFactor*orthogonalDistance;
+				if (orthogonalDistance.Abs()<new Distance(Annotations.EmbeddedResource.ReadDouble(7122),(Distance.Units)Annotations.EmbeddedResource.ReadInt(7130)))
 				{
-					oversideNorthSouth+=Distance.FromMetres(oversideNorthSouth>Distance.Zero?Annotations.EmbeddedResource.ReadDouble(7142):Annotations.EmbeddedResource.ReadDouble(7134));
+					secondStep+=Distance.FromMetres(secondStep>Distance.Zero?Annotations.EmbeddedResource.ReadDouble(7142):Annotations.EmbeddedResource.ReadDouble(7134));
 				}
 				// Both new search points are measured from the same origin, so searchEnd stays
 				// oversideFactor times as far along as searchStart.
 				GeoPoint origStart=searchStart;
-				searchStart=targetLine.EndFrom(origStart, targetLineBearingFromCenter, northSouth);
+				searchStart=targetLine.EndFrom(origStart, targetLineBearingFromCenter, orthogonalDistance);
 				// This retry depends on EndFrom returning GeoPoint.Invalid rather than throwing.
-				// The overside step is scaled alongside so the pair keeps its ratio.
+				// The second step is scaled alongside so the pair keeps its ratio.
 				while (!searchStart.IsValid)
 				{
-					northSouth*=Annotations.EmbeddedResource.ReadDouble(7150);
-					oversideNorthSouth*=Annotations.EmbeddedResource.ReadDouble(7158);
-					searchStart=targetLine.EndFrom(origStart,targetLineBearingFromCenter, northSouth);
+					orthogonalDistance*=Annotations.EmbeddedResource.ReadDouble(7150);
+					secondStep*=Annotations.EmbeddedResource.ReadDouble(7158);
+					searchStart=targetLine.EndFrom(origStart,targetLineBearingFromCenter, orthogonalDistance);
 				}
-				searchEnd=targetLine.EndFrom(origStart,targetLineBearingFromCenter, oversideNorthSouth);
+				searchEnd=targetLine.EndFrom(origStart,targetLineBearingFromCenter, secondStep);
 				while (!searchEnd.IsValid)
 				{
-					oversideNorthSouth*=Annotations.EmbeddedResource.ReadDouble(7166);
-					searchEnd=targetLine.EndFrom(origStart, targetLineBearingFromCenter,oversideNorthSouth);
+					secondStep*=Annotations.EmbeddedResource.ReadDouble(7166);
+					searchEnd=targetLine.EndFrom(origStart, targetLineBearingFromCenter,secondStep);
 				}
 			}
 		}
@@ -166,8 +166,8 @@ namespace Zalvedor.Core.Geo
 			double startLong=start.Lon.Radians;
 			double endLat=end.LatGeodetic.Radians;
 			double endLong=end.Lon.Radians;
-			Distance offsetEast=start.MeridionalArcLength();
-			Distance offsetNorth=end.MeridionalArcLength()-offsetEast;
+			Distance startArcLength=start.MeridionalArcLength();
+			Distance offsetNorth=end.MeridionalArcLength()-startArcLength;
 			double dLon=endLong-startLong;
 
 
@@ -181,17 +181,17 @@ namespace Zalvedor.Core.Geo
 				dLon+=Annotations.EmbeddedResource.ReadDouble(6518);
 			}
 			
-			Distance offsetWest;
+			Distance offsetEast;
 			// When the latitudes nearly match, dPhi approaches zero. The local scale at the mean
 			// latitude is used instead of dividing by dPhi.
 			if (Math.Abs(endLat - startLat)> Annotations.EmbeddedResource.ReadDouble(6526))
 			{
 				double dPhi=end.LatMeridional.Radians-start.LatMeridional.Radians;
-				offsetWest=dLon*offsetNorth/dPhi;
+				offsetEast=dLon*offsetNorth/dPhi;
 			}
 			else
 			{
-				offsetWest=GeoPoint.FromGeodetic(
+				offsetEast=GeoPoint.FromGeodetic(
 					(startLat+endLat)/Annotations.EmbeddedResource.ReadDouble(6534), 
 					Annotations.EmbeddedResource.ReadDouble(6542)
 					,(AngleUnits)Annotations.EmbeddedResource.ReadInt(6550))
@@ -199,7 +199,7 @@ namespace Zalvedor.Core.Geo
 					*dLon;
 			}
 			double distMetres=Math.Sqrt(Math.Pow(offsetNorth.ToMetres(),Annotations.EmbeddedResource.ReadDouble(6558))
-			                            +Math.Pow(offsetWest.ToMetres(),Annotations.EmbeddedResource.ReadDouble(6566)));
+			                            +Math.Pow(offsetEast.ToMetres(),Annotations.EmbeddedResource.ReadDouble(6566)));
 			return new Distance(distMetres,(Distance.Units)Annotations.EmbeddedResource.ReadInt(6574));
 		}
 
@@ -396,9 +396,9 @@ namespace Zalvedor.Core.Geo
 		{
 			double point1Meridional=point1.LatMeridional.Radians;
 			double point1Lon=point1.Lon.Radians;
-            double point2Lat=point2.LatMeridional.Radians;
+            double point2Meridional=point2.LatMeridional.Radians;
             double point2Lon=point2.Lon.Radians;
-			double dMerid=point2Lat-point1Meridional;
+			double dMerid=point2Meridional-point1Meridional;
 			double dLon=point2Lon-point1Lon;
             if (dLon > Annotations.EmbeddedResource.ReadDouble(6786))
             {
