@@ -38,11 +38,11 @@ namespace Zalvedor.Core.Geo
             }
 
             List<PointTriple> points = new List<PointTriple>();
-            var v0Start = RightLeftSausageCorners(vInLine, halfCorridorWidth);
+            var v0Start = SausageStartCorners(vInLine, halfCorridorWidth);
             if (v0Start.Left.IsValid)
             {
                 points.Add(v0Start);
-                var v0End = LeftRightSausageCorners(vInLine, halfCorridorWidth);
+                var v0End = SausageEndCorners(vInLine, halfCorridorWidth);
                 if (v0End.Left.IsValid)
                 {
                     AddUpToTwoCornerPointsAndInterpolateVary(points, v0End, halfCorridorWidth);
@@ -86,14 +86,14 @@ namespace Zalvedor.Core.Geo
         /// Start corners come from reversing the line and taking its end corners, then swapping so
         /// Left and Right still follow the original direction.
         /// </summary>
-        private static PointTriple RightLeftSausageCorners(GeoLine_Rhumb vInLine, Distance halfCorridorWidth)
+        private static PointTriple SausageStartCorners(GeoLine_Rhumb vInLine, Distance halfCorridorWidth)
         {
-            PointTriple vRet = LeftRightSausageCorners(new GeoLine_Rhumb(vInLine.End, vInLine.Start), halfCorridorWidth);
+            PointTriple vRet = SausageEndCorners(new GeoLine_Rhumb(vInLine.End, vInLine.Start), halfCorridorWidth);
             vRet.Swap();
             return vRet;
         }
 
-        private static PointTriple LeftRightSausageCorners(GeoLine_Rhumb vInLine, Distance halfCorridorWidth)
+        private static PointTriple SausageEndCorners(GeoLine_Rhumb vInLine, Distance halfCorridorWidth)
         {
             // Reference point at 60° latitude in the end's hemisphere, on the end's longitude.
             // Latitude 0 uses the southern one.
@@ -176,7 +176,7 @@ namespace Zalvedor.Core.Geo
             GeoLine_Rhumb gt = new GeoLine_Rhumb(pPoints.Last().Centre, pAddThese.Centre);
             // First half of the span, from the last centre to its midpoint.
             GeoLine_Rhumb v1 = new GeoLine_Rhumb(gt.Start, gt.BetweenEnds());
-            var yt = LeftRightSausageCorners(v1, halfCorridorWidth);
+            var yt = SausageEndCorners(v1, halfCorridorWidth);
 
             Distance diff;
             // Spans over 10 Ens always count as a full half width of change. Spans under 1000 m

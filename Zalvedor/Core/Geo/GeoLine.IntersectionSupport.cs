@@ -6,7 +6,7 @@ namespace Zalvedor.Core.Geo
     /// A line supports intersection when it is valid and neither end lies within tolerance of a
     /// pole, where headings are undefined. The answer is kept, since the ends never change.
     /// </summary>
-    private bool FullyInternalSupportsIntersection(Distance tolerance)
+    private bool CheckSupportsIntersection(Distance tolerance)
     {
       if (intersectionSupport == null)
         intersectionSupport = IsValid &&

@@ -145,7 +145,7 @@ namespace Zalvedor.Core.Geo
 
     public bool SupportsIntersection()
     {
-      return (FullyInternalSupportsIntersection() ? 1 : 0) == Constants.ReadInt(3674);
+      return (CheckSupportsIntersection() ? 1 : 0) == Constants.ReadInt(3674);
     }
 
     /// <summary>
@@ -302,10 +302,10 @@ namespace Zalvedor.Core.Geo
       return intersections.OrderBy(DistanceFromStart);
     }
 
-    private bool FullyInternalSupportsIntersection()
+    private bool CheckSupportsIntersection()
     {
       return
-        FullyInternalSupportsIntersection(SupportCheckTolerance);
+        CheckSupportsIntersection(SupportCheckTolerance);
     }
 
     /// <summary>
