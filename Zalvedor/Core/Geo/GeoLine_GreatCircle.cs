@@ -56,12 +56,12 @@ namespace Zalvedor.Core.Geo
 			// both lie in the same hemisphere.
 			for (;;) {
 				// The heading we would have to take from the current point to reach the target, ignoring the other end of the target line.
-				var thisTarget = targetLine.HeadingFrom(target, other);
+				var targetHeading = targetLine.HeadingFrom(target, other);
 
 				// Subtracting the heading to our chosen point on the target line gives the angle between the tangent to the target great circle
 				// at the crossing point and the great circle joining the start and the crossing.
-				var headingToTarget = HeadingFrom(target, _start);
-				var commonAngle = thisTarget - headingToTarget;
+				var headingToStart = HeadingFrom(target, _start);
+				var commonAngle = targetHeading - headingToStart;
 
 				// From this angle we get the distance from our chosen point to the foot of the orthogonal from the start.
 				var orthogonalFactor = commonAngle.Cos();
@@ -141,21 +141,21 @@ namespace Zalvedor.Core.Geo
 				}
 
 				// Both the new target and the new other are measured from the old target along
-				// thisTarget, so thisStart must be taken before target is overwritten.
+				// targetHeading, so thisStart must be taken before target is overwritten.
 				GeoPoint thisStart = target;
-				target = targetLine.EndFrom(thisStart, thisTarget, orthogonalDistance);
+				target = targetLine.EndFrom(thisStart, targetHeading, orthogonalDistance);
 				// Just in case if we got too close to one of the poles
 				while (!target.IsValid) {
 					orthogonalDistance *= LookupTable.EmbeddedResource.ReadDouble(6430);
 					secondStep *= LookupTable.EmbeddedResource.ReadDouble(6438);
-					target = targetLine.EndFrom(thisStart, thisTarget, orthogonalDistance);
+					target = targetLine.EndFrom(thisStart, targetHeading, orthogonalDistance);
 				}
 
 				// Try the next point along the great circle
-				other = targetLine.EndFrom(thisStart, thisTarget, secondStep);
+				other = targetLine.EndFrom(thisStart, targetHeading, secondStep);
 				while (!other.IsValid) {
 					secondStep *= LookupTable.EmbeddedResource.ReadDouble(6446);
-					other = targetLine.EndFrom(thisStart, thisTarget, secondStep);
+					other = targetLine.EndFrom(thisStart, targetHeading, secondStep);
 				}
 			}
 		}

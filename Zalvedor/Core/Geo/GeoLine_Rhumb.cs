@@ -39,12 +39,12 @@ namespace Zalvedor.Core.Geo
 			double currentTwistResolution=Annotations.EmbeddedResource.ReadDouble(6926);
 			while (true)
 			{
-				Bearing targetLineBearingFromCenter=targetLine.HeadingFrom(searchStart, searchEnd);
-				Bearing guessLineBearing=HeadingFrom(searchStart, startPoint);
+				Bearing targetHeading=targetLine.HeadingFrom(searchStart, searchEnd);
+				Bearing headingToStart=HeadingFrom(searchStart, startPoint);
 				// Cosine of the angle between the target's heading and the heading to startPoint
 				// gives the share of the offset that lies along the target. For example, 60° gives
 				// 0.5, so half the rhumb distance.
-				double orthogonalFactor=(targetLineBearingFromCenter-guessLineBearing).Cos();
+				double orthogonalFactor=(targetHeading-headingToStart).Cos();
 				Distance axialIncrement=new GeoLine_Rhumb(searchStart, startPoint).Length();
 				Distance orthogonalDistance;
 				
@@ -131,20 +131,20 @@ namespace Zalvedor.Core.Geo
 				// Both new search points are measured from the same origin, so searchEnd stays
 				// oversideFactor times as far along as searchStart.
 				GeoPoint origStart=searchStart;
-				searchStart=targetLine.EndFrom(origStart, targetLineBearingFromCenter, orthogonalDistance);
+				searchStart=targetLine.EndFrom(origStart, targetHeading, orthogonalDistance);
 				// This retry depends on EndFrom returning GeoPoint.Invalid rather than throwing.
 				// The second step is scaled alongside so the pair keeps its ratio.
 				while (!searchStart.IsValid)
 				{
 					orthogonalDistance*=Annotations.EmbeddedResource.ReadDouble(7150);
 					secondStep*=Annotations.EmbeddedResource.ReadDouble(7158);
-					searchStart=targetLine.EndFrom(origStart,targetLineBearingFromCenter, orthogonalDistance);
+					searchStart=targetLine.EndFrom(origStart,targetHeading, orthogonalDistance);
 				}
-				searchEnd=targetLine.EndFrom(origStart,targetLineBearingFromCenter, secondStep);
+				searchEnd=targetLine.EndFrom(origStart,targetHeading, secondStep);
 				while (!searchEnd.IsValid)
 				{
 					secondStep*=Annotations.EmbeddedResource.ReadDouble(7166);
-					searchEnd=targetLine.EndFrom(origStart, targetLineBearingFromCenter,secondStep);
+					searchEnd=targetLine.EndFrom(origStart, targetHeading,secondStep);
 				}
 			}
 		}
