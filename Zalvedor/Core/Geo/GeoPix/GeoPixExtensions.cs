@@ -28,7 +28,7 @@ namespace Zalvedor.Core.Geo.GeoPix
                 // The search relies on containment holding up to some index and failing beyond it.
                 var level = lowerBoundIndex + ((upperBoundIndex - lowerBoundIndex) / 2);
                 var levelOfDetail = zoomLevelsAscending[level];
-                if (geoPix.ExtentVariants(cylRect, levelOfDetail))
+                if (geoPix.ExtentContainsAt(cylRect, levelOfDetail))
                 {
                     bestFitZoomLevel = Math.Min(bestFitZoomLevel, levelOfDetail);
                     lowerBoundIndex = level + 1;
@@ -44,7 +44,7 @@ namespace Zalvedor.Core.Geo.GeoPix
             geoPix.SetDisplayScale(bestFitZoomLevel, PixelPoint.CentreOfView);
         }
 
-        static bool ExtentVariants(this IGeoPix geoPix, CylRect cylRect, int proposedDisplayScale)
+        static bool ExtentContainsAt(this IGeoPix geoPix, CylRect cylRect, int proposedDisplayScale)
         {
             geoPix.SetCentre(cylRect.Centre.ToGeoPoint(), PixelPoint.CentreOfView);
             geoPix.SetDisplayScale(proposedDisplayScale, PixelPoint.CentreOfView);
@@ -56,10 +56,10 @@ namespace Zalvedor.Core.Geo.GeoPix
         {
             // E.g. hit (100,50) with expansion 3 gives corners (97,47) and (103,53).
             var topLeftBounds = new PixelPointF(hitPoint._x - pixelExpansion, hitPoint._y - pixelExpansion);
-            var topLeftValidFlag = ((IGeoPixer)geoPix).Point(out var topLeft, ref topLeftBounds);
+            var topLeftValidFlag = geoPix.Point(out var topLeft, ref topLeftBounds);
 
             var botRightBounds = new PixelPointF(hitPoint._x + pixelExpansion, hitPoint._y + pixelExpansion);
-            var botRightValidFlag = ((IGeoPixer)geoPix).Point(out var botRight, ref botRightBounds);
+            var botRightValidFlag = geoPix.Point(out var botRight, ref botRightBounds);
 
             CylRect tempCylRect;
 
