@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ZoneType = PortToPort.Model.ZonePortToPort;
 
 namespace PortToPort.UserControls
 {
@@ -17,9 +16,9 @@ namespace PortToPort.UserControls
         /// Field initializers run before the constructor body, so the zones are loaded before the
         /// Prepare methods below read them.
         /// </summary>
-        private readonly List<ZoneType> tssZones = ShapeFileToMapZoneService.LoadTSSZones();
-        private readonly List<Tuple<GeoArea_Rhumb, ZoneType>> _currentTSSAreaPolygons;
-        private readonly List<Tuple<GeoLine_Rhumb, ZoneType>> _currentTSSLinePolygons;
+        private readonly List<ZonePortToPort> tssZones = ShapeFileToMapZoneService.LoadTSSZones();
+        private readonly List<Tuple<GeoArea_Rhumb, ZonePortToPort>> _currentTSSAreaPolygons;
+        private readonly List<Tuple<GeoLine_Rhumb, ZonePortToPort>> _currentTSSLinePolygons;
         private bool _showTSS = false;
         public TSSLayer()
         {
@@ -29,7 +28,7 @@ namespace PortToPort.UserControls
             _currentTSSLinePolygons = PrepareTSSLinePolygons().ToList();
             // Every loaded zone is registered for hit testing, including zones with no areas or
             // lines. This happens whatever the value of ShowTSS.
-            foreach (ZoneType zone in tssZones)
+            foreach (ZonePortToPort zone in tssZones)
             {
                 HitTestService.AddZoneToNonNavvieShapes(zone);
             }
@@ -54,7 +53,7 @@ namespace PortToPort.UserControls
             }
 
             SKCanvas canvas = rc.DrawingContext.GetCanvas();
-            foreach (Tuple<GeoArea_Rhumb, ZoneType> pair in _currentTSSAreaPolygons)
+            foreach (Tuple<GeoArea_Rhumb, ZonePortToPort> pair in _currentTSSAreaPolygons)
             {
                 GeoArea_Rhumb mapZone = pair.Item1;
                 // Areas outside the current view extent are skipped. An area with no vertices
@@ -84,7 +83,7 @@ namespace PortToPort.UserControls
                 canvas.DrawPath(diamond, fill);
             }
 
-            foreach (Tuple<GeoLine_Rhumb, ZoneType> pair in _currentTSSLinePolygons)
+            foreach (Tuple<GeoLine_Rhumb, ZonePortToPort> pair in _currentTSSLinePolygons)
             {
                 GeoLine_Rhumb mapZone = pair.Item1;
                 CylRect bbox = mapZone!.BoundingBox;
@@ -122,9 +121,9 @@ namespace PortToPort.UserControls
             return new SKPoint(projectedPoint._x, projectedPoint._y);
         }
 
-        private IEnumerable<Tuple<GeoArea_Rhumb, ZoneType>> PrepareTSSAreaPolygons()
+        private IEnumerable<Tuple<GeoArea_Rhumb, ZonePortToPort>> PrepareTSSAreaPolygons()
         {
-            foreach (ZoneType t in tssZones)
+            foreach (ZonePortToPort t in tssZones)
             {
                 // A zone without areas adds nothing here but may still contribute lines.
                 if (t.Areas == null)
@@ -136,20 +135,20 @@ namespace PortToPort.UserControls
                 // drawn. The name match ignores case, and a null Name throws here.
                 if (t.Name.ToUpperInvariant() == "TWO-WAY ROUTE IN THE GREAT BARRIER REEF AND TORRES STRAIT")
                 {
-                    yield return new Tuple<GeoArea_Rhumb, ZoneType>(t.Areas.First(), t);
+                    yield return new Tuple<GeoArea_Rhumb, ZonePortToPort>(t.Areas.First(), t);
                     continue;
                 }
 
                 foreach (GeoArea_Rhumb x in t.Areas)
                 {
-                    yield return new Tuple<GeoArea_Rhumb, ZoneType>(x, t);
+                    yield return new Tuple<GeoArea_Rhumb, ZonePortToPort>(x, t);
                 }
             }
         }
 
-        private IEnumerable<Tuple<GeoLine_Rhumb, ZoneType>> PrepareTSSLinePolygons()
+        private IEnumerable<Tuple<GeoLine_Rhumb, ZonePortToPort>> PrepareTSSLinePolygons()
         {
-            foreach (ZoneType t in tssZones)
+            foreach (ZonePortToPort t in tssZones)
             {
                 if (t.Lines == null)
                 {
@@ -158,7 +157,7 @@ namespace PortToPort.UserControls
 
                 foreach (GeoLine_Rhumb x in t.Lines)
                 {
-                    yield return new Tuple<GeoLine_Rhumb, ZoneType>(x, t);
+                    yield return new Tuple<GeoLine_Rhumb, ZonePortToPort>(x, t);
                 }
             }
         }
