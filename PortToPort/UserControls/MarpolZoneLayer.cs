@@ -82,7 +82,7 @@ namespace PortToPort.UserControls
                 // over a fill of about 50%.
                 using SKPaint outline = new()
                 {
-                    Color = new SKColor(0, 0, 255, 128).WithAlpha(1 * 102),
+                    Color = new SKColor(0, 0, 255, 128).WithAlpha(102),
                     Style = SKPaintStyle.Stroke,
                     StrokeWidth = 2,
                 };

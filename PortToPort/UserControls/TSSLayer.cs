@@ -85,8 +85,7 @@ namespace PortToPort.UserControls
 
             foreach (Tuple<GeoLine_Rhumb, ZonePortToPort> pair in _currentTSSLinePolygons)
             {
-                GeoLine_Rhumb mapZone = pair.Item1;
-                CylRect bbox = mapZone!.BoundingBox;
+                CylRect bbox = pair.Item1.BoundingBox;
                 CylRect extent = rc.ViewInfo.Extent;
                 // Lines are culled by bounding box only. A line whose box overlaps the view is
                 // drawn even if the segment lies outside it.

@@ -499,7 +499,7 @@ namespace PortToPort.UserControls
             get
             {
                 // A height of 0 collapses the indicator row when no filter is active.
-                return new GridLength(AnyFiltersActive ? 20 : 00);
+                return new GridLength(AnyFiltersActive ? 20 : 0);
             }
         }
 

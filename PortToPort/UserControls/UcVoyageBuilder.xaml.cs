@@ -611,8 +611,7 @@ namespace PortToPort.UserControls
         /// <param name="aPortName"></param>
         public void AddPortToVoyage(String aPortName)
         {
-            Port port = null;
-            port = _ports.GetPortByName(aPortName);
+            Port port = _ports.GetPortByName(aPortName);
             AddPortToVoyage(port);
         }
 

@@ -356,7 +356,7 @@ namespace PortToPort.UserControls
             //convert to decimal
             decimal v2 = (decimal)num;
             //power the number
-            decimal v1 = (decimal)Math.Pow(10, 0 - numOfDp);
+            decimal v1 = (decimal)Math.Pow(10, -numOfDp);
 
             // return the remainder if remainder is unwanted than true
 
