@@ -64,16 +64,16 @@ namespace PortToPort.UserControls
                 if (area.Intersects(new GeoArea_Rhumb(rc.ViewInfo.Extent.Vertices)))
                 {
                     var path = areaZone.Item1.Vertices.Select(x => this.GetNodePointToDraw(new SPoint(x), rc)).ToArray();
-                    var redPath = new SKPath();
-                    redPath.MoveTo(path.First());
+                    var atbaPath = new SKPath();
+                    atbaPath.MoveTo(path.First());
                     for (int i = 1; i < path.Count(); i++)
                     {
-                        redPath.LineTo(path[i]);
+                        atbaPath.LineTo(path[i]);
                     }
                     // A fill treats the open contour as closed, so no closing segment back to the
                     // first vertex is needed.
                     canvas.DrawPath(
-                        redPath,
+                        atbaPath,
                         new SKPaint
                         {
                             Color = new SKColor(255, 223, 191, 96),
@@ -92,11 +92,11 @@ namespace PortToPort.UserControls
                             this.GetNodePointToDraw(new SPoint(lineZone.Item1.Start), rc),
                             this.GetNodePointToDraw(new SPoint(lineZone.Item1.End), rc)
                         };
-                    var redPath = new SKPath();
-                    redPath.MoveTo(path.First());
-                    redPath.LineTo(path[1]);
+                    var atbaPath = new SKPath();
+                    atbaPath.MoveTo(path.First());
+                    atbaPath.LineTo(path[1]);
                     canvas.DrawPath(
-                        redPath,
+                        atbaPath,
                         new SKPaint
                         {
                             Color = new SKColor(255, 128, 0, 96).WithAlpha(102),

@@ -44,16 +44,16 @@ internal class MarkerLayer : LayerBase
 
         foreach (object markerObject in _portsAndPositionMarkers)
         {
-            GeoPoint utkast;
+            GeoPoint position;
             string label;
             if (markerObject is Port port)
             {
-                utkast = port.Position;
+                position = port.Position;
                 label = port.Name;
             }
             else if (markerObject is GeoPoint point)
             {
-                utkast = point;
+                position = point;
                 // A plain position has no name, so its latitude and longitude text serves as the
                 // label.
                 label = AsciiPositionService.GetLatAndLonAsciiText(point.LatGeodetic.Degrees, point.Lon.Degrees);
@@ -63,7 +63,7 @@ internal class MarkerLayer : LayerBase
                 throw new InvalidOperationException("A marker provided to the MarkerLayerSource class is of invalid type " + markerObject.GetType() + ". Only objects of types PortToPort.Model.Port and Zalvedor.Value.GeoPoint can be provided as markers.");
             }
 
-            SKPoint pointToDraw = GetNodePointToDraw(new SPoint(utkast), rc);
+            SKPoint pointToDraw = GetNodePointToDraw(new SPoint(position), rc);
             using SKPaint dot = new()
             {
                 Color = SKColors.Black,

@@ -20,12 +20,12 @@ namespace PortToPort.UserControls
 
         protected override IEnumerable<Tuple<GeoArea_Rhumb, DALRIVIO.Navvie.Zone>> PrepareEcaZonePolygons()
         {
-            List<Zone> loadLineZones = EngineService.GetEcaZones().ToList();
+            List<Zone> ecaZones = EngineService.GetEcaZones().ToList();
             // Single throws unless exactly one zone has this name.
-            Zone loadLineZone = loadLineZones.Single(x => x.Name == "Chinese Inland River areas");
-            foreach (var item in loadLineZone.Areas)
+            Zone inlandZone = ecaZones.Single(x => x.Name == "Chinese Inland River areas");
+            foreach (var item in inlandZone.Areas)
             {
-                yield return Tuple.Create(item, loadLineZone);
+                yield return Tuple.Create(item, inlandZone);
             }
         }
     }

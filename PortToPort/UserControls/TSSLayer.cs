@@ -67,12 +67,12 @@ namespace PortToPort.UserControls
 
                 // Fill style closes the path implicitly, so no closing segment is added. The
                 // fill's alpha of 128 is about 50% opacity.
-                using SKPath diamond = new();
-                diamond.MoveTo(polyPoints.First());
+                using SKPath polygon = new();
+                polygon.MoveTo(polyPoints.First());
 
                 for (int i = 1; i < polyPoints.Count(); i++)
                 {
-                    diamond.LineTo(polyPoints[i]);
+                    polygon.LineTo(polyPoints[i]);
                 }
 
                 using SKPaint fill = new()
@@ -80,7 +80,7 @@ namespace PortToPort.UserControls
                     Color = new SKColor(242, 184, 255, 128),
                     Style = SKPaintStyle.Fill,
                 };
-                canvas.DrawPath(diamond, fill);
+                canvas.DrawPath(polygon, fill);
             }
 
             foreach (Tuple<GeoLine_Rhumb, ZonePortToPort> pair in _currentTSSLinePolygons)

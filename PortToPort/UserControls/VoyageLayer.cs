@@ -193,8 +193,8 @@ namespace PortToPort.UserControls
         private SKPoint GetNodePointToDraw(SPoint point, IRenderContext rc)
         {
             // Projects the geographic position into pixel coordinates for the current view.
-            PixelPointF temp = rc.Project(ref point);
-            return new SKPoint(temp._x,temp._y);
+            PixelPointF projectedPoint = rc.Project(ref point);
+            return new SKPoint(projectedPoint._x,projectedPoint._y);
         }
     }
 }
