@@ -88,10 +88,10 @@ namespace PortToPort.UserControls
                 return;
             }
 
-            var builder1 = new StringBuilder();
-            builder1.AppendLine("Waypoints summary");
-            builder1.AppendLine("-----------------");
-            builder1.AppendLine();
+            var waypointsText = new StringBuilder();
+            waypointsText.AppendLine("Waypoints summary");
+            waypointsText.AppendLine("-----------------");
+            waypointsText.AppendLine();
 
             bool firstInVoyage = true;
             // Each leg prints its inner and last waypoints. Only the voyage's first leg prints its
@@ -102,21 +102,21 @@ namespace PortToPort.UserControls
                 if (firstInVoyage && leg.Any())
                 {
                     var first = leg.First();
-                    builder1.AppendLine(
+                    waypointsText.AppendLine(
                         $"{FormatForTextualRoute(first.WptDistanceToPrevious)} - {first.Name.ToUpper()}");
                 }
                 // For legs of fewer than two waypoints, Count - 2 is negative and Take yields
                 // nothing.
                 foreach (var waypoint in leg.Skip(1).Take(leg.Count - 2).ToList())
                 {
-                    builder1.AppendLine(
+                    waypointsText.AppendLine(
                         $"{FormatForTextualRoute(waypoint.WptDistanceToPrevious)} - {waypoint.Name}");
                 }
                 // A one-waypoint leg prints nothing unless it is the first leg.
                 if (leg.Count > 1)
                 {
                     var last = leg.Last();
-                    builder1.AppendLine(
+                    waypointsText.AppendLine(
                         $"{FormatForTextualRoute(last.WptDistanceToPrevious)} - {last.Name.ToUpper()}");
                 }
 
@@ -128,7 +128,7 @@ namespace PortToPort.UserControls
                     ? VoyageService.Voyage.DistanceExcludingCanals
                     : VoyageService.Voyage.Distance;
 
-            var builder2 = new StringBuilder();
+            var ecaText = new StringBuilder();
             if (EngineService.VoyageOptions.EnableEcaScanning)
             {
                 var secaMileages = VoyageService.Voyage.SecaDistances;
@@ -145,46 +145,46 @@ namespace PortToPort.UserControls
                 totalSeca += secaMileages.DistanceInKoreaZone;
                 var nonSeca = voyageDistanceToUse - totalSeca;
 
-                builder2.AppendLine("ECA distances summary");
-                builder2.AppendLine("---------------------");
-                builder2.AppendLine();
+                ecaText.AppendLine("ECA distances summary");
+                ecaText.AppendLine("---------------------");
+                ecaText.AppendLine();
                 if (ProjectConfiguration.IsBralalor)
                 {
-                    builder2.AppendLine(FormatForTextualRoute(voyageDistanceToUse) + " - voy_distance_ws");
+                    ecaText.AppendLine(FormatForTextualRoute(voyageDistanceToUse) + " - voy_distance_ws");
                 }
-                builder2.AppendLine(FormatForTextualRoute(secaMileages.DistanceInBalticZone) + " - voy_distance_baltic");
-                builder2.AppendLine(FormatForTextualRoute(secaMileages.DistanceInNorthSeaZone) + " - voy_distance_n_sea");
-                builder2.AppendLine(FormatForTextualRoute(secaMileages.DistanceInUsEcaEastZone) + " - voy_distance_us_east");
-                builder2.AppendLine(FormatForTextualRoute(secaMileages.DistanceInUsIslandsZone) + " - voy_distance_us_isle");
-                builder2.AppendLine(FormatForTextualRoute(secaMileages.DistanceInUsEcaWestZone) + " - voy_distance_us_west");
-                builder2.AppendLine(FormatForTextualRoute(secaMileages.DistanceInCaliforniaZone) + " - voy_distance_us_california");
-                builder2.AppendLine(FormatForTextualRoute(secaMileages.DistanceInUsHawaiiIslandsZone) + " - voy_distance_us_hawaii");
-                builder2.AppendLine(FormatForTextualRoute(secaMileages.DistanceInChinaZone) + " - voy_distance_china");
-                builder2.AppendLine(FormatForTextualRoute(secaMileages.DistanceInKoreaZone) + " - voy_distance_repKorea");
-                builder2.AppendLine(FormatForTextualRoute(totalSeca) + " - voy_distance_eca");
-                builder2.AppendLine(FormatForTextualRoute(nonSeca) + " - voy_distance_non_eca");
+                ecaText.AppendLine(FormatForTextualRoute(secaMileages.DistanceInBalticZone) + " - voy_distance_baltic");
+                ecaText.AppendLine(FormatForTextualRoute(secaMileages.DistanceInNorthSeaZone) + " - voy_distance_n_sea");
+                ecaText.AppendLine(FormatForTextualRoute(secaMileages.DistanceInUsEcaEastZone) + " - voy_distance_us_east");
+                ecaText.AppendLine(FormatForTextualRoute(secaMileages.DistanceInUsIslandsZone) + " - voy_distance_us_isle");
+                ecaText.AppendLine(FormatForTextualRoute(secaMileages.DistanceInUsEcaWestZone) + " - voy_distance_us_west");
+                ecaText.AppendLine(FormatForTextualRoute(secaMileages.DistanceInCaliforniaZone) + " - voy_distance_us_california");
+                ecaText.AppendLine(FormatForTextualRoute(secaMileages.DistanceInUsHawaiiIslandsZone) + " - voy_distance_us_hawaii");
+                ecaText.AppendLine(FormatForTextualRoute(secaMileages.DistanceInChinaZone) + " - voy_distance_china");
+                ecaText.AppendLine(FormatForTextualRoute(secaMileages.DistanceInKoreaZone) + " - voy_distance_repKorea");
+                ecaText.AppendLine(FormatForTextualRoute(totalSeca) + " - voy_distance_eca");
+                ecaText.AppendLine(FormatForTextualRoute(nonSeca) + " - voy_distance_non_eca");
             }
 
             // The output order is total distance, then the ECA summary when scanning is on, then
             // the waypoints.
-            var text1 = ProjectConfiguration.IsBralalor
+            var distanceLine = ProjectConfiguration.IsBralalor
                 ? $"{FormatForTextualRoute(voyageDistanceToUse)} - WS Distance (excluding Canal Distances)"
                 : $"{FormatForTextualRoute(voyageDistanceToUse)} - Distance";
 
-            var builder3 = new StringBuilder();
-            builder3.AppendLine();
-            builder3.AppendLine(text1);
-            builder3.AppendLine();
+            var routeText = new StringBuilder();
+            routeText.AppendLine();
+            routeText.AppendLine(distanceLine);
+            routeText.AppendLine();
             if (EngineService.VoyageOptions.EnableEcaScanning)
             {
-                builder3.AppendLine();
-                builder3.AppendLine(builder2.ToString());
+                routeText.AppendLine();
+                routeText.AppendLine(ecaText.ToString());
             }
 
-            builder3.AppendLine();
-            builder3.AppendLine(builder1.ToString());
+            routeText.AppendLine();
+            routeText.AppendLine(waypointsText.ToString());
 
-            RouteText = builder3.ToString();
+            RouteText = routeText.ToString();
         }
 
         private static string FormatForTextualRoute(double d)
