@@ -934,29 +934,29 @@ namespace PortToPort.UserControls
 
                 if (di is ZonePortToPort)
                 {
-                    var v2pz = di as ZonePortToPort;
-                    switch (v2pz.ZoneType)
+                    var portToPortZone = di as ZonePortToPort;
+                    switch (portToPortZone.ZoneType)
                     {
                         case ZonePortToPortType.JwcPiracy:
-                            _mapLocationPropertiesDialog.AddLocationItem(4, "JWC Piracy Zone", "JWC Piracy", v2pz.Name);
+                            _mapLocationPropertiesDialog.AddLocationItem(4, "JWC Piracy Zone", "JWC Piracy", portToPortZone.Name);
                             break;
                         case ZonePortToPortType.TrafficSeparation:
-                            _mapLocationPropertiesDialog.AddLocationItem(6, "Traffic Scheme Area", "Marine Info Area", v2pz.Name);
+                            _mapLocationPropertiesDialog.AddLocationItem(6, "Traffic Scheme Area", "Marine Info Area", portToPortZone.Name);
                             break;
                         case ZonePortToPortType.ArchipelagicSeaLane:
-                            _mapLocationPropertiesDialog.AddLocationItem(7, "Archipelagic Sea Lane", "Marine Info Line", v2pz.Name);
+                            _mapLocationPropertiesDialog.AddLocationItem(7, "Archipelagic Sea Lane", "Marine Info Line", portToPortZone.Name);
                             break;
                         case ZonePortToPortType.AreasToBeAvoided:
-                            _mapLocationPropertiesDialog.AddLocationItem(8, "Area to be Avoided", "Marine Info Area", v2pz.Name);
+                            _mapLocationPropertiesDialog.AddLocationItem(8, "Area to be Avoided", "Marine Info Area", portToPortZone.Name);
                             break;
                         case ZonePortToPortType.ParticularlySensitiveSeaAreas:
-                            _mapLocationPropertiesDialog.AddLocationItem(9, "Particularly Sensitive Sea Area", "Marine Info Area", v2pz.Name);
+                            _mapLocationPropertiesDialog.AddLocationItem(9, "Particularly Sensitive Sea Area", "Marine Info Area", portToPortZone.Name);
                             break;
                         case ZonePortToPortType.ShipReportingArea:
-                            _mapLocationPropertiesDialog.AddLocationItem(11, "Ship Reporting Area", "Marine Info Line", v2pz.Name);
+                            _mapLocationPropertiesDialog.AddLocationItem(11, "Ship Reporting Area", "Marine Info Line", portToPortZone.Name);
                             break;
                         case ZonePortToPortType.INL:
-                            _mapLocationPropertiesDialog.AddLocationItem(12, "INL Area", v2pz.Name, "");
+                            _mapLocationPropertiesDialog.AddLocationItem(12, "INL Area", portToPortZone.Name, "");
                             break;
                     }
                 }

@@ -553,9 +553,9 @@ namespace PortToPort.UserControls
             {
                 // The row's own flag or the RouteOptions entry with the same Id marks a favourite;
                 // the row and that entry may be different instances.
-                bool cAfav = ((RoutingPoint)contextItem.Item).IsFavourite || IsFavourite((RoutingPoint)contextItem.Item);
-                cmiAddtoFavourites.IsEnabled = !cAfav;
-                cmiRemovefromFavourites.IsEnabled = cAfav;
+                bool isFavourite = ((RoutingPoint)contextItem.Item).IsFavourite || IsFavourite((RoutingPoint)contextItem.Item);
+                cmiAddtoFavourites.IsEnabled = !isFavourite;
+                cmiRemovefromFavourites.IsEnabled = isFavourite;
 
                 // Rows whose GroupType is "Control" get no map-marker items; a null GroupType
                 // throws at Trim.
@@ -665,21 +665,21 @@ namespace PortToPort.UserControls
                             return;
                         }
 
-                        bool go = radGvFavRouting.SelectedItems.Any(t => (RoutingPoint)t == rp);
+                        bool inSelection = radGvFavRouting.SelectedItems.Any(t => (RoutingPoint)t == rp);
 
-                        if (go)
+                        if (inSelection)
                         {
                             // The selection is copied first because removing items from the
                             // favourites source can change radGvFavRouting.SelectedItems during
                             // the loop.
-                            ObservableCollection<RoutingPoint> killlist = new ObservableCollection<RoutingPoint>();
+                            ObservableCollection<RoutingPoint> pointsToRemove = new ObservableCollection<RoutingPoint>();
 
                             foreach (RoutingPoint r in radGvFavRouting.SelectedItems)
                             {
-                                killlist.Add(r);
+                                pointsToRemove.Add(r);
                             }
 
-                            foreach (RoutingPoint r in killlist)
+                            foreach (RoutingPoint r in pointsToRemove)
                             {
                                 r.IsFavourite = false;
                                 _favRoutingPoints.Remove(r);
@@ -800,16 +800,16 @@ namespace PortToPort.UserControls
         /// </summary>
         private List<RoutingPoint> _routingPointMarkers = new RoutingPoints();
 
-        public void ShowRpMarkerOnMap(RoutingPoint grp)
+        public void ShowRpMarkerOnMap(RoutingPoint routingPoint)
         {
-            if (!this._routingPointMarkers.Contains(grp))
+            if (!this._routingPointMarkers.Contains(routingPoint))
             {
-                this._routingPointMarkers.Add(grp);
+                this._routingPointMarkers.Add(routingPoint);
             }
 
-            // The event is raised even when grp was already listed, and it always carries the
+            // The event is raised even when the point was already listed, and it always carries the
             // whole marker list.
-            VoyageService.RaiseRoutingPointMarkerAdded(this._routingPointMarkers, grp);
+            VoyageService.RaiseRoutingPointMarkerAdded(this._routingPointMarkers, routingPoint);
         }
 
         public void ClearRpMarkersOnMap()
@@ -1189,12 +1189,12 @@ namespace PortToPort.UserControls
             // bounds stay valid.
             for (int i = 0; i < _favRoutingPoints.Count; i++)
             {
-                RoutingPoint gRp = RouteOptions.FirstOrDefault(x => x.Id == _favRoutingPoints[i].Id);
+                RoutingPoint routingPoint = RouteOptions.FirstOrDefault(x => x.Id == _favRoutingPoints[i].Id);
 
-                if (gRp != null)
+                if (routingPoint != null)
                 {
-                    _favRoutingPoints[i] = gRp;
-                    gRp.IsFavourite = true;
+                    _favRoutingPoints[i] = routingPoint;
+                    routingPoint.IsFavourite = true;
                 }
             }
         }

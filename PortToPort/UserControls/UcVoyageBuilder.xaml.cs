@@ -271,17 +271,16 @@ namespace PortToPort.UserControls
                 else
                 {
                     var sb = new StringBuilder();
-                    // portCountDiv is the index of the last port. The ports between 1 and
-                    // portCountDiv-1 are the via-ports.
-                    var portCountDiv = numPorts-1;
-                    sb.Append(((Port) (lbPorts.Items[0])).Name + " to " + ((Port) lbPorts.Items[portCountDiv]).Name + " via ");
+                    // The ports between 1 and lastPortIndex-1 are the via-ports.
+                    var lastPortIndex = numPorts-1;
+                    sb.Append(((Port) (lbPorts.Items[0])).Name + " to " + ((Port) lbPorts.Items[lastPortIndex]).Name + " via ");
                     // Three ports produce "A to C via B = 1234.50 Nm". Unlike the two-port case,
                     // the distance is not rounded and has no thousands separator.
-                    if (portCountDiv == 2)
+                    if (lastPortIndex == 2)
                     {
                         sb.Append(string.Format(
                             "{0} = {1:0.00} Nm",
-                            ((Port) lbPorts.Items[portCountDiv - 1]).Name,
+                            ((Port) lbPorts.Items[lastPortIndex - 1]).Name,
                             distance));
                     }
                     else
@@ -290,10 +289,10 @@ namespace PortToPort.UserControls
                         // The last via-port is written by the "and" clause below, so this loop
                         // stops one short. Four ports give "A to D via B and C", five give "A to E
                         // via B, C and D".
-                        for (int i = 1; i < portCountDiv - 1; i++)
+                        for (int i = 1; i < lastPortIndex - 1; i++)
                         {
                             // The via-port just before the "and" gets no comma.
-                            if (i == (portCountDiv - 2))
+                            if (i == (lastPortIndex - 2))
                             {
                                 joiner = "";
                             }
@@ -302,7 +301,7 @@ namespace PortToPort.UserControls
                         }
                         sb.Append(string.Format(
                             "and {0} = {1:0.00} Nm",
-                            ((Port)lbPorts.Items[portCountDiv - 1]).Name,
+                            ((Port)lbPorts.Items[lastPortIndex - 1]).Name,
                             distance));
 
                     }

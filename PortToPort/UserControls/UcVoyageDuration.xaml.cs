@@ -34,7 +34,7 @@ namespace PortToPort.UserControls
             InitializeComponent();
             if (!UtilsCode.IsInDesignMode)
             {
-                var DateTimeFormat = new DateTimeFormatInfo()
+                var dateTimeFormat = new DateTimeFormatInfo()
                 {
                     ShortDatePattern = "dd-MMM-yyyy",
                     ShortTimePattern = "HH:mm"
@@ -43,7 +43,7 @@ namespace PortToPort.UserControls
                 // This copies the current culture so that only the date and time patterns change:
                 // day, abbreviated month, four-digit year, and 24-hour time.
                 var newCulture = new CultureInfo(CultureInfo.CurrentCulture.Name);
-                newCulture.DateTimeFormat = DateTimeFormat;
+                newCulture.DateTimeFormat = dateTimeFormat;
 
                 dpFromPortArrival.Culture = newCulture;
                 dpETA.Culture = newCulture;
@@ -354,13 +354,13 @@ namespace PortToPort.UserControls
         private bool NumIsMoreThanCertaindp(double num, int numOfDp)
         {
             //convert to decimal
-            decimal v2 = (decimal)num;
+            decimal value = (decimal)num;
             //power the number
-            decimal v1 = (decimal)Math.Pow(10, -numOfDp);
+            decimal step = (decimal)Math.Pow(10, -numOfDp);
 
             // return the remainder if remainder is unwanted than true
 
-            return v2 % v1 > 0;
+            return value % step > 0;
         }
 
         /// <summary>
