@@ -63,12 +63,12 @@ namespace PortToPort.UserControls
                 // the view are neither projected nor drawn.
                 if (area.Intersects(new GeoArea_Rhumb(rc.ViewInfo.Extent.Vertices)))
                 {
-                    var path = areaZone.Item1.Vertices.Select(x => this.GetNodePointToDraw(new SPoint(x), rc)).ToArray();
+                    var points = areaZone.Item1.Vertices.Select(x => this.GetNodePointToDraw(new SPoint(x), rc)).ToArray();
                     var atbaPath = new SKPath();
-                    atbaPath.MoveTo(path.First());
-                    for (int i = 1; i < path.Count(); i++)
+                    atbaPath.MoveTo(points.First());
+                    for (int i = 1; i < points.Count(); i++)
                     {
-                        atbaPath.LineTo(path[i]);
+                        atbaPath.LineTo(points[i]);
                     }
                     // A fill treats the open contour as closed, so no closing segment back to the
                     // first vertex is needed.
@@ -87,14 +87,14 @@ namespace PortToPort.UserControls
                 var extent = rc.ViewInfo.Extent;
                 if (lineZone.Item1.BoundingBox.Intersects(ref extent))
                 {
-                    var path = new SKPoint[]
+                    var points = new SKPoint[]
                         {
                             this.GetNodePointToDraw(new SPoint(lineZone.Item1.Start), rc),
                             this.GetNodePointToDraw(new SPoint(lineZone.Item1.End), rc)
                         };
                     var atbaPath = new SKPath();
-                    atbaPath.MoveTo(path.First());
-                    atbaPath.LineTo(path[1]);
+                    atbaPath.MoveTo(points.First());
+                    atbaPath.LineTo(points[1]);
                     canvas.DrawPath(
                         atbaPath,
                         new SKPaint

@@ -59,15 +59,15 @@ namespace PortToPort.UserControls
                 // projection.
                 if (lineZone.Item1.BoundingBox.Intersects(ref extent))
                 {
-                    var path = new SKPoint[]
+                    var points = new SKPoint[]
                         {
                             this.GetNodePointToDraw(new SPoint(lineZone.Item1.Start), rc),
                             this.GetNodePointToDraw(new SPoint(lineZone.Item1.End), rc)
                         };
 
                     SKPath aslPath = new SKPath();
-                    aslPath.MoveTo(path.First());
-                    aslPath.LineTo(path[1]);
+                    aslPath.MoveTo(points.First());
+                    aslPath.LineTo(points[1]);
 
                     // Alpha 128 of 255 makes the lane about half transparent; the dash is 4 units
                     // on, 2 off, starting at phase 0.

@@ -116,7 +116,7 @@ namespace PortToPort.UserControls
         {
             // Materialised so the zones can be indexed by i.
             var loadLineZones = EngineService.GetLoadLinesZones().ToList();
-            var loadLineCol = GetLoadLinesZonesColours();
+            var zoneColours = GetLoadLinesZonesColours();
 
             for (int i = 0; i < loadLineZones.Count; i++)
             {
@@ -125,7 +125,7 @@ namespace PortToPort.UserControls
                     // First throws InvalidOperationException when a zone's name has no entry in
                     // the colour list. Every area of a zone yields its own tuple referencing the
                     // same zone.
-                    yield return Tuple.Create(item, loadLineCol.First(x => x.Item1 == loadLineZones[i].Name).Item2, loadLineZones[i]);
+                    yield return Tuple.Create(item, zoneColours.First(x => x.Item1 == loadLineZones[i].Name).Item2, loadLineZones[i]);
                 }
             }
         }

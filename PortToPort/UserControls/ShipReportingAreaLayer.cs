@@ -86,12 +86,12 @@ internal class ShipReportingAreaLayer : LayerBase
         {
             // One zone per engine collection, named after it; the same lines go into the zone and
             // into the returned list.
-            var zoneSROne = new ZonePortToPort(ZonePortToPortType.ShipReportingArea, lineCollection.Name);
+            var zone = new ZonePortToPort(ZonePortToPortType.ShipReportingArea, lineCollection.Name);
             foreach (var line in lineCollection.Lines)
             {
-                zoneSROne.AddLine(line);
+                zone.AddLine(line);
             }
-            yield return (lineCollection.Lines.ToList(), zoneSROne);
+            yield return (lineCollection.Lines.ToList(), zone);
         }
     }
 }
