@@ -1317,7 +1317,7 @@ namespace PortToPort.UserControls
             NotifyPropertyChanged("IsDefaultEnvNavReg");
         }
 
-        private void EnvNavRegCheckBox_OnClickCheckBox_Click(object sender, RoutedEventArgs e)
+        private void EnvNavRegCheckBox_Click(object sender, RoutedEventArgs e)
         {
             VoyageService.Voyage.UseEnvNavRefRouting = EnvNavRegCheckBox.IsChecked.HasValue && EnvNavRegCheckBox.IsChecked.Value == true;
             RefreshVoyage();
