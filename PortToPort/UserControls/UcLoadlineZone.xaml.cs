@@ -108,7 +108,7 @@ namespace PortToPort.UserControls
         {
             // The copy of the current culture keeps its other settings while the date display uses
             // the fixed pattern below.
-            var validdcultureInfo = new CultureInfo(CultureInfo.CurrentCulture.Name);
+            var dateCulture = new CultureInfo(CultureInfo.CurrentCulture.Name);
 
             InitializeComponent();
 
@@ -120,9 +120,9 @@ namespace PortToPort.UserControls
                     ShortTimePattern = "HH:mm"
                 };
 
-                validdcultureInfo.DateTimeFormat = customDateTimeFormatInfo;
+                dateCulture.DateTimeFormat = customDateTimeFormatInfo;
 
-                dpDate.Culture = validdcultureInfo;
+                dpDate.Culture = dateCulture;
             }
 
             dpDate.SelectionChanged += DpDateSelectionChanged;
@@ -224,13 +224,13 @@ namespace PortToPort.UserControls
 
                 foreach(var zoneDescriptionForShipLength in zoneDescriptions)
                 {
-                    var zoneDescriptionForShipLength2 = zoneDescriptionForShipLength.Trim();
+                    var trimmedZoneDescription = zoneDescriptionForShipLength.Trim();
 
-                    if ((longerThan100m && zoneDescriptionForShipLength2.StartsWith("(>100m)")) ||
-                        (!longerThan100m && zoneDescriptionForShipLength2.StartsWith("(<=100m)")))
+                    if ((longerThan100m && trimmedZoneDescription.StartsWith("(>100m)")) ||
+                        (!longerThan100m && trimmedZoneDescription.StartsWith("(<=100m)")))
                     {
                         // Strip off the first part
-                        zoneDescriptionToUse = zoneDescriptionForShipLength2.Split(')')[1].Trim();
+                        zoneDescriptionToUse = trimmedZoneDescription.Split(')')[1].Trim();
                         break;
                     }
                 }

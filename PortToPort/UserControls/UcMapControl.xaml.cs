@@ -839,8 +839,8 @@ namespace PortToPort.UserControls
             _loadlineInfoDialog = new LoadLineInfo(z);
 
             // Initialize some things in the dialog.
-            var lowerLeftLl = DrawControl.GetGeographicPoint(_mouseRightClickPos.Value.X, _mouseRightClickPos.Value.Y);
-            _loadlineInfoDialog.ucLoadlineZone.tbLLPosition.Text = AsciiPositionService.GetLatAndLonAsciiText(lowerLeftLl.Value.GeodeticLatDegs, lowerLeftLl.Value.LonDegs);
+            var clickPosition = DrawControl.GetGeographicPoint(_mouseRightClickPos.Value.X, _mouseRightClickPos.Value.Y);
+            _loadlineInfoDialog.ucLoadlineZone.tbLLPosition.Text = AsciiPositionService.GetLatAndLonAsciiText(clickPosition.Value.GeodeticLatDegs, clickPosition.Value.LonDegs);
             // Defaults the date to today's local date.
             _loadlineInfoDialog.ucLoadlineZone.dpDate.SelectedDate = DateTime.Now.Date;
             _loadlineInfoDialog.Owner = Window.GetWindow(DrawControl);
